@@ -1,0 +1,32 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+using TORBENIA.UnityExtensions;
+
+[RequireComponent(typeof(Scrollbar))]
+public class AutoScroller : MonoBehaviour
+{
+	public float ChangePerSecond = 0.3f;
+
+	private Scrollbar _scrollbar;
+
+	void Start()
+	{
+		this.CheckComponentExists(ref _scrollbar);
+
+		StartCoroutine(ScrollTowards());
+	}
+
+	private IEnumerator ScrollTowards()
+	{
+		// Lowers the value by ChangePerSecond each frame, so the speed depends on the frame rate.
+		// A lerp factor of 1 returns the clamped target, and the loop stops at 0.
+		while (_scrollbar.value > 0)
+		{
+			_scrollbar.value = Mathf.Lerp(_scrollbar.value, Mathf.Clamp01(_scrollbar.value - ChangePerSecond), 1);
+
+			yield return new WaitForEndOfFrame();
+		}
+	}
+}

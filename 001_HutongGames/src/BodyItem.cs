@@ -1,0 +1,8 @@
+using Airside.Scripts.Store;
+
+/// <summary>
+/// Store item with no behaviour beyond StoreDisplayItem.
+/// </summary>
+public class BodyItem : StoreDisplayItem
+{
+}

@@ -1,0 +1,12 @@
+using DarkTonic.MasterAudio;
+using GameDataEditor;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+/// <summary>
+/// Marker type for the coins tab panel, toggled by IAPUI.
+/// </summary>
+public class CoinsUI : MonoBehaviour
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds nothing to BaseAvatarViewUI.
+/// </summary>
+public class FaceAvatarViewUI : BaseAvatarViewUI
+{
+}

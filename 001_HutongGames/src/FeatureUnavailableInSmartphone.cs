@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FeatureUnavailableInSmartphone : MonoBehaviour {
+
+    public Localise DaysLeftToApproveText;
+}

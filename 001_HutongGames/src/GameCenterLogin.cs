@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Login with no added behaviour.
+/// </summary>
+public class GameCenterLogin : LoginBase
+{
+
+}

@@ -1,0 +1,38 @@
+using HutongGames.PlayMaker;
+
+[ActionCategory(ActionCategory.Audio)]
+public class PlayAndyPlaylistClipByName : FsmStateAction
+{
+    #region Properties
+    [RequiredField]
+    public AndyController.DialoguePlaylistName PlaylistName;
+
+    // ReSharper disable once InconsistentNaming
+    [RequiredField]
+    public SoundNames ClipName;
+    #endregion Properties
+
+    /// <summary>
+    /// Code that runs on entering the state.
+    /// </summary>
+    public override void OnEnter()
+    {
+        // if a loading screen is busy on, won't trigger.
+        if (UIManager.Instance.LoadingScreenUIInstance.IsShowing)
+        {
+            // Returns without calling Finish, so nothing plays and the action stays unfinished
+            // while the loading screen shows.
+            return;
+        }
+        const string DialoguePrefix = "Dialogue/";
+        // Enum names give the path, so playlist P and clip C become "Dialogue/P/C".
+        string playlistClipName = string.Format("{0}{1}/{2}", DialoguePrefix, PlaylistName, ClipName);
+
+        // The playlist is found by its enum name, and the clip by the full path built above.
+        DarkTonic.MasterAudio.MasterAudio.TriggerPlaylistClip(PlaylistName.ToString(), playlistClipName);
+
+        TORBENIADebug.Log(string.Format("PlayAndyPlaylistClipByName.OnEnter() Playing {0} from playlist {1} on {2}", playlistClipName, PlaylistName, Owner.name));
+
+        Finish();
+    }
+}

@@ -1,0 +1,48 @@
+using HutongGames.PlayMaker;
+using UnityEngine;
+
+/// <summary>
+/// Waits WaitTime seconds through a temporary child object carrying a TORBENIAWait.
+/// </summary>
+[ActionCategory("TORBENIA/Lerp")]
+public class TORBENIAWaitAction : FsmStateAction
+{
+    public FsmFloat WaitTime;
+
+    private TORBENIAWait _timer;
+
+    public override void OnEnter()
+    {
+        // Parenting the timer to the owner means it is destroyed along with the owner.
+        var lerpGO = new GameObject { transform = { parent = Owner.transform } };
+
+        lerpGO.name = string.Format("TORBENIAWaitTimerFor{0}", Owner.name);
+
+        _timer = lerpGO.AddComponent<TORBENIAWait>();
+
+        _timer.TimerSpeed = WaitTime.Value;
+
+        _timer.OnTick += OnTickEvent;
+
+        _timer.OnCompletion = OnCompletionEvent;
+
+        _timer.Init();
+    }
+
+    /// <summary>
+    /// Returning true ends the loop after one tick, so the total wait equals one TimerSpeed
+    /// interval.
+    /// </summary>
+    private bool OnTickEvent()
+    {
+        return true;
+    }
+
+    private void OnCompletionEvent()
+    {
+        // The timer object removes itself before the state finishes, so each entry starts with a
+        // new one.
+        Object.Destroy(_timer.gameObject);
+        Finish();
+    }
+}
