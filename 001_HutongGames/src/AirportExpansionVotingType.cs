@@ -6,7 +6,7 @@ public class AirportExpansionVotingType
     public string VotingOptionName { get; set; }
     public float percentageCompleted = 0;
     public int timeLeftToActivateInSeconds = 0;
-    public AirportExpansionVotingManager.VotingOptionStates votingOptionState = AirportExpansionVotingManager.VotingOptionStates.Inactive;
+    public AirportExpansionVotingManager.VotingOptionStates votingOptionState = AirportExpansionVotingManager.VotingOptionStates.Disabled;
 
     public override string ToString()
     {

@@ -266,7 +266,7 @@ public class AirportExpansionVotingUI : MonoBehaviour
         _exitButtonFadeOverTimer = fadeOverAnimationTime;
         exitVotingButton.interactable = true;
 
-        PlayerAPI.Instance.PlayerMovement.ToggleMovement(false, toggleRunningAndJumping: true, matchState: true);
+        PlayerAPI.Instance.PlayerMovement.ToggleMovement(false, true, true);
         _cameraManager.SwitchToGoToTransformMode(lookAtTransform);
     }
 
@@ -283,7 +283,7 @@ public class AirportExpansionVotingUI : MonoBehaviour
         _exitButtonFadeOverTimer = fadeOverAnimationTime;
         exitVotingButton.interactable = false;
 
-        PlayerAPI.Instance.PlayerMovement.ToggleMovement(true, toggleRunningAndJumping: true, matchState: true);
+        PlayerAPI.Instance.PlayerMovement.ToggleMovement(true, true, true);
         _cameraManager.SwitchToFollowPlayerMode();
     }
     #endregion

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DarkTonic.MasterAudio;
-using Hangar.ModeShared;
-using Localization;
 
 
 /// <summary>

@@ -6,7 +6,6 @@ using DarkTonic.MasterAudio;
 using TORBENIA.GeneralExtensions;
 using Photon;
 using PlayFab;
-using SupersonicWisdomSDK;
 using UnityEngine;
 
 public class AndyController : NPCController

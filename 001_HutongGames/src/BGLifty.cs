@@ -1,6 +1,5 @@
 using UnityEngine;
 using DarkTonic.MasterAudio;
-using AirsideCommonCode;
 using TORBENIA.UnityExtensions;
 ///Script for Lifty power-up. 
 

@@ -1,4 +1,3 @@
-using Com.TalroRo.AA.Save;
 using DarkTonic.MasterAudio;
 using System;
 using System.Collections.Generic;

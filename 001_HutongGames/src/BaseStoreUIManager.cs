@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using TORBENIA.MobileFramework.Analytics;
-using TORBENIA.MobileFramework.PlayerData;
 
 using PlayFab.ClientModels;
 
@@ -247,7 +245,7 @@ public class BaseStoreUIManager : MonoBehaviour
 	{
 		UIManager.Instance.WarningScreensInstance.ShowWarning(
 		  WarningScreensUI.WarningTitles.Store_PleaseWait,
-		  WarningScreensUI.WarningMessageKeys.Store_PurchasingItem);
+		  WarningScreensUI.WarningMessageKeys.Store_PurchasingItem, WarningScreensUI.WarningMessageKeys.None);
 	}
 
 	private void ShowTimeoutWarning()

@@ -1,4 +1,3 @@
-using Airside.Scripts.Store;
 
 /// <summary>
 /// Store item with no behaviour beyond StoreDisplayItem.

@@ -7,8 +7,8 @@ public class BuyButtonUI : HUDBarButtonUI
     {
         base.OnButtonClick();
 
-        // Players without FullAccess approval get a warning instead of the shop.
-        if (PlayerDataManager.Instance.AccountStatusData.ApprovalStatus != ApprovalStatus.FullAccess)
+        // Players without Approved status get a warning instead of the shop.
+        if (PlayerDataManager.Instance.AccountStatusData.ApprovalStatus != ApprovalStatus.Approved)
         {
             ShowFeatureUnavailableWarning();
             return;

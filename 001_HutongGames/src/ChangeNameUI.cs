@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TORBENIA.UnityExtensions;
 using Crosstales.BadWord;
-using WarningScreens = WarningScreensUI;
-using PlayerFabClient = PlayFab.ClientModels;
 
 public class ChangeNameUI : MonoBehaviour
 {

@@ -154,7 +154,7 @@ public class CharacterCreationFlow : MonoBehaviour
         // skin and hair ids into the fresh data even if the player never picks them.
         UpdateCharacterCreationUI();
         ApplyDefaults();
-        AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.StartedCharacterCreation);
+        AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.StartedCharacterCreation, null);
     }
 
     private void ApplyDefaults()
@@ -297,7 +297,7 @@ public class CharacterCreationFlow : MonoBehaviour
                 ParentApprovalRectTransform.gameObject.SetActive(false);
                 PlayerDataManager.Instance.ConfirmUser(_currentUsername, _currentParentEmail, OnConfirmUserSuccess, OnConfirmUserFailure);
                 characterFlowMessageLabel.LocalisationTerm = string.Empty;
-                AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.FinishedCharacterCreation);
+                AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.FinishedCharacterCreation, null);
 
                 break;
         }

@@ -1,5 +1,5 @@
 using TORBENIA.UnityExtensions;
-using InventoryHelpers;
+using static InventoryHelpers;
 using UnityEngine;
 using UnityEngine.UI;
 

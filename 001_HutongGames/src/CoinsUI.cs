@@ -1,5 +1,4 @@
 using DarkTonic.MasterAudio;
-using GameDataEditor;
 using UnityEngine;
 using UnityEngine.UI;
 

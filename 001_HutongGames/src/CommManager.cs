@@ -158,7 +158,7 @@ public class CommManager : MonoBehaviour, IChatClientListener
 
     private void ConnectService()
     {
-        if (ShardManager.Instance.InternetStatus == CommConstants.InternetStatus.NoInternet)
+        if (ShardManager.Instance.InternetStatus == ShardManager.DataConnectionStatus.Disconnected)
         {
             TORBENIADebug.LogFormat("CommManager.ConnectService - Internet is unavailable");
             ConnectionState = ManagerConnectionState.RetryConnecting;

@@ -6,7 +6,7 @@ public static class FeatureUnavailableWarningScreen
     public static void ShowFeatureUnavailableWarning()
     {
         //Show the right warning depending on account approval.
-        if (PlayerDataManager.Instance.AccountStatusData.ApprovalStatus == ApprovalStatus.NotApproved)
+        if (PlayerDataManager.Instance.AccountStatusData.ApprovalStatus == ApprovalStatus.Unapproved)
         {
             int parentDaysLeft;
 
@@ -16,10 +16,10 @@ public static class FeatureUnavailableWarningScreen
             parentDaysLeft = (int)approvalTimeLeft.TotalDays;
 
 
-            WarningScreensUI.WarningMessageKeys messageForDaysLeft = WarningScreensUI.WarningMessageKeys.FeatureRequiresParentApproval_NA_Many;
+            WarningScreensUI.WarningMessageKeys messageForDaysLeft = WarningScreensUI.WarningMessageKeys.FeatureRequiresParentApprovalDaysLeft;
             // Only exactly 1 day takes the singular text. Every other count, 0 included, uses the
             // plural one.
-            if (parentDaysLeft == 1) messageForDaysLeft = WarningScreensUI.WarningMessageKeys.FeatureRequiresParentApproval_NA_One;
+            if (parentDaysLeft == 1) messageForDaysLeft = WarningScreensUI.WarningMessageKeys.FeatureRequiresParentApprovalDayLeft;
 
             WarningScreensUI.WarningScreenMessageInfo messageInfo = new WarningScreensUI.WarningScreenMessageInfo
             {

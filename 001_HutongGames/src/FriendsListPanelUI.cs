@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TORBENIA.UnityExtensions;
-using TORBENIA.CommManager.Constants;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -880,9 +880,9 @@ public class FriendsManager : MonoBehaviour
         foreach (FriendAccountData friendAccountData in _accountFriends.Values)
         {
             // Only unmatched entries are sent. While a lookup is outstanding their status is still
-            // NotMatched, so the same request is sent again on every Ready frame until a reply
+            // RequirePlayFabId, so the same request is sent again on every Ready frame until a reply
             // arrives.
-            if (friendAccountData.Status != FriendAccountData.FriendAccountStatus.NotMatched)
+            if (friendAccountData.Status != FriendAccountData.FriendAccountStatus.RequirePlayFabId)
                 continue;
 
             facebookIDsToMatch.Add(friendAccountData.Id);
@@ -1156,7 +1156,7 @@ public class FriendsManager : MonoBehaviour
         }
 
         this.CheckIfFinalAddRemoveRequest();
-        AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.RemovedFriend);
+        AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.RemovedFriend, null);
     }
 
     private void RemoveFriendRequestErrorCallback(PlayFabError error)
@@ -1204,7 +1204,7 @@ public class FriendsManager : MonoBehaviour
         {
             TORBENIADebug.LogFormat("FriendsManager.InviteFriendsSuccessCallback - Newly-invited friend, sending private message: {0}", friendPlayFabID);
 
-            AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.SentFriendRequest);
+            AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.SentFriendRequest, null);
 
             FriendInviteStatusMessage friendInviteStatusMessage = new FriendInviteStatusMessage();
             friendInviteStatusMessage.StatusType = FriendInviteStatusMessage.InviteStatusType.Invited;
@@ -1305,7 +1305,7 @@ public class FriendsManager : MonoBehaviour
             this.QueueAddFriends(pidsToAdd);
         }
 
-        AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.AcceptedFriendRequest);
+        AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.AcceptedFriendRequest, null);
     }
 
     private void AcceptFriendsErrorCallback(PlayFabError error)
@@ -1443,7 +1443,7 @@ public class FriendsManager : MonoBehaviour
         {
             TORBENIADebug.LogFormat("FriendsManager.DeclineFriendsSuccessCallback - Newly-declined friend, sending private message: {0}", friendPlayFabID);
 
-            AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.DeclinedFriendRequest);
+            AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.DeclinedFriendRequest, null);
 
             //Send the friend an internal private message that the invite is declined
             FriendInviteStatusMessage friendInviteStatusMessage = new FriendInviteStatusMessage();

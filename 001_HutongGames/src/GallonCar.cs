@@ -644,7 +644,7 @@ public class GallonCar : MetaInteractionObject
     private void StopFillingFuel()
     {
         TORBENIADebug.Log("[Gallon:g] - Finished Fueling Interaction");
-        MasterAudio.PlaySound3DAndForget(DarkTonic.MasterAudio.SoundNames.AA_Vehicles_Gallon_Refuel_End.ToString(), transform);
+        MasterAudio.PlaySound3DAndForget(SoundNames.AA_Vehicles_Gallon_Refuel_End.ToString(), transform);
 
         UpdateGallonState(GallonState.FinishedFuellingInteraction);
     }
@@ -737,8 +737,8 @@ public class GallonCar : MetaInteractionObject
 
 
             MasterAudio.PlaySound3DAndForget(TillyController.Instance.IsInSameRoom
-                ? DarkTonic.MasterAudio.SoundNames.AA_DIAL_TILLY_we_need_someone_to_deliver_a_spare_part_to_the_airfield.ToString()
-                : DarkTonic.MasterAudio.SoundNames.AA_DIAL_TILLY_we_need_someone_to_deliver_a_spare_part_to_the_airfield_AP.ToString()
+                ? SoundNames.AA_DIAL_TILLY_we_need_someone_to_deliver_a_spare_part_to_the_airfield.ToString()
+                : SoundNames.AA_DIAL_TILLY_we_need_someone_to_deliver_a_spare_part_to_the_airfield_AP.ToString()
             , transform);
 
             PlaySmokeVfx(true);

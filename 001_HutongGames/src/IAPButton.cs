@@ -88,7 +88,7 @@ public class IAPButton : MonoBehaviour
 
     public void ClickedPurchaseButton()
     {
-        UIManager.Instance.MathGateUIInstance.ShowUI();
+        UIManager.Instance.MathGateUIInstance.ShowUI(true);
         // Purchase only goes ahead after the math gate succeeds; this overwrites any callback set
         // earlier.
         UIManager.Instance.MathGateUIInstance.OnSuccess = ContinuePurchase;

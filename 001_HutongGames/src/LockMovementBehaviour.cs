@@ -1,5 +1,4 @@
 using TORBENIA.MeshVR;
-using TORBENIANetworking.Avatar;
 using UnityEngine;
 
 public class LockMovementBehaviour : StateMachineBehaviour

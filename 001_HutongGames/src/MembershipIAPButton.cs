@@ -1,7 +1,7 @@
+using TORBENIA.BelsaFen.Services;
 using TORBENIA.UnityExtensions;
 using UnityEngine;
 using UnityEngine.UI;
-using Localization;
 
 
 /// <summary>

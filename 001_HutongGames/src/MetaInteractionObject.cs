@@ -1,14 +1,10 @@
 using System.Collections.Generic;
-using Cytera.App;
 using DarkTonic.MasterAudio;
 using TORBENIA.MeshVR;
-using TORBENIANetworking.Core;
-using NodeCanvas.Framework;
 using SWS;
 using UnityEngine;
 using UnityEngine.Events;
 
-using TORBENIANetworking;
 
 
 /// <summary>

@@ -1,4 +1,3 @@
-using TORBENIA.MeshAnimator.ShaderAnimated;
 using System;
 using UnityEngine;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DarkTonic.MasterAudio;
-using TORBENIA.UnityEventsExtension;
 using TORBENIA.UnityExtensions;
-using PlayFab.EconomyModels;
 using UnityEngine;
 
 /// <summary>

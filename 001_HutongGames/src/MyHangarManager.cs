@@ -1,7 +1,6 @@
 using ExitGames.Client.Photon;
 using TORBENIA.GeneralExtensions;
 using PlayFab;
-using PlayFab.AuthenticationModels;
 using UnityEngine;
 
 /// <summary>

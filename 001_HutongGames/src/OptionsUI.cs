@@ -1,9 +1,6 @@
 using DarkTonic.MasterAudio;
 using DG.Tweening;
 using TORBENIA.Airside.CommonCode;
-using TORBENIA.CommServer;
-using TORBENIA.MicroServer.Unity;
-using TORBENIA.MobileUtil;
 using TORBENIA.UnityExtensions;
 using UnityEngine;
 using UnityEngine.UI;

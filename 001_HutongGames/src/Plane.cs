@@ -1,12 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
-using TORBENIA.PlayMaker;
 using TORBENIA.UnityExtensions;
 using TORBENIA.GeneralExtensions;
 using HutongGames.PlayMaker;
 using UnityEngine;
-using TORBENIA.MVC.UnityGames;
 using HutongGames.PlayMaker.Actions;
 
 /// <summary>

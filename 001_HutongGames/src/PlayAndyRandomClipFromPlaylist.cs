@@ -24,7 +24,7 @@ public class PlayAndyRandomClipFromPlaylist : FsmStateAction
 
         // The job check runs before the loading-screen check. A skipped clip still finishes, so
         // the state machine moves on.
-        if (!PlayIfOnAJob && AndyController.Instance.CurrentJob != AndyController.AndyJob.None)
+        if (!PlayIfOnAJob && AndyController.Instance.CurrentJob != AndyController.AndyInteraction.None)
         {
             TORBENIADebug.Log(string.Format("PlayAndyRandomClipFromPlaylist.OnEnter() Will not be playing {0} on {1} as Andy is currently on a job.", playlistName, Owner.name));
             Finish();

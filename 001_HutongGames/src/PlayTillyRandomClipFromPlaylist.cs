@@ -21,7 +21,7 @@ public class PlayTillyRandomClipFromPlaylist : FsmStateAction
 
         // When PlayIfOnAJob is false, any job other than None skips the clip, but the action still
         // finishes.
-        if (!PlayIfOnAJob && TillyController.Instance.CurrentJob != TillyController.TillyJob.None)
+        if (!PlayIfOnAJob && TillyController.Instance.CurrentJob != TillyController.TillyInteraction.None)
         {
             TORBENIADebug.Log(string.Format("PlayTillyRandomClipFromPlaylist.OnEnter() Will not be playing {0} on {1} as Tilly is currently on a job.", playlistName, Owner.name));
             Finish();

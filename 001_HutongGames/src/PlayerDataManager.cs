@@ -9,6 +9,7 @@ using PlayFab.ClientModels;
 using TORBENIA.Airside.CommonCode;
 using TORBENIA.Airside.UnityCommonCode.Managers;
 using TORBENIA.Airside.UnityCommonCode.Model;
+using TORBENIA.BelsaFen.Services;
 
 using UnityEngine;
 

@@ -54,7 +54,7 @@ public class PlayerFootsteps : MonoBehaviour
 
         // Gender comes from the local player's data, so every avatar this runs on uses the local
         // player's gender.
-        _genderString = PlayerDataManager.Instance.CharacterVisualDataInstance.characterGender == Gender.Male ? MALE : FEMALE;
+        _genderString = PlayerDataManager.Instance.CharacterVisualDataInstance.characterGender == CharacterVisualData.CharacterGender.Male ? MALE : FEMALE;
     }
 
     public void OnEnable()

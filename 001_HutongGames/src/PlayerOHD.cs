@@ -1,9 +1,7 @@
 using System;
-using TORBENIA.Airside.Inventory;
 using TORBENIA.UnityExtensions;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// Overhead display: the name tag and the chat text or image bubble. It billboards toward the main
@@ -203,7 +201,7 @@ public class PlayerOHD : MonoBehaviour
         // network round trip.
         _view.RPC("ReceiveChatMessage", PhotonTargets.Others, new object[] { message });
         SetLocalText(message);
-        AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.SendPhraseChatMessage);
+        AnalyticsManager.Instance.SendCustomEvent(AnalyticsConstants.SendPhraseChatMessage, null);
     }
 
     public void SetStoreBubbleState(bool state, string itemId)

@@ -14,7 +14,7 @@ public static class SerializationHelpers
     /// <summary>
     /// Writes 12 bytes: x, y and z as 4-byte floats, in the order BytesToVector3 reads them.
     /// </summary>
-    public static byte[] Vector3ToBytes(Vector3 vec3)
+    public static byte[] Vector3ToBytes(this Vector3 vec3)
     {
         /* ToArray is an extension from system, be careful when converting below to list */
         byte[] xBytes = BitConverter.GetBytes(vec3.x);
@@ -46,7 +46,7 @@ public static class SerializationHelpers
     /// <returns>The to int.</returns>
     /// <param name="byteArray">Byte array.</param>
     /// <param name="index">Index.</param>
-    public static int BytesToInt(byte[] byteArray, ref int index)
+    public static int BytesToInt(this byte[] byteArray, ref int index)
     {
         int retVal = BitConverter.ToInt32(byteArray, index);
         index += sizeof(int);
@@ -60,7 +60,7 @@ public static class SerializationHelpers
     /// <returns>The to float.</returns>
     /// <param name="byteArray">Byte array.</param>
     /// <param name="index">Index.</param>
-    public static float BytesToFloat(byte[] byteArray, ref int index)
+    public static float BytesToFloat(this byte[] byteArray, ref int index)
     {
         float retVal = BitConverter.ToSingle(byteArray, index);
         index += sizeof(float);
@@ -74,7 +74,7 @@ public static class SerializationHelpers
     /// <returns>The to bool.</returns>
     /// <param name="byteArray">Byte array.</param>
     /// <param name="index">Index.</param>
-    public static bool BytesToBool ( byte[] byteArray, ref int index )
+    public static bool BytesToBool ( this byte[] byteArray, ref int index )
     {
         bool retVal = BitConverter.ToBoolean(byteArray, index);
         // Reads one byte, and any nonzero byte reads as true.
@@ -89,7 +89,7 @@ public static class SerializationHelpers
     /// <returns>The to long.</returns>
     /// <param name="byteArray">Byte array.</param>
     /// <param name="index">Index.</param>
-    public static long BytesToLong ( byte[] byteArray, ref int index )
+    public static long BytesToLong ( this byte[] byteArray, ref int index )
     {
         long retVal = BitConverter.ToInt64(byteArray, index);
         index  += sizeof(long);
@@ -103,7 +103,7 @@ public static class SerializationHelpers
     /// <returns>Vector3.</returns>
     /// <param name="byteArray">Byte array.</param>
     /// <param name="index">Index.</param>
-    public static Vector3 BytesToVector3(byte[] byteArray, ref int index)
+    public static Vector3 BytesToVector3(this byte[] byteArray, ref int index)
     {
         float x = BytesToFloat(byteArray, ref index);
         float y = BytesToFloat(byteArray, ref index);
@@ -175,7 +175,7 @@ public static class SerializationHelpers
     /// <returns>The the enum list.</returns>
     /// <param name="byteArray">Byte array.</param>
     /// <param name="index">Index.</param>
-    public static List<T> BytesToEnumList<T>(byte[] byteArray, ref int index) where T : struct, IConvertible
+    public static List<T> BytesToEnumList<T>(this byte[] byteArray, ref int index) where T : struct, IConvertible
     {
         if( !typeof(T).IsEnum )
         {
@@ -205,7 +205,7 @@ public static class SerializationHelpers
     /// <returns>The to bytes.</returns>
     /// <param name="list">List.</param>
     /// <param name="eType">E type.</param>
-    public static byte[] EnumListToBytes<T>(List<T> list) where T : struct, IConvertible
+    public static byte[] EnumListToBytes<T>(this List<T> list) where T : struct, IConvertible
     {
         Type eType = typeof(T);
 
@@ -229,7 +229,7 @@ public static class SerializationHelpers
         return retVal.ToArray();
     }
     
-    public static List<int> BytesToIntList(byte[] byteArray, ref int index)
+    public static List<int> BytesToIntList(this byte[] byteArray, ref int index)
     {
         List<int> retVal = new List<int>();
         
@@ -243,7 +243,7 @@ public static class SerializationHelpers
         return retVal;
     }
     
-    public static byte[] IntListToBytes(List<int> list)
+    public static byte[] IntListToBytes(this List<int> list)
     {
         List<byte> retVal = new List<byte>();
         retVal.AddRange(BitConverter.GetBytes(list.Count));
@@ -255,7 +255,7 @@ public static class SerializationHelpers
         return retVal.ToArray();
     }
     
-    public static byte[] DeserializeByteArray(byte[] byteArray, ref int index)
+    public static byte[] DeserializeByteArray(this byte[] byteArray, ref int index)
     {
         List<byte> retList = new List<byte>();
         int length = BytesToInt(byteArray, ref index);
@@ -269,7 +269,7 @@ public static class SerializationHelpers
         return retList.ToArray();
     }
     
-    public static byte[] SerializeByteArray(byte[] byteSource)
+    public static byte[] SerializeByteArray(this byte[] byteSource)
     {
         List<byte> retVal = new List<byte>();
         retVal.AddRange(BitConverter.GetBytes(byteSource.Length));

@@ -956,7 +956,7 @@ public class ShardManager : Photon.PunBehaviour
 
     private void HandleTimeUp()
     {
-        PlayerDataManager.Instance.DeleteUserAfterTimeUp(OnSuccess: ShowTimeUpWarning, OnFailure: ShowTimeUpWarning);
+        PlayerDataManager.Instance.DeleteUserAfterTimeUp(onSuccess: ShowTimeUpWarning, onFailure: ShowTimeUpWarning);
         ApplicationManager.Instance.ConnectionState = GameConstants.ConnectionState.Disconnected;
     }
 

@@ -41,7 +41,7 @@ public class ShardMenuUI : MonoBehaviour
             var timeSinceOpened = DateTime.Now - _lastTimeMenuWasOpened;
             if (PhotonNetwork.inRoom && timeSinceOpened.TotalSeconds > MIN_TIME_TO_REQUEST_SHARD_DATA)
             {
-                StartCoroutine(ShardManager.Instance.UpdateKnownShardsDataAndConnect());
+                StartCoroutine(ShardManager.Instance.UpdateKnownShardsDataAndConnect(false));
                 _lastTimeMenuWasOpened = DateTime.Now;
             }
 

@@ -1,4 +1,3 @@
-using TORBENIA.MVC.UnityGames;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TORBENIA.UnityExtensions;
-using InventoryHelpers;
+using static InventoryHelpers;
 using UnityEngine;
 
 /// <summary>

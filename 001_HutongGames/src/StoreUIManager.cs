@@ -4,8 +4,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Globalization;
 
-using TORBENIA.MobileFramework.Analytics;
-using TORBENIA.MobileFramework.PlayerData;
 
 using TORBENIA.Airside.CommonCode;
 

@@ -101,7 +101,7 @@ public class TillySparePartConsumable : MonoBehaviour
         TillyController.Instance.SetPartsState(true);
         // The shelf part is taken only after the server confirms the purchase.
         TillyController.Instance.TakePartFromShelve(LocationIndex);
-        TillySparePartVisualInteraction.Instance.UpdateImageState();
+        TillySparePartVisualInteraction.Instance.UpdateImageState(true);
         UIManager.Instance.PlayerHUDUIInstance.TopBarPanelUI.SparePartUI.UpdatePartState();
     }
 }

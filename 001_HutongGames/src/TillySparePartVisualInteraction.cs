@@ -1,5 +1,3 @@
-using TORBENIA.MobileAssets.Core;
-using TORBENIA.MobileAssets.MobileGameServices;
 using TORBENIA.UnityExtensions;
 
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using PlayFab.ClientModels;
-using TORBENIA.MobileFramework.Analytics;
 
 using TORBENIA.UnityExtensions;
 

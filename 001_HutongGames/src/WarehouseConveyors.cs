@@ -1,4 +1,3 @@
-using AirsideCommonCode;
 using DarkTonic.MasterAudio;
 using TORBENIA.GeneralExtensions;
 using SWS;

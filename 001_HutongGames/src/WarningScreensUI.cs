@@ -1,5 +1,4 @@
 using DG.Tweening;
-using TORBENIA.MobileAssets.MobileGameServices;
 using TORBENIA.UnityExtensions;
 
 using System.Collections;

@@ -1,9 +1,5 @@
 using UnityEngine;
 using UnityEngine.AI;
-using TORBENIA.MES.CommonCode;
-using TORBENIA.MES.ExperienceData;
-using TORBENIA.MES.Constants;
-using TORBENIA.MES.Statistics;
 
 /// <summary>
 /// Handles the state and behavior of the Hercules vehicle. Will sometimes be the first vehicle to interact with a plane.

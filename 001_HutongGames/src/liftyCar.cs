@@ -1,7 +1,4 @@
 using System;
-using TORBENIA.MES.ExperienceData;
-using TORBENIA.MES.GameStateManagement;
-using TORBENIA.MES.CommonCode;
 using Random = UnityEngine.Random;
 using UnityEngine;
 

@@ -1,0 +1,20 @@
+using System;
+
+/// <summary>
+/// State of Frank, the catering truck. One bit per state, so a state can be tested with HasFlag
+/// and kept while another is added. Sent as an int.
+/// </summary>
+[Flags]
+public enum FrankState
+{
+    None = 0,
+    Ready = 1 << 0,
+    ParkedInGarage = 1 << 1,
+    GoToBreakingSpot = 1 << 2,
+    ShowFoodInteraction = 1 << 3,
+    FinishedFoodInteraction = 1 << 4,
+    DecideShouldBreak = 1 << 5,
+    ShowBreakingInteraction = 1 << 6,
+    GoToGarage = 1 << 7,
+    AllowFoodInteraction = 1 << 8
+}

@@ -1,0 +1,660 @@
+// The start. Unity loads this game and no registry serves Unity, so this program does the engine's
+// part and no more: it builds the boot scene from the game's own classes (one persistent root with
+// ApplicationManager and the managers, UIManager and its panels, LoginUI and the login component),
+// fills inspector references left empty with blank placeholders of the declared type (as a scene
+// would hold them), registers a builder per scene name, runs frames, and reads the player's taps
+// as typed lines:
+//   click <object path>   type <object path> <text>   toggle <object path>
+//   wait <seconds>        show                        quit        (end of input also quits)
+// An object path is the names from the root down ("UIManager/LoggedInUI/PlayButton"); its tail is
+// enough when that is unique ("LoggedInUI/PlayButton"). The Debug log goes to the console.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using TORBENIA.Airside.UnityCommonCode.Managers;
+using TORBENIA.BelsaFen.Services;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+static class Program
+{
+    const float FRAME_TIME = 1f / 30f;
+    const string BOOT_SCENE = "Boot";
+    const int MAX_PLACEHOLDER_DEPTH = 4;
+
+    // Prefab fields get blank prefabs kept here, out of every scene, as assets are.
+    static GameObject _prefabs;
+    // Components a blank prefab needs because the game reads them off its instances.
+    static readonly Dictionary<string, Type[]> PREFAB_COMPONENTS = new Dictionary<string, Type[]>()
+    {
+        { "temporaryAvatarPrefab", new[] { typeof(SkinnedMeshCombiner), typeof(CharacterBuilder), typeof(AnimationHandler) } },
+    };
+
+    static int Main()
+    {
+        ParentViewService.Start(GameSettings.PARENTVIEW_MANAGER_ROOT_URL, GameSettings.PARENTVIEW_MANAGER_HASH_KEY);
+        RegisterScenes();
+        SceneManager.LoadScene(BOOT_SCENE);
+        UnityRuntime.RunFrames(2, FRAME_TIME);
+
+        string line;
+        while (!Application.isQuitting && (line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+            Console.WriteLine("> " + line);
+            try
+            {
+                if (!Run(line))
+                {
+                    break;
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+            UnityRuntime.Step(FRAME_TIME);
+        }
+
+        Application.Quit();
+        PlayerPrefs.Save();
+        ParentViewService.Stop();
+        return 0;
+    }
+
+    // ---------------------------------------------------------------- commands
+    static bool Run(string line)
+    {
+        int space = line.IndexOf(' ');
+        string command = space < 0 ? line : line.Substring(0, space);
+        string rest = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+
+        switch (command)
+        {
+            case "click": Click(rest); return true;
+            case "type":
+                {
+                    // The path has no spaces; everything after it is the text (may be empty).
+                    int split = rest.IndexOf(' ');
+                    TypeText(split < 0 ? rest : rest.Substring(0, split), split < 0 ? string.Empty : rest.Substring(split + 1));
+                    return true;
+                }
+            case "toggle": Toggle(rest); return true;
+            case "wait": Wait(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); return true;
+            case "show": Show(); return true;
+            case "quit": return false;
+            default:
+                Console.WriteLine("? commands: click <path>, type <path> <text>, toggle <path>, wait <seconds>, show, quit");
+                return true;
+        }
+    }
+
+    static void Click(string path)
+    {
+        GameObject target = Reachable(path);
+        if (target == null)
+        {
+            return;
+        }
+
+        Button button = target.GetComponent<Button>();
+        if (button != null)
+        {
+            if (!Interactable(button))
+            {
+                Console.WriteLine("! " + path + " is not interactable");
+                return;
+            }
+            button.onClick.Invoke();
+        }
+
+        UnityEngine.UI.Toggle toggle = target.GetComponent<UnityEngine.UI.Toggle>();
+        if (toggle != null && button == null)
+        {
+            Toggle(path);
+        }
+
+        // A tap on a view that takes pointer events (LoggedInAvatarViewUI) is a press and a release.
+        PointerEventData pointer = new PointerEventData(EventSystem.current);
+        foreach (IPointerDownHandler handler in target.GetComponents<IPointerDownHandler>())
+        {
+            handler.OnPointerDown(pointer);
+        }
+        foreach (IPointerUpHandler handler in target.GetComponents<IPointerUpHandler>())
+        {
+            handler.OnPointerUp(pointer);
+        }
+        foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
+        {
+            handler.OnPointerClick(pointer);
+        }
+    }
+
+    static void TypeText(string path, string text)
+    {
+        GameObject target = Reachable(path);
+        InputField field = target == null ? null : target.GetComponent<InputField>();
+        if (field == null)
+        {
+            Console.WriteLine("! no input field at " + path);
+            return;
+        }
+        if (!Interactable(field))
+        {
+            Console.WriteLine("! " + path + " is not interactable");
+            return;
+        }
+        // Setting the text raises onValueChanged, as the player's keystrokes would.
+        field.text = text;
+    }
+
+    // As Selectable.IsInteractable: the control and every canvas group above it allow input.
+    static bool Interactable(Selectable selectable)
+    {
+        if (!selectable.interactable || !selectable.enabled)
+        {
+            return false;
+        }
+        for (Transform t = selectable.transform; t != null; t = t.parent)
+        {
+            CanvasGroup group = t.GetComponent<CanvasGroup>();
+            if (group != null && !group.interactable)
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    static void Toggle(string path)
+    {
+        GameObject target = Reachable(path);
+        UnityEngine.UI.Toggle toggle = target == null ? null : target.GetComponent<UnityEngine.UI.Toggle>();
+        if (toggle == null)
+        {
+            Console.WriteLine("! no toggle at " + path);
+            return;
+        }
+        if (!Interactable(toggle))
+        {
+            Console.WriteLine("! " + path + " is not interactable");
+            return;
+        }
+        toggle.isOn = !toggle.isOn;
+    }
+
+    static void Wait(float seconds)
+    {
+        // Servers on loopback answer in real time, so each frame also lets a little real time pass.
+        int frames = Mathf.CeilToInt(seconds / FRAME_TIME);
+        for (int i = 0; i < frames && !Application.isQuitting; i++)
+        {
+            UnityRuntime.Step(FRAME_TIME);
+            Thread.Sleep(2);
+        }
+    }
+
+    static void Show()
+    {
+        Console.WriteLine("-- scene " + SceneManager.GetActiveScene().name);
+        foreach (GameObject root in Roots())
+        {
+            ShowTree(root.transform);
+        }
+        Console.WriteLine("--");
+    }
+
+    static void ShowTree(Transform t)
+    {
+        GameObject go = t.gameObject;
+        if (!go.activeInHierarchy)
+        {
+            return;
+        }
+        CanvasGroup group = go.GetComponent<CanvasGroup>();
+        if (group != null && group.alpha <= 0.01f)
+        {
+            return;
+        }
+
+        string path = PathOf(t);
+        if (go.GetComponents<MonoBehaviour>().Any(c => c != null && c.GetType().Assembly == typeof(UIManager).Assembly && c.GetType().Name.EndsWith("UI")))
+        {
+            Console.WriteLine("[panel] " + path);
+        }
+        Button button = go.GetComponent<Button>();
+        if (button != null)
+        {
+            Console.WriteLine("  [button] " + path + (Interactable(button) ? "" : " (not interactable)"));
+        }
+        UnityEngine.UI.Toggle toggle = go.GetComponent<UnityEngine.UI.Toggle>();
+        if (toggle != null)
+        {
+            Console.WriteLine("  [toggle " + (toggle.isOn ? "on" : "off") + "] " + path);
+        }
+        InputField field = go.GetComponent<InputField>();
+        if (field != null)
+        {
+            Console.WriteLine("  [input] " + path + " = \"" + field.text + "\"");
+        }
+        Text text = go.GetComponent<Text>();
+        if (text != null && text.enabled && !string.IsNullOrEmpty(text.text) && field == null)
+        {
+            Console.WriteLine("  [text] " + path + " = \"" + text.text + "\"");
+        }
+
+        for (int i = 0; i < t.childCount; i++)
+        {
+            ShowTree(t.GetChild(i));
+        }
+    }
+
+    // ---------------------------------------------------------------- object paths
+    static IEnumerable<GameObject> Roots()
+    {
+        List<GameObject> roots = new List<GameObject>();
+        if (ApplicationManager.Instance != null)
+        {
+            // The DontDestroyOnLoad scene: the managers and UIManager.
+            roots.AddRange(ApplicationManager.Instance.gameObject.scene.GetRootGameObjects());
+        }
+        for (int i = 0; i < SceneManager.sceneCount; i++)
+        {
+            roots.AddRange(SceneManager.GetSceneAt(i).GetRootGameObjects());
+        }
+        return roots.Distinct();
+    }
+
+    static IEnumerable<Transform> Tree(Transform t)
+    {
+        yield return t;
+        for (int i = 0; i < t.childCount; i++)
+        {
+            foreach (Transform child in Tree(t.GetChild(i)))
+            {
+                yield return child;
+            }
+        }
+    }
+
+    static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    }
+
+    // The active object whose path ends with the given one.
+    static GameObject Reachable(string path)
+    {
+        string[] wanted = path.Split('/');
+        List<GameObject> found = Roots().SelectMany(r => Tree(r.transform))
+            .Where(t => PathOf(t).Split('/').Reverse().Take(wanted.Length).Reverse().SequenceEqual(wanted))
+            .Select(t => t.gameObject).ToList();
+        GameObject active = found.FirstOrDefault(go => go.activeInHierarchy);
+        if (active == null)
+        {
+            Console.WriteLine(found.Count == 0 ? "! no object " + path : "! " + path + " is not active");
+        }
+        return active;
+    }
+
+    // ---------------------------------------------------------------- scenes
+    static void RegisterScenes()
+    {
+        // Build index = order of registration. The boot scene and character creation are the
+        // default scenes (at or below SceneConstants.DefaultScenesLastIndex); Empty and the rooms
+        // come after.
+        UnityRuntime.RegisterScene(BOOT_SCENE, BuildBootScene);
+        UnityRuntime.RegisterScene(SceneConstants.GetSceneName(SceneConstants.Scene.CharacterCreation), BuildCharacterCreationScene);
+        foreach (SceneConstants.Scene scene in Enum.GetValues(typeof(SceneConstants.Scene)))
+        {
+            if (scene == SceneConstants.Scene.None || scene == SceneConstants.Scene.CharacterCreation)
+            {
+                continue;
+            }
+            SceneConstants.Scene current = scene;
+            UnityRuntime.RegisterScene(SceneConstants.GetSceneName(scene), () => BuildRoomScene(current));
+        }
+    }
+
+    static void BuildBootScene()
+    {
+        _prefabs = new GameObject("Prefabs");
+        _prefabs.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(_prefabs);
+
+        // The persistent root (ApplicationManager keeps it over scene loads), in the order the
+        // managers need each other awake.
+        GameObject application = NewRoot("ApplicationManager");
+        foreach (Type manager in new[] {
+            typeof(ApplicationManager), typeof(ShardManager), typeof(PlayerDataManager), typeof(CommManager),
+            typeof(FriendsManager), typeof(VersionManager), typeof(GameManager), typeof(LocalisationManager),
+            typeof(AudioManager), typeof(AnalyticsManager), typeof(CachedDataManager), typeof(ParentViewManager),
+            typeof(TemporaryAvatarViewManager), typeof(IAPManager), typeof(InputManager), typeof(WorldStateManager),
+            typeof(LocalNotificationManager), typeof(NavHelper), typeof(LitterManager) })
+        {
+            application.AddComponent(manager);
+        }
+        Part<EventSystem>(application, "EventSystem");
+        Part<AirportManager>(application, "AirportManager");
+        Fill(application);
+
+        // UIManager keeps itself; it caches exactly one of each panel below it.
+        GameObject ui = NewRoot("UIManager");
+        ui.AddComponent<UIManager>();
+        foreach (Type panel in new[] {
+            typeof(MapUI), typeof(ChatUI), typeof(LoadingScreenUI), typeof(WarningScreensUI), typeof(LanyardUI),
+            typeof(EmoteUI), typeof(MathGateUI), typeof(ChangeNameUI), typeof(LoggedInUI) })
+        {
+            Child(ui, panel.Name).AddComponent(panel);
+        }
+        BuildHud(ui);
+        BuildShop(ui);
+        GameObject phone = Child(ui, "SmartphoneUI");
+        phone.AddComponent<SmartphoneUI>();
+        phone.AddComponent<OptionsUI>();
+        phone.AddComponent<LinkAccount>();
+        phone.AddComponent<QuickGoogleLogin>();
+        Fill(ui);
+        // The logged-in avatar shows what the preview camera draws.
+        ui.GetComponentInChildren<LoggedInUI>(true).LoggedInAvatarView.GetComponent<RawImage>().texture =
+            application.GetComponent<TemporaryAvatarViewManager>().renderTexture;
+
+        // The login screen, wired as the scene wires its buttons.
+        GameObject login = NewRoot("Login");
+        LoginUI loginUI = login.AddComponent<LoginUI>();
+        GooglePlayLogin loginComponent = login.AddComponent<GooglePlayLogin>();
+        loginComponent.LoginInstanceUi = loginUI;
+        Fill(login);
+        loginUI.GuestRegisterButton.onClick.AddListener(loginComponent.RegisterAsGuest);
+        loginUI.GuestLoginButton.onClick.AddListener(loginComponent.ContinueAsGuest);
+        loginUI.GooglePlusLoginButton.onClick.AddListener(loginComponent.ConnectToGooglePlay);
+
+        application.SetActive(true);
+        ui.SetActive(true);
+        login.SetActive(true);
+    }
+
+    // The HUD bars and their buttons are active at load (PlayerHUDUI.Awake finds them).
+    static void BuildHud(GameObject ui)
+    {
+        GameObject hud = Child(ui, "PlayerHUDUI");
+        hud.AddComponent<PlayerHUDUI>();
+
+        GameObject bottom = Child(hud, "BottomBar");
+        bottom.AddComponent<PlayerHUDBottomBarPanelUI>();
+        foreach (Type button in new[] { typeof(SmartphoneButtonUI), typeof(ChatButtonUI), typeof(EmoteButtonUI), typeof(MapButtonUI), typeof(LanyardButtonUI) })
+        {
+            Child(bottom, button.Name).AddComponent(button);
+        }
+
+        GameObject top = Child(hud, "TopBar");
+        PlayerHUDTopBarPanelUI topBar = top.AddComponent<PlayerHUDTopBarPanelUI>();
+        topBar.CoinsField = Currency(top, "CoinsField", CurrencyConstants.Currency.Coins).GetComponent<CanvasGroup>();
+        topBar.AirportPointsField = Currency(top, "AirportPointsField", CurrencyConstants.Currency.AirportPoints).GetComponent<CanvasGroup>();
+        Part<BuyButtonUI>(top, "BuyButton");
+        Part<SparePartUI>(top, "SparePart");
+    }
+
+    // The shop: tabs with one purchase button each, under the panel the shop shows and hides.
+    static void BuildShop(GameObject ui)
+    {
+        GameObject shop = Child(ui, "IAPUI");
+        IAPUI iap = shop.AddComponent<IAPUI>();
+        iap.CoinsFieldElementUI = Currency(shop, "CoinsField", CurrencyConstants.Currency.Coins);
+        iap.AirportPointsElementUI = Currency(shop, "AirportPointsField", CurrencyConstants.Currency.AirportPoints);
+        GameObject background = Child(shop, "MainPanelBg");
+        iap.MainPanelBg = background.GetComponent<RectTransform>();
+        GameObject purchase = Child(background, "PurchasePanel");
+        iap.PurchasePanelRectTransform = purchase.GetComponent<RectTransform>();
+        iap.CoinsTabToggle = Part<UnityEngine.UI.Toggle>(purchase, "CoinsTab");
+        iap.APsTabToggle = Part<UnityEngine.UI.Toggle>(purchase, "AirportPointsTab");
+        iap.MembershipTabToggle = Part<UnityEngine.UI.Toggle>(purchase, "MembershipTab");
+
+        iap.CoinsPanel = Part<CoinsUI>(purchase, "CoinsPanel");
+        Part<CoinsIAPUIButton>(iap.CoinsPanel.gameObject, "CoinsPack").SinglePurchaseSkuString = "iap_coins_1";
+        iap.AirportPointsPanel = Part<AirportPointsUI>(purchase, "AirportPointsPanel");
+        Part<AirportPointsIAPUIButton>(iap.AirportPointsPanel.gameObject, "AirportPointsPack").SinglePurchaseSkuString = "iap_airportpoints_1";
+        iap.MembershipPanel = Part<MembershipUI>(purchase, "MembershipPanel");
+        MembershipIAPButton membership = Part<MembershipIAPButton>(iap.MembershipPanel.gameObject, "Membership");
+        membership.SinglePurchaseSkuString = "iap_membership_onemonth";
+        membership.RecurringPurchaseSkuString = "iap_membership_monthly";
+        iap.MembershipPanel.IsOneTimeMembershipToggle = Part<UnityEngine.UI.Toggle>(iap.MembershipPanel.gameObject, "RecurringToggle");
+        membership.IsRecurringMembershipToggle = iap.MembershipPanel.IsOneTimeMembershipToggle;
+
+        iap.PurchaseFlowPanel = Child(background, "PurchaseFlowPanel").GetComponent<RectTransform>();
+        iap.RecurringMembershipPanelUI = Part<RecurringMembershipPanelUI>(background, "RecurringMembershipPanelUI");
+    }
+
+    static CurrencyElementUI Currency(GameObject parent, string name, CurrencyConstants.Currency currency)
+    {
+        GameObject field = Child(parent, name);
+        field.AddComponent<CanvasGroup>();
+        CurrencyElementUI element = field.AddComponent<CurrencyElementUI>();
+        element.currency = currency;
+        element.CurrencyText = Part<Text>(field, "Value");
+        return element;
+    }
+
+    static void BuildCharacterCreationScene()
+    {
+        GameObject root = NewRoot("CharacterCreation");
+        CharacterCreationFlow flow = root.AddComponent<CharacterCreationFlow>();
+        Fill(root);
+        flow.defaultSkinColorItem.itemId = "Avatar_SkinColor_1";
+        flow.defaultHairColorItem.itemId = "Avatar_HairColor_Black";
+        WireColorToggle(flow.defaultSkinColorItem, flow.ClickedSkinColor);
+        WireColorToggle(flow.defaultHairColorItem, flow.ClickedHairColor);
+
+        // The scene's buttons and fields call the flow's public handlers.
+        Part<Button>(root, "BoyButton").onClick.AddListener(flow.ClickBoy);
+        Part<Button>(root, "GirlButton").onClick.AddListener(flow.ClickGirl);
+        flow.nextScreenButton.onClick.AddListener(flow.ClickedNextScreenButton);
+        flow.previousScreenButton.onClick.AddListener(flow.ClickedPreviousScreenButton);
+        flow.WelcomeScreenStartPlayButton.onClick.AddListener(flow.ClickedNextScreenButton);
+        flow.CloseWelcomeScreenButton.onClick.AddListener(flow.ClickedPreviousScreenButton);
+        Part<InputField>(flow.pickANameCanvasGroup.gameObject, "NameInputField").onValueChanged.AddListener(flow.UpdatedUserNameField);
+        Part<InputField>(flow.ParentApprovalRectTransform.gameObject, "ParentEmailInputField").onValueChanged.AddListener(flow.UpdatedParentEmailField);
+        foreach (UnityEngine.UI.Toggle toggle in new[] { flow.termsOfUseToggle, flow.privacyPracticesToggle, flow.airsideRulesToggle })
+        {
+            toggle.onValueChanged.AddListener(state => flow.CheckToggle());
+        }
+        root.SetActive(true);
+    }
+
+    static void WireColorToggle(BodyColorItem item, Action<BodyColorItem> onPicked)
+    {
+        Part<UnityEngine.UI.Toggle>(item.gameObject, "Toggle").onValueChanged.AddListener(state =>
+        {
+            if (state)
+            {
+                onPicked(item);
+            }
+        });
+    }
+
+    // Empty, the rooms, the hangars and the minigame: where the avatar spawns and the camera that
+    // follows it, plus what each room's own jobs look up.
+    static void BuildRoomScene(SceneConstants.Scene scene)
+    {
+        if (scene == SceneConstants.Scene.Empty)
+        {
+            return;
+        }
+
+        GameObject room = NewRoot(scene.ToString());
+        room.AddComponent<SpawnManager>();
+        switch (scene)
+        {
+            case SceneConstants.Scene.Airfield:
+                Part<PassengersController>(room, "Passengers");
+                break;
+            case SceneConstants.Scene.Warehouse:
+                Part<WarehouseHose>(room, "Hose");
+                Part<WarehouseConveyors>(room, "Conveyors");
+                break;
+        }
+        Fill(room);
+
+        GameObject camera = NewRoot("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<CameraManager>();
+        Fill(camera);
+
+        room.SetActive(true);
+        camera.SetActive(true);
+    }
+
+    // ---------------------------------------------------------------- building blocks
+    // Roots are built inactive and switched on when complete, so Awake sees every field set.
+    static GameObject NewRoot(string name)
+    {
+        GameObject root = new GameObject(name, typeof(RectTransform));
+        root.SetActive(false);
+        return root;
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name, typeof(RectTransform));
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    static T Part<T>(GameObject parent, string name) where T : Component
+    {
+        return Child(parent, name).AddComponent<T>();
+    }
+
+    // Every component under the root gets blanks for its empty inspector fields, as a scene would
+    // hold them: placeholder objects of the declared type, "" for strings, empty arrays and lists,
+    // new serializable objects.
+    static void Fill(GameObject root)
+    {
+        Queue<KeyValuePair<Component, int>> pending = new Queue<KeyValuePair<Component, int>>();
+        foreach (Component component in root.GetComponentsInChildren<Component>(true))
+        {
+            pending.Enqueue(new KeyValuePair<Component, int>(component, 0));
+        }
+        while (pending.Count > 0)
+        {
+            KeyValuePair<Component, int> next = pending.Dequeue();
+            FillFields(next.Key, next.Key.gameObject, next.Value, pending);
+        }
+    }
+
+    static void FillFields(object target, GameObject owner, int depth, Queue<KeyValuePair<Component, int>> pending)
+    {
+        for (Type type = target.GetType(); type != null && type.Assembly != typeof(MonoBehaviour).Assembly; type = type.BaseType)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                bool serialized = field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField), true);
+                if (!serialized || field.IsInitOnly || field.IsLiteral || !IsEmpty(field.GetValue(target)))
+                {
+                    continue;
+                }
+                object blank = Blank(field.FieldType, field.Name, owner, depth, pending);
+                if (blank != null)
+                {
+                    field.SetValue(target, blank);
+                }
+            }
+        }
+    }
+
+    static bool IsEmpty(object value)
+    {
+        UnityEngine.Object unityObject = value as UnityEngine.Object;
+        return value == null || (value is UnityEngine.Object && unityObject == null);
+    }
+
+    static object Blank(Type type, string name, GameObject owner, int depth, Queue<KeyValuePair<Component, int>> pending)
+    {
+        if (type == typeof(string))
+        {
+            return string.Empty;
+        }
+        if (type.IsArray)
+        {
+            return Array.CreateInstance(type.GetElementType(), 0);
+        }
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        {
+            return Activator.CreateInstance(type);
+        }
+        if (depth >= MAX_PLACEHOLDER_DEPTH)
+        {
+            return null;
+        }
+
+        bool isPrefab = name.IndexOf("Prefab", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("Template", StringComparison.OrdinalIgnoreCase) >= 0;
+        if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+        {
+            if (type.IsAbstract || type.IsInterface)
+            {
+                return null;
+            }
+            GameObject placeholder = Child(isPrefab ? _prefabs : owner, name);
+            Type[] extras;
+            if (PREFAB_COMPONENTS.TryGetValue(name, out extras))
+            {
+                foreach (Type extra in extras)
+                {
+                    placeholder.AddComponent(extra);
+                }
+            }
+            Component added = type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform)
+                ? null : placeholder.AddComponent(type);
+            foreach (Component component in placeholder.GetComponents<Component>())
+            {
+                pending.Enqueue(new KeyValuePair<Component, int>(component, depth + 1));
+            }
+            if (type == typeof(GameObject))
+            {
+                return placeholder;
+            }
+            return added != null ? (object)added : placeholder.transform;
+        }
+        if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+        {
+            return BlankAsset(type, name);
+        }
+        if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
+        {
+            object value = Activator.CreateInstance(type);
+            FillFields(value, owner, depth + 1, pending);
+            return value;
+        }
+        return null;
+    }
+
+    // Sprites, textures, mixers, language sources...: a blank one made the way its type allows.
+    static object BlankAsset(Type type, string name)
+    {
+        if (type.IsAbstract)
+        {
+            return null;
+        }
+        ConstructorInfo constructor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .OrderBy(c => c.GetParameters().Length)
+            .FirstOrDefault(c => c.GetParameters().All(p => p.ParameterType == typeof(int) || p.ParameterType == typeof(string)));
+        if (constructor == null)
+        {
+            return null;
+        }
+        object[] arguments = constructor.GetParameters().Select(p => p.ParameterType == typeof(int) ? (object)1 : name).ToArray();
+        UnityEngine.Object asset = (UnityEngine.Object)constructor.Invoke(arguments);
+        asset.name = name;
+        return asset;
+    }
+}
