@@ -19,8 +19,10 @@ namespace UnityEngine
         readonly Dictionary<int, AnimatorControllerParameter> values = new Dictionary<int, AnimatorControllerParameter>();
         RuntimeAnimatorController controller;
         readonly Dictionary<Type, StateMachineBehaviour> behaviours = new Dictionary<Type, StateMachineBehaviour>();
-        RuntimeAnimatorController.State current;
+        string currentState; // name of the state playing (null: none yet)
         float stateTime;
+
+        RuntimeAnimatorController.State Current => currentState == null ? null : controller?.States.FirstOrDefault(s => s.name == currentState);
 
         public bool applyRootMotion { get; set; }
 
@@ -36,7 +38,6 @@ namespace UnityEngine
                 ExitCurrent();
                 controller = value;
                 behaviours.Clear();
-                current = null;
             }
         }
 
@@ -116,22 +117,22 @@ namespace UnityEngine
             return b;
         }
 
-        AnimatorStateInfo Info() => new AnimatorStateInfo(current.hash, current.length, current.length > 0f ? stateTime / current.length : 0f);
+        AnimatorStateInfo Info(RuntimeAnimatorController.State s) => new AnimatorStateInfo(s.hash, s.length, s.length > 0f ? stateTime / s.length : 0f);
 
         void Enter(RuntimeAnimatorController.State state)
         {
-            current = state;
+            currentState = state.name;
             stateTime = 0f;
-            AnimatorStateInfo info = Info();
+            AnimatorStateInfo info = Info(state);
             foreach (Type t in state.behaviourTypes) Behaviour(t).OnStateEnter(this, info, 0);
         }
 
         void ExitCurrent()
         {
-            if (current == null) return;
-            AnimatorStateInfo info = Info();
-            RuntimeAnimatorController.State leaving = current;
-            current = null;
+            RuntimeAnimatorController.State leaving = Current;
+            currentState = null;
+            if (leaving == null) return;
+            AnimatorStateInfo info = Info(leaving);
             foreach (Type t in leaving.behaviourTypes) Behaviour(t).OnStateExit(this, info, 0);
         }
 
@@ -139,6 +140,7 @@ namespace UnityEngine
         void Update()
         {
             if (controller == null || controller.States.Count == 0) return;
+            RuntimeAnimatorController.State current = Current;
             if (current == null) { Enter(controller.States[0]); return; }
 
             foreach (RuntimeAnimatorController.Transition t in controller.Transitions)

@@ -59,13 +59,15 @@ namespace UnityEngine
             return true;
         }
 
+        // Clearing the path also lifts a Stop (the game's Stop, ResetPath, SetDestination sequence relies on it).
         public void ResetPath()
         {
             hasPathValue = false;
+            stopped = false;
             velocity = Vector3.zero;
         }
 
-        // Stop halts the agent on its path until Resume; the path is kept.
+        // Stop halts the agent on its path; the path is kept.
         public void Stop()
         {
             stopped = true;

@@ -97,6 +97,7 @@ namespace UnityEngine
         internal static void StepOnce()
         {
             if (steppedFrame == Time.frameCount) return;
+            if (Time.frameCount < steppedFrame) ResetAll(); // the engine was reset: a new world
             steppedFrame = Time.frameCount;
             float dt = Time.deltaTime;
 
@@ -104,19 +105,21 @@ namespace UnityEngine
                 if (c is Rigidbody rb && rb.gameObject.activeInHierarchy) rb.Integrate(dt, gravity);
 
             Collider[] all = Colliders().ToArray();
+            Rigidbody[] bodies = all.Select(c => c.attachedRigidbody).ToArray();
+            Bounds[] boxes = all.Select(c => c.bounds).ToArray();
             var now = new Dictionary<(Collider, Collider), bool>();
             for (int i = 0; i < all.Length; i++)
                 for (int j = i + 1; j < all.Length; j++)
                 {
                     Collider a = all[i], b = all[j];
-                    Rigidbody ra = a.attachedRigidbody, rbB = b.attachedRigidbody;
+                    Rigidbody ra = bodies[i], rbB = bodies[j];
                     if (ra == null && rbB == null) continue;           // two static colliders never meet
                     if (ra != null && ReferenceEquals(ra, rbB)) continue; // parts of one body
+                    Bounds ba = boxes[i], bb = boxes[j];
+                    if (!ba.Intersects(bb)) continue;
                     if (ignoredPairs.Contains(Key(a, b))) continue;
                     int la = a.gameObject.layer, lb = b.gameObject.layer;
                     if (ignoredLayers.Contains((Math.Min(la, lb), Math.Max(la, lb)))) continue;
-                    Bounds ba = a.bounds, bb = b.bounds;
-                    if (!ba.Intersects(bb)) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     now[Key(a, b)] = trigger;
                     if (!trigger) Separate(a, ra, b, rbB, ba, bb);
@@ -167,15 +170,13 @@ namespace UnityEngine
                 Vector3 n = ContactNormal(a.bounds, b.bounds);
                 GameObject targetA = (a.attachedRigidbody != null ? a.attachedRigidbody.gameObject : a.gameObject);
                 GameObject targetB = (b.attachedRigidbody != null ? b.attachedRigidbody.gameObject : b.gameObject);
-                Messages.SendToObject(targetA, message, new Collision(b, ContactPoints(a, b, n)));
-                Messages.SendToObject(targetB, message, new Collision(a, ContactPoints(b, a, -n)));
+                // One contact each; its normal points toward the body that receives it.
+                Messages.SendToObject(targetA, message, new Collision(b, new[] { new ContactPoint(n) }));
+                Messages.SendToObject(targetB, message, new Collision(a, new[] { new ContactPoint(-n) }));
             }
         }
 
-        // One contact; its normal points toward the body that receives it.
-        static ContactPoint[] ContactPoints(Collider self, Collider other, Vector3 normal) => new[] { new ContactPoint(normal) };
-
-        internal static void ResetAll()
+        static void ResetAll()
         {
             ignoredPairs.Clear();
             ignoredLayers.Clear();

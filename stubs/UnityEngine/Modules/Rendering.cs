@@ -13,14 +13,13 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material shared;
-        bool instanced;
 
         public bool enabled { get; set; } = true;
 
         public Material sharedMaterial
         {
             get => shared;
-            set { shared = value; instanced = false; }
+            set => shared = value;
         }
 
         // The renderer's own copy of its material, made on first use (a renderer without one gets the default material).
@@ -28,10 +27,10 @@ namespace UnityEngine
         {
             get
             {
-                if (!instanced || shared == null)
+                if (shared == null || !ReferenceEquals(shared.owner, this))
                 {
                     shared = shared != null ? new Material(shared) { name = shared.name + " (Instance)" } : new Material(Shader.Find("Standard")) { name = "Default-Material (Instance)" };
-                    instanced = true;
+                    shared.owner = this;
                 }
                 return shared;
             }
@@ -73,17 +72,16 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         internal Mesh sharedMeshValue;
-        bool instanced;
 
         // The filter's own copy of its mesh, made on first use.
         public Mesh mesh
         {
             get
             {
-                if (!instanced || sharedMeshValue == null)
+                if (sharedMeshValue == null || !ReferenceEquals(sharedMeshValue.owner, this))
                 {
                     sharedMeshValue = sharedMeshValue != null ? sharedMeshValue.Copy() : new Mesh();
-                    instanced = true;
+                    sharedMeshValue.owner = this;
                 }
                 return sharedMeshValue;
             }
@@ -94,6 +92,7 @@ namespace UnityEngine
     {
         Vector3[] vertexArray = new Vector3[0];
         Vector2[] uvArray = new Vector2[0];
+        internal MeshFilter owner; // the filter this mesh is the own copy of
 
         public Mesh() { name = ""; }
 
@@ -145,10 +144,11 @@ namespace UnityEngine
     public class Material : Object
     {
         const string MainTex = "_MainTex";
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-        readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
+        Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        Dictionary<string, float> floats = new Dictionary<string, float>();
+        Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
+        internal Renderer owner; // the renderer this material is the own copy of
 
         public Material(Shader shader)
         {

@@ -46,13 +46,8 @@ namespace UnityEngine.UI
             get => groupValue;
             set
             {
-                if (groupValue != null) groupValue.toggles.Remove(this);
                 groupValue = value;
-                if (groupValue != null)
-                {
-                    if (!groupValue.toggles.Contains(this)) groupValue.toggles.Add(this);
-                    if (isOnValue && IsActive()) groupValue.NotifyToggleOn(this);
-                }
+                if (groupValue != null && isOnValue && IsActive()) groupValue.NotifyToggleOn(this);
             }
         }
 
@@ -63,7 +58,7 @@ namespace UnityEngine.UI
             {
                 // In a group that may not be left empty, the last toggle on stays on.
                 if (!value && isOnValue && groupValue != null && IsActive() && !groupValue.allowSwitchOff
-                    && !groupValue.toggles.Any(t => t != this && t.isOnValue)) return;
+                    && !groupValue.Toggles().Any(t => t != this && t.isOnValue)) return;
                 if (isOnValue == value) return;
                 isOnValue = value;
                 if (value && groupValue != null && IsActive()) groupValue.NotifyToggleOn(this);
@@ -80,17 +75,23 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : UIBehaviour
     {
-        internal readonly List<Toggle> toggles = new List<Toggle>();
 
         public bool allowSwitchOff { get; set; }
 
-        public bool AnyTogglesOn() => toggles.Any(t => t != null && t.isOn);
+        // The toggles that name this group.
+        internal IEnumerable<Toggle> Toggles()
+        {
+            foreach (Component c in UnityRuntime.LiveComponents())
+                if (c is Toggle t && ReferenceEquals(t.group, this)) yield return t;
+        }
+
+        public bool AnyTogglesOn() => Toggles().Any(t => t.isOn);
 
         // Turning one toggle on turns the others of the group off.
         internal void NotifyToggleOn(Toggle toggle)
         {
-            foreach (Toggle other in toggles.ToArray())
-                if (other != toggle && other != null && other.isOn) other.isOn = false;
+            foreach (Toggle other in Toggles().ToArray())
+                if (other != toggle && other.isOn) other.isOn = false;
         }
     }
 
