@@ -29,11 +29,61 @@ static class Program
 
     // Prefab fields get blank prefabs kept here, out of every scene, as assets are.
     static GameObject _prefabs;
-    // Components a blank prefab needs because the game reads them off its instances.
-    static readonly Dictionary<string, Type[]> PREFAB_COMPONENTS = new Dictionary<string, Type[]>()
+    // What the scene holds beyond blank placeholders. Components on the placeholder of a field,
+    // because the game reads them off it (or off its instances):
+    static readonly Dictionary<string, Type[]> FIELD_COMPONENTS = new Dictionary<string, Type[]>()
     {
-        { "temporaryAvatarPrefab", new[] { typeof(SkinnedMeshCombiner), typeof(CharacterBuilder), typeof(AnimationHandler) } },
+        { "temporaryAvatarPrefab", new[] { typeof(Animator), typeof(SkinnedMeshCombiner), typeof(CharacterBuilder), typeof(AnimationHandler) } },
+        { "TabPanelGridLayoutGroup", new[] { typeof(CanvasGroup) } },
     };
+    // Labels the game finds under a field's placeholder (GetComponentInChildren):
+    static readonly Dictionary<string, Type> CHILD_COMPONENTS = new Dictionary<string, Type>()
+    {
+        { "firstButton", typeof(Localise) },
+        { "secondButton", typeof(Localise) },
+    };
+    // Components the game finds beside another one (GetComponent on the same object):
+    static readonly Dictionary<Type, Type[]> COMPONENTS_BESIDE = new Dictionary<Type, Type[]>()
+    {
+        { typeof(LanyardInventoryViewUI), new[] { typeof(GridLayoutGroup) } },
+        { typeof(AirportManager), new[] { typeof(PhotonView) } },
+        { typeof(Button), new[] { typeof(Image) } },
+        { typeof(MetaInteractionObject), new[] { typeof(PhotonView), typeof(PlayMakerFSM), typeof(NavMeshAgent), typeof(Animator) } },
+    };
+    // The object each panel shows and hides; the panel's other parts sit inside it.
+    static readonly Dictionary<Type, string> PANEL_CONTAINERS = new Dictionary<Type, string>()
+    {
+        { typeof(WarningScreensUI), "warningGroup" },
+        { typeof(LoadingScreenUI), "FadeGroup" },
+        { typeof(MapUI), "MapCanvasGroup" },
+        { typeof(ChatUI), "FullScreenBackground" },
+        { typeof(LanyardUI), "FullScreenBackground" },
+        { typeof(ChangeNameUI), "FullScreenBackground" },
+        { typeof(MathGateUI), "Background" },
+        { typeof(SmartphoneUI), "SmartPhoneParentRectTransform" },
+        { typeof(EmoteUI), "EmoteAndConsumablePanelUI" },
+        { typeof(LoggedInUI), "BackgroundCanvasGroup" },
+        { typeof(OptionsUI), "OptionsRectTransform" },
+    };
+    // Parts of the character creation screen and the step group each sits in.
+    static readonly Dictionary<string, string> PARTS_INSIDE = new Dictionary<string, string>()
+    {
+        { "CloseWelcomeScreenButton", "welcomeCanvasGroup" },
+        { "WelcomeScreenStartPlayButton", "welcomeCanvasGroup" },
+        { "defaultSkinColorItem", "skinColorCanvasGroup" },
+        { "defaultHairColorItem", "hairChoiceCanvasGroup" },
+        { "DefaultMaleHairItem", "hairChoiceCanvasGroup" },
+        { "DefaultFemaleHairItem", "hairChoiceCanvasGroup" },
+        { "userNameOkImage", "pickANameCanvasGroup" },
+        { "usernameErrorMessageLabel", "pickANameCanvasGroup" },
+        { "parentEmailOkImage", "ParentApprovalRectTransform" },
+        { "parentEmailErrorMessageLabel", "ParentApprovalRectTransform" },
+        { "termsOfUseToggle", "ParentApprovalRectTransform" },
+        { "privacyPracticesToggle", "ParentApprovalRectTransform" },
+        { "airsideRulesToggle", "ParentApprovalRectTransform" },
+    };
+    // The container made for each object, so a second panel on the object nests inside it.
+    static readonly Dictionary<GameObject, GameObject> _containers = new Dictionary<GameObject, GameObject>();
 
     static int Main()
     {
@@ -124,18 +174,17 @@ static class Program
         }
 
         // A tap on a view that takes pointer events (LoggedInAvatarViewUI) is a press and a release.
-        PointerEventData pointer = new PointerEventData(EventSystem.current);
-        foreach (IPointerDownHandler handler in target.GetComponents<IPointerDownHandler>())
+        if (button == null && toggle == null)
         {
-            handler.OnPointerDown(pointer);
-        }
-        foreach (IPointerUpHandler handler in target.GetComponents<IPointerUpHandler>())
-        {
-            handler.OnPointerUp(pointer);
-        }
-        foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
-        {
-            handler.OnPointerClick(pointer);
+            PointerEventData pointer = new PointerEventData(EventSystem.current);
+            foreach (IPointerDownHandler handler in target.GetComponents<IPointerDownHandler>())
+            {
+                handler.OnPointerDown(pointer);
+            }
+            foreach (IPointerUpHandler handler in target.GetComponents<IPointerUpHandler>())
+            {
+                handler.OnPointerUp(pointer);
+            }
         }
     }
 
@@ -208,70 +257,69 @@ static class Program
         Console.WriteLine("-- scene " + SceneManager.GetActiveScene().name);
         foreach (GameObject root in Roots())
         {
-            ShowTree(root.transform);
+            foreach (string line in Visible(root.transform))
+            {
+                Console.WriteLine(line);
+            }
         }
         Console.WriteLine("--");
     }
 
-    static void ShowTree(Transform t)
+    // What the player sees under t: its buttons, toggles, fields and texts, each under the panel
+    // holding it.
+    static List<string> Visible(Transform t)
     {
+        List<string> lines = new List<string>();
         GameObject go = t.gameObject;
-        if (!go.activeInHierarchy)
-        {
-            return;
-        }
         CanvasGroup group = go.GetComponent<CanvasGroup>();
-        if (group != null && group.alpha <= 0.01f)
+        if (!go.activeInHierarchy || (group != null && group.alpha <= 0.01f))
         {
-            return;
+            return lines;
         }
 
         string path = PathOf(t);
-        if (go.GetComponents<MonoBehaviour>().Any(c => c != null && c.GetType().Assembly == typeof(UIManager).Assembly && c.GetType().Name.EndsWith("UI")))
-        {
-            Console.WriteLine("[panel] " + path);
-        }
         Button button = go.GetComponent<Button>();
         if (button != null)
         {
-            Console.WriteLine("  [button] " + path + (Interactable(button) ? "" : " (not interactable)"));
+            lines.Add("  [button] " + path + (Interactable(button) ? "" : " (not interactable)"));
         }
         UnityEngine.UI.Toggle toggle = go.GetComponent<UnityEngine.UI.Toggle>();
         if (toggle != null)
         {
-            Console.WriteLine("  [toggle " + (toggle.isOn ? "on" : "off") + "] " + path);
+            lines.Add("  [toggle " + (toggle.isOn ? "on" : "off") + "] " + path + (Interactable(toggle) ? "" : " (not interactable)"));
         }
         InputField field = go.GetComponent<InputField>();
         if (field != null)
         {
-            Console.WriteLine("  [input] " + path + " = \"" + field.text + "\"");
+            lines.Add("  [input] " + path + " = \"" + field.text + "\"");
         }
         Text text = go.GetComponent<Text>();
         if (text != null && text.enabled && !string.IsNullOrEmpty(text.text) && field == null)
         {
-            Console.WriteLine("  [text] " + path + " = \"" + text.text + "\"");
+            lines.Add("  [text] " + path + " = \"" + text.text + "\"");
         }
-
         for (int i = 0; i < t.childCount; i++)
         {
-            ShowTree(t.GetChild(i));
+            lines.AddRange(Visible(t.GetChild(i)));
         }
+
+        bool isPanel = go.GetComponents<MonoBehaviour>().Any(c => c != null && c.GetType().Assembly == typeof(UIManager).Assembly
+            && (c.GetType().Name.EndsWith("UI") || c is CharacterCreationFlow));
+        if (isPanel && lines.Count > 0)
+        {
+            lines.Insert(0, "[panel] " + path);
+        }
+        return lines;
     }
 
     // ---------------------------------------------------------------- object paths
+    // The roots of every loaded scene, the kept ones (managers, UIManager) first.
     static IEnumerable<GameObject> Roots()
     {
-        List<GameObject> roots = new List<GameObject>();
-        if (ApplicationManager.Instance != null)
-        {
-            // The DontDestroyOnLoad scene: the managers and UIManager.
-            roots.AddRange(ApplicationManager.Instance.gameObject.scene.GetRootGameObjects());
-        }
-        for (int i = 0; i < SceneManager.sceneCount; i++)
-        {
-            roots.AddRange(SceneManager.GetSceneAt(i).GetRootGameObjects());
-        }
-        return roots.Distinct();
+        return UnityEngine.Object.FindObjectsOfType<Transform>()
+            .Where(t => t.parent == null)
+            .Select(t => t.gameObject)
+            .OrderBy(go => go.scene.name == SceneManager.GetActiveScene().name ? 1 : 0);
     }
 
     static IEnumerable<Transform> Tree(Transform t)
@@ -291,19 +339,32 @@ static class Program
         return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
     }
 
-    // The active object whose path ends with the given one.
+    // The active object named as the path's last part, with the path's other parts among its
+    // parents in that order ("LoggedInUI/PlayButton").
     static GameObject Reachable(string path)
     {
         string[] wanted = path.Split('/');
-        List<GameObject> found = Roots().SelectMany(r => Tree(r.transform))
-            .Where(t => PathOf(t).Split('/').Reverse().Take(wanted.Length).Reverse().SequenceEqual(wanted))
-            .Select(t => t.gameObject).ToList();
-        GameObject active = found.FirstOrDefault(go => go.activeInHierarchy);
-        if (active == null)
+        GameObject found = Roots().SelectMany(r => Tree(r.transform))
+            .Where(t => t.gameObject.activeInHierarchy && t.name == wanted[wanted.Length - 1] && HasParents(t.parent, wanted, wanted.Length - 2))
+            .Select(t => t.gameObject).FirstOrDefault();
+        if (found == null)
         {
-            Console.WriteLine(found.Count == 0 ? "! no object " + path : "! " + path + " is not active");
+            Console.WriteLine("! no active object " + path);
         }
-        return active;
+        return found;
+    }
+
+    static bool HasParents(Transform t, string[] wanted, int index)
+    {
+        if (index < 0)
+        {
+            return true;
+        }
+        if (t == null)
+        {
+            return false;
+        }
+        return HasParents(t.parent, wanted, t.name == wanted[index] ? index - 1 : index);
     }
 
     // ---------------------------------------------------------------- scenes
@@ -325,11 +386,53 @@ static class Program
         }
     }
 
+    // The project's Resources the game loads by path: the avatar Photon spawns, and the shop's
+    // IAP items (their rewards).
+    static void LoadResources()
+    {
+        PlayerAPI avatar = Resources.Load<PlayerAPI>("Avatar");
+        avatar.gameObject.AddComponent<Animator>();
+        avatar.gameObject.AddComponent<NavMeshAgent>();
+        Fill(avatar.gameObject);
+
+        Body(avatar.gameObject, GameConstants.DefaultBoyItems);
+        foreach (KeyValuePair<InventoryHelpers.InventoryItemClass, string> item in GameConstants.DefaultBoyItems.Concat(GameConstants.DefaultGirlItems))
+        {
+            BodyItem resource = Resources.Load<BodyItem>(InventoryHelpers.GetCustomisationResourcePath(item.Value));
+            SetItem(resource, item.Key, item.Value);
+            Part<SkinnedMeshRenderer>(resource.gameObject, "Mesh").sharedMesh = new Mesh();
+        }
+
+        SetIapItem("iap_coins_1", 500, 0);
+        SetIapItem("iap_airportpoints_1", 0, 50);
+        SetIapItem("iap_membership", 1000, 100);
+    }
+
+    // A character's body: one item per slot, each with its mesh (SkinnedMeshCombiner reads them).
+    static void Body(GameObject character, IDictionary<InventoryHelpers.InventoryItemClass, string> items)
+    {
+        foreach (KeyValuePair<InventoryHelpers.InventoryItemClass, string> item in items)
+        {
+            BodyItem part = Part<BodyItem>(character, item.Value);
+            SetItem(part, item.Key, item.Value);
+            Part<SkinnedMeshRenderer>(part.gameObject, "Mesh").sharedMesh = new Mesh();
+        }
+    }
+
+    static void SetIapItem(string sku, uint coins, uint airportPoints)
+    {
+        IAPItem item = Resources.Load<IAPItem>(InventoryHelpers.GetIapResourcePath(sku));
+        SetItem(item, InventoryHelpers.InventoryItemClass.IAP, sku);
+        item.Coins = coins;
+        item.AirportPoints = airportPoints;
+    }
+
     static void BuildBootScene()
     {
         _prefabs = new GameObject("Prefabs");
         _prefabs.SetActive(false);
         UnityEngine.Object.DontDestroyOnLoad(_prefabs);
+        LoadResources();
 
         // The persistent root (ApplicationManager keeps it over scene loads), in the order the
         // managers need each other awake.
@@ -339,13 +442,14 @@ static class Program
             typeof(FriendsManager), typeof(VersionManager), typeof(GameManager), typeof(LocalisationManager),
             typeof(AudioManager), typeof(AnalyticsManager), typeof(CachedDataManager), typeof(ParentViewManager),
             typeof(TemporaryAvatarViewManager), typeof(IAPManager), typeof(InputManager), typeof(WorldStateManager),
-            typeof(LocalNotificationManager), typeof(NavHelper), typeof(LitterManager) })
+            typeof(LocalNotificationManager), typeof(NavHelper), typeof(LitterManager), typeof(BuffManager) })
         {
             application.AddComponent(manager);
         }
         Part<EventSystem>(application, "EventSystem");
         Part<AirportManager>(application, "AirportManager");
         Fill(application);
+        Body(application.GetComponent<TemporaryAvatarViewManager>().temporaryAvatarPrefab, GameConstants.DefaultBoyItems);
 
         // UIManager keeps itself; it caches exactly one of each panel below it.
         GameObject ui = NewRoot("UIManager");
@@ -377,6 +481,8 @@ static class Program
         loginUI.GuestRegisterButton.onClick.AddListener(loginComponent.RegisterAsGuest);
         loginUI.GuestLoginButton.onClick.AddListener(loginComponent.ContinueAsGuest);
         loginUI.GooglePlusLoginButton.onClick.AddListener(loginComponent.ConnectToGooglePlay);
+        // Continue is for a returning guest; LoginUI.Start shows it then.
+        loginUI.GuestLoginButton.gameObject.SetActive(false);
 
         application.SetActive(true);
         ui.SetActive(true);
@@ -409,10 +515,10 @@ static class Program
     {
         GameObject shop = Child(ui, "IAPUI");
         IAPUI iap = shop.AddComponent<IAPUI>();
-        iap.CoinsFieldElementUI = Currency(shop, "CoinsField", CurrencyConstants.Currency.Coins);
-        iap.AirportPointsElementUI = Currency(shop, "AirportPointsField", CurrencyConstants.Currency.AirportPoints);
         GameObject background = Child(shop, "MainPanelBg");
         iap.MainPanelBg = background.GetComponent<RectTransform>();
+        iap.CoinsFieldElementUI = Currency(background, "CoinsField", CurrencyConstants.Currency.Coins);
+        iap.AirportPointsElementUI = Currency(background, "AirportPointsField", CurrencyConstants.Currency.AirportPoints);
         GameObject purchase = Child(background, "PurchasePanel");
         iap.PurchasePanelRectTransform = purchase.GetComponent<RectTransform>();
         iap.CoinsTabToggle = Part<UnityEngine.UI.Toggle>(purchase, "CoinsTab");
@@ -449,14 +555,18 @@ static class Program
         GameObject root = NewRoot("CharacterCreation");
         CharacterCreationFlow flow = root.AddComponent<CharacterCreationFlow>();
         Fill(root);
-        flow.defaultSkinColorItem.itemId = "Avatar_SkinColor_1";
-        flow.defaultHairColorItem.itemId = "Avatar_HairColor_Black";
+        Body(flow.boySkinnedMeshCombiner.gameObject, GameConstants.DefaultBoyItems);
+        Body(flow.girlSkinnedMeshCombiner.gameObject, GameConstants.DefaultGirlItems);
+        SetItem(flow.defaultSkinColorItem, InventoryHelpers.InventoryItemClass.SkinColor, "Avatar_SkinColor_1");
+        SetItem(flow.defaultHairColorItem, InventoryHelpers.InventoryItemClass.HairColor, "Avatar_HairColor_Black");
+        SetItem(flow.DefaultMaleHairItem, InventoryHelpers.InventoryItemClass.Crown, GameConstants.DefaultBoyItems[InventoryHelpers.InventoryItemClass.Crown]);
+        SetItem(flow.DefaultFemaleHairItem, InventoryHelpers.InventoryItemClass.Crown, GameConstants.DefaultGirlItems[InventoryHelpers.InventoryItemClass.Crown]);
         WireColorToggle(flow.defaultSkinColorItem, flow.ClickedSkinColor);
         WireColorToggle(flow.defaultHairColorItem, flow.ClickedHairColor);
 
         // The scene's buttons and fields call the flow's public handlers.
-        Part<Button>(root, "BoyButton").onClick.AddListener(flow.ClickBoy);
-        Part<Button>(root, "GirlButton").onClick.AddListener(flow.ClickGirl);
+        Part<Button>(flow.BoyRectTransform.gameObject, "BoyButton").onClick.AddListener(flow.ClickBoy);
+        Part<Button>(flow.GirlRectTransform.gameObject, "GirlButton").onClick.AddListener(flow.ClickGirl);
         flow.nextScreenButton.onClick.AddListener(flow.ClickedNextScreenButton);
         flow.previousScreenButton.onClick.AddListener(flow.ClickedPreviousScreenButton);
         flow.WelcomeScreenStartPlayButton.onClick.AddListener(flow.ClickedNextScreenButton);
@@ -468,6 +578,12 @@ static class Program
             toggle.onValueChanged.AddListener(state => flow.CheckToggle());
         }
         root.SetActive(true);
+    }
+
+    static void SetItem(InventoryItem item, InventoryHelpers.InventoryItemClass itemClass, string itemId)
+    {
+        item.itemClass = itemClass;
+        item.itemId = itemId;
     }
 
     static void WireColorToggle(BodyColorItem item, Action<BodyColorItem> onPicked)
@@ -543,6 +659,10 @@ static class Program
         Queue<KeyValuePair<Component, int>> pending = new Queue<KeyValuePair<Component, int>>();
         foreach (Component component in root.GetComponentsInChildren<Component>(true))
         {
+            AddBeside(component);
+        }
+        foreach (Component component in root.GetComponentsInChildren<Component>(true))
+        {
             pending.Enqueue(new KeyValuePair<Component, int>(component, 0));
         }
         while (pending.Count > 0)
@@ -550,25 +670,88 @@ static class Program
             KeyValuePair<Component, int> next = pending.Dequeue();
             FillFields(next.Key, next.Key.gameObject, next.Value, pending);
         }
+        // An avatar view shows a render texture its camera draws into.
+        foreach (BaseAvatarViewUI view in root.GetComponentsInChildren<BaseAvatarViewUI>(true))
+        {
+            RawImage image = view.GetComponent<RawImage>();
+            if (image.texture == null)
+            {
+                image.texture = new RenderTexture(256, 256, 16);
+            }
+        }
     }
 
-    static void FillFields(object target, GameObject owner, int depth, Queue<KeyValuePair<Component, int>> pending)
+    static void AddBeside(Component component)
     {
-        for (Type type = target.GetType(); type != null && type.Assembly != typeof(MonoBehaviour).Assembly; type = type.BaseType)
+        if (component == null)
+        {
+            return;
+        }
+        foreach (KeyValuePair<Type, Type[]> beside in COMPONENTS_BESIDE.Where(b => b.Key.IsInstanceOfType(component)))
+        {
+            foreach (Type type in beside.Value.Where(t => !component.gameObject.GetComponents<Component>().Any(t.IsInstanceOfType)))
+            {
+                component.gameObject.AddComponent(type);
+            }
+        }
+    }
+
+    static IEnumerable<FieldInfo> SerializedFields(Type type)
+    {
+        for (; type != null && type.Assembly != typeof(MonoBehaviour).Assembly; type = type.BaseType)
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 bool serialized = field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField), true);
-                if (!serialized || field.IsInitOnly || field.IsLiteral || !IsEmpty(field.GetValue(target)))
+                if (serialized && !field.IsInitOnly && !field.IsLiteral)
                 {
-                    continue;
-                }
-                object blank = Blank(field.FieldType, field.Name, owner, depth, pending);
-                if (blank != null)
-                {
-                    field.SetValue(target, blank);
+                    yield return field;
                 }
             }
+        }
+    }
+
+    static void FillFields(object target, GameObject owner, int depth, Queue<KeyValuePair<Component, int>> pending)
+    {
+        List<FieldInfo> fields = SerializedFields(target.GetType()).ToList();
+        string container;
+        if (PANEL_CONTAINERS.TryGetValue(target.GetType(), out container))
+        {
+            // The container first; the other parts go inside it.
+            FieldInfo containerField = fields.First(f => f.Name == container);
+            GameObject outer;
+            FillField(target, containerField, _containers.TryGetValue(owner, out outer) ? outer : owner, depth, pending);
+            GameObject inner = (containerField.GetValue(target) as GameObject) ?? ((Component)containerField.GetValue(target)).gameObject;
+            if (!_containers.ContainsKey(owner))
+            {
+                _containers[owner] = inner;
+            }
+            owner = inner;
+        }
+        foreach (FieldInfo field in fields)
+        {
+            string inside;
+            GameObject fieldOwner = owner;
+            if (target is CharacterCreationFlow && PARTS_INSIDE.TryGetValue(field.Name, out inside))
+            {
+                FieldInfo containerField = fields.First(f => f.Name == inside);
+                FillField(target, containerField, owner, depth, pending);
+                fieldOwner = ((Component)containerField.GetValue(target)).gameObject;
+            }
+            FillField(target, field, fieldOwner, depth, pending);
+        }
+    }
+
+    static void FillField(object target, FieldInfo field, GameObject owner, int depth, Queue<KeyValuePair<Component, int>> pending)
+    {
+        if (!IsEmpty(field.GetValue(target)))
+        {
+            return;
+        }
+        object blank = Blank(field.FieldType, field.Name, owner, depth, pending);
+        if (blank != null)
+        {
+            field.SetValue(target, blank);
         }
     }
 
@@ -586,7 +769,15 @@ static class Program
         }
         if (type.IsArray)
         {
-            return Array.CreateInstance(type.GetElementType(), 0);
+            // A scene's prefab lists hold one blank prefab (the airport's planes); other lists are empty.
+            Type element = type.GetElementType();
+            bool prefabList = name.EndsWith("Prefabs") && typeof(Component).IsAssignableFrom(element) && depth < MAX_PLACEHOLDER_DEPTH;
+            Array array = Array.CreateInstance(element, prefabList ? 1 : 0);
+            if (prefabList)
+            {
+                array.SetValue(Blank(element, name, owner, depth, pending), 0);
+            }
+            return array;
         }
         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
         {
@@ -606,15 +797,21 @@ static class Program
             }
             GameObject placeholder = Child(isPrefab ? _prefabs : owner, name);
             Type[] extras;
-            if (PREFAB_COMPONENTS.TryGetValue(name, out extras))
+            if (FIELD_COMPONENTS.TryGetValue(name, out extras))
             {
                 foreach (Type extra in extras)
                 {
                     placeholder.AddComponent(extra);
                 }
             }
+            Type label;
+            if (CHILD_COMPONENTS.TryGetValue(name, out label))
+            {
+                Child(placeholder, "Label").AddComponent(label);
+            }
             Component added = type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform)
                 ? null : placeholder.AddComponent(type);
+            AddBeside(added);
             foreach (Component component in placeholder.GetComponents<Component>())
             {
                 pending.Enqueue(new KeyValuePair<Component, int>(component, depth + 1));

@@ -1,7 +1,8 @@
 // Stand-in for the app store's billing service (Google Play Billing / App Store in-app purchases),
 // which the game's own IAPManager wraps: the products this app sells with their prices (the store
-// listing, read from Billing/Products.json beside the program), purchases, and the purchases the
-// player owns (subscriptions until cancelled, one-off products until consumed). In memory.
+// listing, read from Data/Products.json beside the program), purchases (the store's screen
+// pauses the app meanwhile), and the purchases the player owns (subscriptions until cancelled,
+// one-off products until consumed). In memory.
 // Every purchase comes back as not paid. Only a test's own call to SetNextPurchasePaidForTests
 // makes the next purchase paid; no setting, start option or environment variable does.
 using System;
@@ -42,7 +43,7 @@ namespace Billing
 
     public static class BillingStore
     {
-        private const string PRODUCTS_FILE = "Billing/Products.json";
+        private const string PRODUCTS_FILE = "Data/Products.json";
 
         private static Dictionary<string, BillingProduct> _products;
         private static readonly List<BillingPurchase> _ownedPurchases = new List<BillingPurchase>();
@@ -76,7 +77,8 @@ namespace Billing
         }
 
         /// <summary>
-        /// Starts a purchase; the answer comes on a later frame, as from the store's own screen.
+        /// Starts a purchase. The store's own screen covers the app meanwhile, so the app is paused
+        /// (OnApplicationPause) until the answer comes, on a later frame.
         /// </summary>
         public static void Purchase(string sku, Action<BillingResponse, BillingPurchase> onFinished)
         {
@@ -84,8 +86,10 @@ namespace Billing
             bool paid = _nextPurchasePaid;
             _nextPurchasePaid = false;
 
+            UnityRuntime.Broadcast("OnApplicationPause", true);
             UnityRuntime.RunLater(() =>
             {
+                UnityRuntime.Broadcast("OnApplicationPause", false);
                 if (product == null)
                 {
                     Debug.Log(string.Format("[Billing] Purchase {0}: item unavailable", sku));

@@ -104,7 +104,7 @@ namespace UnityEngine.SceneManagement
                     if (p.framesLeft > 0)
                     {
                         p.framesLeft--;
-                        p.operation.progress = 0.9f * (AsyncLoadFrames - p.framesLeft) / AsyncLoadFrames;
+                        p.operation.progress = p.framesLeft == 0 ? 0.9f : 0.9f * (AsyncLoadFrames - p.framesLeft) / AsyncLoadFrames;
                         continue;
                     }
                     if (!p.operation.allowSceneActivation) continue;
