@@ -21,7 +21,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-static class Program
+public static class Program
 {
     const float FRAME_TIME = 1f / 30f;
     const string BOOT_SCENE = "Boot";
@@ -87,11 +87,7 @@ static class Program
 
     static int Main()
     {
-        ParentViewService.Start(GameSettings.PARENTVIEW_MANAGER_ROOT_URL, GameSettings.PARENTVIEW_MANAGER_HASH_KEY);
-        RegisterScenes();
-        SceneManager.LoadScene(BOOT_SCENE);
-        UnityRuntime.RunFrames(2, FRAME_TIME);
-
+        Boot();
         string line;
         while (!Application.isQuitting && (line = Console.ReadLine()) != null)
         {
@@ -101,24 +97,45 @@ static class Program
                 continue;
             }
             Console.WriteLine("> " + line);
-            try
+            if (!Do(line))
             {
-                if (!Run(line))
-                {
-                    break;
-                }
+                break;
             }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
-            UnityRuntime.Step(FRAME_TIME);
         }
+        Shutdown();
+        return 0;
+    }
 
+    /// <summary>Starts the game as Unity would: the boot scene, then its first frames.</summary>
+    public static void Boot()
+    {
+        ParentViewService.Start(GameSettings.PARENTVIEW_MANAGER_ROOT_URL, GameSettings.PARENTVIEW_MANAGER_HASH_KEY);
+        RegisterScenes();
+        SceneManager.LoadScene(BOOT_SCENE);
+        UnityRuntime.RunFrames(2, FRAME_TIME);
+    }
+
+    /// <summary>One typed line (a tap), then one frame; false on quit.</summary>
+    public static bool Do(string line)
+    {
+        bool goOn = true;
+        try
+        {
+            goOn = Run(line);
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+        }
+        UnityRuntime.Step(FRAME_TIME);
+        return goOn;
+    }
+
+    public static void Shutdown()
+    {
         Application.Quit();
         PlayerPrefs.Save();
         ParentViewService.Stop();
-        return 0;
     }
 
     // ---------------------------------------------------------------- commands
