@@ -26,6 +26,7 @@ public static class Program
     const float FRAME_TIME = 1f / 30f;
     const string BOOT_SCENE = "Boot";
     const int MAX_PLACEHOLDER_DEPTH = 4;
+    const string ROOT_BONE = "mixamorig:Hips";
 
     // Prefab fields get blank prefabs kept here, out of every scene, as assets are.
     static GameObject _prefabs;
@@ -34,21 +35,32 @@ public static class Program
     static readonly Dictionary<string, Type[]> FIELD_COMPONENTS = new Dictionary<string, Type[]>()
     {
         { "temporaryAvatarPrefab", new[] { typeof(Animator), typeof(SkinnedMeshCombiner), typeof(CharacterBuilder), typeof(AnimationHandler) } },
+        { "DestinationMarkerPrefab", new[] { typeof(MeshRenderer), typeof(DestinationMarker) } },
         { "TabPanelGridLayoutGroup", new[] { typeof(CanvasGroup) } },
+        { "InventoryViewItemPrefab", new[] { typeof(LanyardInventoryViewItemUI) } },
+        { "DraggedImage", new[] { typeof(CanvasGroup) } },
     };
     // Labels the game finds under a field's placeholder (GetComponentInChildren):
     static readonly Dictionary<string, Type> CHILD_COMPONENTS = new Dictionary<string, Type>()
     {
         { "firstButton", typeof(Localise) },
         { "secondButton", typeof(Localise) },
+        { "ChatItemUIPrefab", typeof(Localise) },
+        { "ChatCategoryPrefab", typeof(Localise) },
     };
     // Components the game finds beside another one (GetComponent on the same object):
     static readonly Dictionary<Type, Type[]> COMPONENTS_BESIDE = new Dictionary<Type, Type[]>()
     {
         { typeof(LanyardInventoryViewUI), new[] { typeof(GridLayoutGroup) } },
         { typeof(AirportManager), new[] { typeof(PhotonView) } },
+        { typeof(Plane), new[] { typeof(PhotonView), typeof(Animator), typeof(ClampAndFollow), typeof(Pivot) } },
+        { typeof(HerculesCar), new[] { typeof(Pivot) } },
+        { typeof(TrunkCar), new[] { typeof(SWS.bezierMove) } },
+        { typeof(MetaInteractionOHD), new[] { typeof(Canvas), typeof(Animator), typeof(CanvasGroup) } },
+        { typeof(ShiftyCar), new[] { typeof(Pivot), typeof(ClampAndFollow), typeof(SWS.bezierMove), typeof(NavMeshAgent) } },
+        { typeof(SwiftyCar), new[] { typeof(ClampAndFollow), typeof(SWS.bezierMove), typeof(NavMeshAgent) } },
         { typeof(Button), new[] { typeof(Image) } },
-        { typeof(MetaInteractionObject), new[] { typeof(PhotonView), typeof(PlayMakerFSM), typeof(NavMeshAgent), typeof(Animator) } },
+        { typeof(MetaInteractionObject), new[] { typeof(PhotonView), typeof(PlayMakerFSM), typeof(NavMeshAgent), typeof(Animator), typeof(SWS.bezierMove) } },
     };
     // The object each panel shows and hides; the panel's other parts sit inside it.
     static readonly Dictionary<Type, string> PANEL_CONTAINERS = new Dictionary<Type, string>()
@@ -72,8 +84,7 @@ public static class Program
         { "WelcomeScreenStartPlayButton", "welcomeCanvasGroup" },
         { "defaultSkinColorItem", "skinColorCanvasGroup" },
         { "defaultHairColorItem", "hairChoiceCanvasGroup" },
-        { "DefaultMaleHairItem", "hairChoiceCanvasGroup" },
-        { "DefaultFemaleHairItem", "hairChoiceCanvasGroup" },
+        { "hairStyleParentGo", "hairChoiceCanvasGroup" },
         { "userNameOkImage", "pickANameCanvasGroup" },
         { "usernameErrorMessageLabel", "pickANameCanvasGroup" },
         { "parentEmailOkImage", "ParentApprovalRectTransform" },
@@ -82,6 +93,8 @@ public static class Program
         { "privacyPracticesToggle", "ParentApprovalRectTransform" },
         { "airsideRulesToggle", "ParentApprovalRectTransform" },
     };
+    // The hair styles of character creation: a boy's and a girl's hair item each, the first the default.
+    static readonly string[][] HAIR_STYLES = { new[] { "Avatar_Crown_1", "Avatar_Crown_2" }, new[] { "Avatar_Crown_3", "Avatar_Crown_4" } };
     // The container made for each object, so a second panel on the object nests inside it.
     static readonly Dictionary<GameObject, GameObject> _containers = new Dictionary<GameObject, GameObject>();
 
@@ -110,6 +123,7 @@ public static class Program
     public static void Boot()
     {
         ParentViewService.Start(GameSettings.PARENTVIEW_MANAGER_ROOT_URL, GameSettings.PARENTVIEW_MANAGER_HASH_KEY);
+        _containers.Clear();
         RegisterScenes();
         SceneManager.LoadScene(BOOT_SCENE);
         UnityRuntime.RunFrames(2, FRAME_TIME);
@@ -172,90 +186,70 @@ public static class Program
         {
             return;
         }
-
-        Button button = target.GetComponent<Button>();
-        if (button != null)
+        if (target.GetComponent<Button>() != null)
         {
-            if (!Interactable(button))
-            {
-                Console.WriteLine("! " + path + " is not interactable");
-                return;
-            }
-            button.onClick.Invoke();
+            Control<Button>(path)?.onClick.Invoke();
+            return;
         }
-
-        UnityEngine.UI.Toggle toggle = target.GetComponent<UnityEngine.UI.Toggle>();
-        if (toggle != null && button == null)
+        if (target.GetComponent<UnityEngine.UI.Toggle>() != null)
         {
             Toggle(path);
+            return;
         }
+        // A tap on a view that takes pointer events (LoggedInAvatarViewUI, a store's item) is a
+        // press, a release and a click.
+        PointerEventData pointer = new PointerEventData(EventSystem.current);
+        target.GetComponents<IPointerDownHandler>().ToList().ForEach(handler => handler.OnPointerDown(pointer));
+        target.GetComponents<IPointerUpHandler>().ToList().ForEach(handler => handler.OnPointerUp(pointer));
+        target.GetComponents<IPointerClickHandler>().ToList().ForEach(handler => handler.OnPointerClick(pointer));
+    }
 
-        // A tap on a view that takes pointer events (LoggedInAvatarViewUI) is a press and a release.
-        if (button == null && toggle == null)
+    // Setting the text raises onValueChanged, as the player's keystrokes would.
+    static void TypeText(string path, string text)
+    {
+        InputField field = Control<InputField>(path);
+        if (field != null)
         {
-            PointerEventData pointer = new PointerEventData(EventSystem.current);
-            foreach (IPointerDownHandler handler in target.GetComponents<IPointerDownHandler>())
-            {
-                handler.OnPointerDown(pointer);
-            }
-            foreach (IPointerUpHandler handler in target.GetComponents<IPointerUpHandler>())
-            {
-                handler.OnPointerUp(pointer);
-            }
+            field.text = text;
         }
     }
 
-    static void TypeText(string path, string text)
+    static void Toggle(string path)
+    {
+        UnityEngine.UI.Toggle toggle = Control<UnityEngine.UI.Toggle>(path);
+        if (toggle != null)
+        {
+            toggle.isOn = !toggle.isOn;
+        }
+    }
+
+    // The control at the path, if the player can use it now (else null, and why).
+    static T Control<T>(string path) where T : Selectable
     {
         GameObject target = Reachable(path);
-        InputField field = target == null ? null : target.GetComponent<InputField>();
-        if (field == null)
+        T control = target == null ? null : target.GetComponent<T>();
+        if (target != null && control == null)
         {
-            Console.WriteLine("! no input field at " + path);
-            return;
+            Console.WriteLine("! no " + typeof(T).Name + " at " + path);
         }
-        if (!Interactable(field))
+        if (control == null || Interactable(control))
         {
-            Console.WriteLine("! " + path + " is not interactable");
-            return;
+            return control;
         }
-        // Setting the text raises onValueChanged, as the player's keystrokes would.
-        field.text = text;
+        Console.WriteLine("! " + path + " is not interactable");
+        return null;
     }
 
     // As Selectable.IsInteractable: the control and every canvas group above it allow input.
     static bool Interactable(Selectable selectable)
     {
-        if (!selectable.interactable || !selectable.enabled)
-        {
-            return false;
-        }
+        bool blocked = false;
         for (Transform t = selectable.transform; t != null; t = t.parent)
         {
             CanvasGroup group = t.GetComponent<CanvasGroup>();
-            if (group != null && !group.interactable)
-            {
-                return false;
-            }
+            blocked |= group != null && !group.interactable;
         }
-        return true;
-    }
-
-    static void Toggle(string path)
-    {
-        GameObject target = Reachable(path);
-        UnityEngine.UI.Toggle toggle = target == null ? null : target.GetComponent<UnityEngine.UI.Toggle>();
-        if (toggle == null)
-        {
-            Console.WriteLine("! no toggle at " + path);
-            return;
-        }
-        if (!Interactable(toggle))
-        {
-            Console.WriteLine("! " + path + " is not interactable");
-            return;
-        }
-        toggle.isOn = !toggle.isOn;
+        return selectable.interactable && selectable.enabled && !blocked;
     }
 
     static void Wait(float seconds)
@@ -278,6 +272,10 @@ public static class Program
             {
                 Console.WriteLine(line);
             }
+        }
+        if (PlayerAPI.Instance != null)
+        {
+            Console.WriteLine("[avatar] " + PathOf(PlayerAPI.Instance.transform) + " at " + PlayerAPI.Instance.transform.position);
         }
         Console.WriteLine("--");
     }
@@ -410,30 +408,115 @@ public static class Program
         PlayerAPI avatar = Resources.Load<PlayerAPI>("Avatar");
         avatar.gameObject.AddComponent<Animator>();
         avatar.gameObject.AddComponent<NavMeshAgent>();
+        Body(avatar.gameObject, GameConstants.DefaultBoyItems);
         Fill(avatar.gameObject);
 
-        Body(avatar.gameObject, GameConstants.DefaultBoyItems);
-        foreach (KeyValuePair<InventoryHelpers.InventoryItemClass, string> item in GameConstants.DefaultBoyItems.Concat(GameConstants.DefaultGirlItems))
+        IEnumerable<KeyValuePair<InventoryHelpers.InventoryItemClass, string>> hair = HAIR_STYLES.SelectMany(style => style)
+            .Select(id => new KeyValuePair<InventoryHelpers.InventoryItemClass, string>(InventoryHelpers.InventoryItemClass.Crown, id));
+        foreach (KeyValuePair<InventoryHelpers.InventoryItemClass, string> item in GameConstants.DefaultBoyItems.Concat(GameConstants.DefaultGirlItems).Concat(hair).Distinct())
         {
             BodyItem resource = Resources.Load<BodyItem>(InventoryHelpers.GetCustomisationResourcePath(item.Value));
             SetItem(resource, item.Key, item.Value);
-            Part<SkinnedMeshRenderer>(resource.gameObject, "Mesh").sharedMesh = new Mesh();
+            BodyMesh(resource.gameObject);
         }
+
 
         SetIapItem("iap_coins_1", 500, 0);
         SetIapItem("iap_airportpoints_1", 0, 50);
         SetIapItem("iap_membership", 1000, 100);
+        LoadItemAssets();
     }
 
-    // A character's body: one item per slot, each with its mesh (SkinnedMeshCombiner reads them).
+    // The props, consumables and emotes under Resources, as their prefabs hold them: a prop hangs from
+    // its joint by a mesh with a box collider and a rigid body; a consumable or an emote carries its
+    // icon, the slot it takes on the avatar (CollisionType) and its timed FSM (WAITTIME, in seconds).
+    static void LoadItemAssets()
+    {
+        SetProp("Avatar_Props_Phone", InventoryHelpers.InventoryItemClass.RightHandProp, BodyJoint.RightHand);
+        SetProp("Avatar_Props_Wrench", InventoryHelpers.InventoryItemClass.RightHandProp, BodyJoint.RightHand);
+        SetProp("Generic_Props_Map", InventoryHelpers.InventoryItemClass.LeftHandProp, BodyJoint.LeftHand);
+        SetProp("Avatar_Props_Sunglasses", InventoryHelpers.InventoryItemClass.FaceProp, BodyJoint.Head);
+        SetProp("Avatar_Props_Backpack", InventoryHelpers.InventoryItemClass.BackProp, BodyJoint.Spine2);
+
+        SetTimedItem(Resources.Load<ConsumableItem>(ConsumableHelper.GetResourcePath("Consumable_Small")), "Consumable_Small", NetworkSpawner.CollisionType.ScaleCollision, 60f);
+        SetTimedItem(Resources.Load<ConsumableItem>(ConsumableHelper.GetResourcePath("Consumable_Large")), "Consumable_Large", NetworkSpawner.CollisionType.ScaleCollision, 60f);
+        SetTimedItem(Resources.Load<ConsumableItem>(ConsumableHelper.GetResourcePath("Consumable_Zombie")), "Consumable_Zombie", NetworkSpawner.CollisionType.AOCCollision, 60f);
+        ConsumableItem sparePart = Resources.Load<ConsumableItem>(ConsumableHelper.GetResourcePath("Consumable_TillyPart"));
+        SetTimedItem(sparePart, "Consumable_TillyPart", NetworkSpawner.CollisionType.IgnoreCollision, 0f);
+        sparePart.ShowInUI = false;
+
+        EmoteItem salute = Resources.Load<EmoteItem>(EmoteHelper.GetResourcePath("Emote_PilotSalute"));
+        SetTimedItem(salute, "Emote_PilotSalute", NetworkSpawner.CollisionType.IgnoreCollision, 5f);
+        salute.CostumeSetName = "Pilot";
+        salute.StoreName = "Store_Costume";
+    }
+
+    static void SetProp(string itemId, InventoryHelpers.InventoryItemClass itemClass, BodyJoint joint)
+    {
+        PropItem prop = Resources.Load<PropItem>(InventoryHelpers.GetCustomisationResourcePath(itemId));
+        SetItem(prop, itemClass, itemId);
+        prop.JointType = joint;
+        GameObject mesh = Child(prop.gameObject, "Mesh");
+        mesh.AddComponent<MeshFilter>();
+        mesh.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Custom/MaskedUnlitRimShader"));
+        mesh.AddComponent<BoxCollider>();
+        mesh.AddComponent<Rigidbody>();
+    }
+
+    static void SetTimedItem(Component item, string itemId, NetworkSpawner.CollisionType collision, float seconds)
+    {
+        item.GetComponent<PlayMakerFSM>().Fsm.AddVariable(new HutongGames.PlayMaker.FsmFloat("WAITTIME") { Value = seconds });
+        ConsumableItem consumable = item as ConsumableItem;
+        if (consumable != null)
+        {
+            SetItem(consumable, InventoryHelpers.InventoryItemClass.Consumable, itemId);
+            consumable.CollisionType = collision;
+            consumable.Icon = new Sprite();
+            return;
+        }
+        EmoteItem emote = (EmoteItem)item;
+        emote.itemId = itemId;
+        emote.CollisionType = collision;
+        emote.Icon = new Sprite();
+    }
+
+    // A character: the skeleton props hang on, and one body item per slot, each with its mesh
+    // (SkinnedMeshCombiner merges them).
     static void Body(GameObject character, IDictionary<InventoryHelpers.InventoryItemClass, string> items)
     {
+        GameObject hips = Child(character, ROOT_BONE);
+        foreach (BodyJoint joint in Enum.GetValues(typeof(BodyJoint)).Cast<BodyJoint>().Where(j => j != BodyJoint.NONE))
+        {
+            Child(hips, "mixamorig:" + joint);
+        }
+        character.GetComponent<SkinnedMeshCombiner>().rootBone = hips.transform;
         foreach (KeyValuePair<InventoryHelpers.InventoryItemClass, string> item in items)
         {
             BodyItem part = Part<BodyItem>(character, item.Value);
             SetItem(part, item.Key, item.Value);
-            Part<SkinnedMeshRenderer>(part.gameObject, "Mesh").sharedMesh = new Mesh();
+            BodyMesh(part.gameObject);
         }
+    }
+
+    // A body item's skinned mesh, drawn with the game's masked shader over its texture and mask,
+    // bound to a bone named as the character's.
+    static void BodyMesh(GameObject item)
+    {
+        SkinnedMeshRenderer renderer = Part<SkinnedMeshRenderer>(item, "Mesh");
+        renderer.bones = new[] { Child(item, ROOT_BONE).transform };
+        renderer.sharedMesh = new Mesh();
+        renderer.sharedMaterial = new Material(Shader.Find("Custom/MaskedUnlitRimShader")) { mainTexture = new Texture2D(64, 64) };
+        renderer.sharedMaterial.SetTexture("_MaskTex", new Texture2D(64, 64));
+    }
+
+    // The scene's list of every inventory item (CachedDataManager): the game's items as they were
+    // exported to the title's catalog (Data/PlayFabTitle.json), each shown in the inventory.
+    static InventoryItemProxy[] ItemProxies()
+    {
+        string catalog = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "PlayFabTitle.json"));
+        return Newtonsoft.Json.Linq.JObject.Parse(catalog)["Catalog"]
+            .Select(item => new InventoryItemProxy((string)item["ItemId"], (InventoryHelpers.InventoryItemClass)int.Parse((string)item["ItemClass"]), true))
+            .ToArray();
     }
 
     static void SetIapItem(string sku, uint coins, uint airportPoints)
@@ -459,14 +542,24 @@ public static class Program
             typeof(FriendsManager), typeof(VersionManager), typeof(GameManager), typeof(LocalisationManager),
             typeof(AudioManager), typeof(AnalyticsManager), typeof(CachedDataManager), typeof(ParentViewManager),
             typeof(TemporaryAvatarViewManager), typeof(IAPManager), typeof(InputManager), typeof(WorldStateManager),
-            typeof(LocalNotificationManager), typeof(NavHelper), typeof(LitterManager), typeof(BuffManager) })
+            typeof(LocalNotificationManager), typeof(NavHelper), typeof(LitterManager), typeof(BuffManager), typeof(DebugUIManager) })
         {
             application.AddComponent(manager);
         }
         Part<EventSystem>(application, "EventSystem");
         Part<AirportManager>(application, "AirportManager");
+        // The two paths the warehouse conveyors' bags ride into the machine (NavHelper knows paths by name).
+        foreach (NavHelper.WayPointsPath path in new[] { NavHelper.WayPointsPath.BaggagesInWarehouse1, NavHelper.WayPointsPath.BaggagesInWarehouse2 })
+        {
+            GameObject line = Part<SWS.BezierPathManager>(application, path.ToString()).gameObject;
+            Child(line, "Start");
+            Child(line, "End").transform.localPosition = new Vector3(0f, 0f, 3f);
+        }
         Fill(application);
         Body(application.GetComponent<TemporaryAvatarViewManager>().temporaryAvatarPrefab, GameConstants.DefaultBoyItems);
+        application.GetComponent<CachedDataManager>().InventoryItemProxies = ItemProxies();
+        // The costume sets the store sells whole; owning one unlocks its emotes.
+        application.GetComponent<CachedDataManager>().Costumes = new[] { new Costume("Pilot", new List<string> { "Avatar_Crown_Pilot", "Avatar_Torso_Pilot", "Avatar_Legs_Pilot" }) };
 
         // UIManager keeps itself; it caches exactly one of each panel below it.
         GameObject ui = NewRoot("UIManager");
@@ -477,6 +570,7 @@ public static class Program
         {
             Child(ui, panel.Name).AddComponent(panel);
         }
+        BuildMap(ui.GetComponentInChildren<MapUI>(true));
         BuildHud(ui);
         BuildShop(ui);
         GameObject phone = Child(ui, "SmartphoneUI");
@@ -485,25 +579,105 @@ public static class Program
         phone.AddComponent<LinkAccount>();
         phone.AddComponent<QuickGoogleLogin>();
         Fill(ui);
-        // The logged-in avatar shows what the preview camera draws.
-        ui.GetComponentInChildren<LoggedInUI>(true).LoggedInAvatarView.GetComponent<RawImage>().texture =
-            application.GetComponent<TemporaryAvatarViewManager>().renderTexture;
+        BuildEmoteMenu(ui.GetComponentInChildren<EmoteUI>(true));
+        BuildPhoneTabs(phone.GetComponent<SmartphoneUI>());
+        // The lanyard's tab strip, one tab per outfit, and its close button (wired as the scene wires it).
+        LanyardUI lanyard = ui.GetComponentInChildren<LanyardUI>(true);
+        foreach (LanyardConfigurationTabName tab in Enum.GetValues(typeof(LanyardConfigurationTabName)))
+        {
+            Part<LanyardConfigTabUIElement>(lanyard.TabPanelGridLayoutGroup.gameObject, tab.ToString()).TabName = tab;
+        }
+        Part<Button>(lanyard.FullScreenBackground.gameObject, "CloseButton").onClick.AddListener(lanyard.ToggleLanyardUI);
+        // The chat menu's background is saved hidden: ChatUI reads it as "showing".
+        ui.GetComponentInChildren<ChatUI>(true).FullScreenBackground.gameObject.SetActive(false);
+        // The server list lays its rows out in a grid on its panel.
+        ShardMenuUI shardMenu = phone.GetComponent<SmartphoneUI>().ShardMenuUIInstance;
+        shardMenu.ServerButtonsGridParent = Part<GridLayoutGroup>(shardMenu.ParenRectTransform.gameObject, "ServerButtonsGrid");
+        // The logged-in screen: its avatar shows what the preview camera draws; its buttons and field
+        // call its handlers, as the scene wires them; the date the player joined sits on it.
+        LoggedInUI loggedIn = ui.GetComponentInChildren<LoggedInUI>(true);
+        loggedIn.LoggedInAvatarView.GetComponent<RawImage>().texture = application.GetComponent<TemporaryAvatarViewManager>().renderTexture;
+        loggedIn.GoodieBagButton.onClick.AddListener(loggedIn.GrantGoodieBag);
+        loggedIn.ChangeEmailButton.onClick.AddListener(loggedIn.ChangeNameButtonPressed);
+        loggedIn.DoneButton.onClick.AddListener(loggedIn.DoneButtonPressed);
+        loggedIn.CancelButton.onClick.AddListener(loggedIn.CancelButtonPressed);
+        loggedIn.NewEmailInputField.onValueChanged.AddListener(loggedIn.UpdatedParentEmailField);
+        Part<PlayerSinceElementUI>(loggedIn.BackgroundCanvasGroup.gameObject, "PlayerSince");
+        // The options' language buttons and credits, and the buttons the scene wires to the
+        // options and to the name change.
+        OptionsUI options = phone.GetComponent<OptionsUI>();
+        foreach (string language in new[] { "English", "Spanish" })
+        {
+            ChangeLanguageButton languageButton = Part<ChangeLanguageButton>(options.OptionsRectTransform.gameObject, language + "Button");
+            languageButton.language = language;
+            Fill(languageButton.gameObject);
+        }
+        Part<CreditsText>(options.CreditsPanel, "CreditsText").CreditNames = new[] { "the Airside team" };
+        Part<Button>(options.OptionsRectTransform.gameObject, "CreditsButton").onClick.AddListener(options.ShowCredits);
+        options.LinkGooglePlayAccountButton.onClick.AddListener(options.LinkToGooglePlayAccount);
+        ChangeNameUI changeName = ui.GetComponentInChildren<ChangeNameUI>(true);
+        changeName.UsernameInputField.onValueChanged.AddListener(changeName.UpdatedUserNameField);
+        changeName.DoneButton.onClick.AddListener(changeName.DoneButtonPressed);
 
         // The login screen, wired as the scene wires its buttons.
         GameObject login = NewRoot("Login");
         LoginUI loginUI = login.AddComponent<LoginUI>();
         GooglePlayLogin loginComponent = login.AddComponent<GooglePlayLogin>();
         loginComponent.LoginInstanceUi = loginUI;
+        Part<VersionElementUI>(login, "Version");
         Fill(login);
         loginUI.GuestRegisterButton.onClick.AddListener(loginComponent.RegisterAsGuest);
         loginUI.GuestLoginButton.onClick.AddListener(loginComponent.ContinueAsGuest);
         loginUI.GooglePlusLoginButton.onClick.AddListener(loginComponent.ConnectToGooglePlay);
         // Continue is for a returning guest; LoginUI.Start shows it then.
         loginUI.GuestLoginButton.gameObject.SetActive(false);
+    }
 
-        application.SetActive(true);
-        ui.SetActive(true);
-        login.SetActive(true);
+    // The emote menu's rows: a view four buttons wide, and the button each row copies per item
+    // (an emote's carries its lock icon, a consumable's the number of uses left).
+    static void BuildEmoteMenu(EmoteUI emotes)
+    {
+        GameObject emoteButton = Child(_prefabs, "EmoteButtonTemplate");
+        emoteButton.AddComponent<Image>();
+        emoteButton.AddComponent<EmoteMenuItemUI>().LockIcon = Child(emoteButton, "LockIcon");
+        GameObject consumableButton = Child(_prefabs, "ConsumableButtonTemplate");
+        consumableButton.AddComponent<Image>();
+        consumableButton.AddComponent<ConsumableMenuItemUI>().NumberSlot = Part<Text>(consumableButton, "Number");
+        emotes.EmotePanelUI.ButtonTemplate = emoteButton;
+        emotes.ConsumablePanelUI.ButtonTemplate = consumableButton;
+        foreach (ButtonControlledScrollablePanel row in new ButtonControlledScrollablePanel[] { emotes.EmotePanelUI, emotes.ConsumablePanelUI })
+        {
+            row.ScrollRect.GetComponent<RectTransform>().sizeDelta = new Vector2(420f, 100f);
+            row.HorizontalGridLayoutInstance.spacing = 5f;
+        }
+        emotes.NextButton.onClick.AddListener(emotes.IncrementStep);
+        emotes.PreviousButton.onClick.AddListener(emotes.DecrementStep);
+    }
+
+    // The phone's tabs are one toggle group: turning one tab on turns the others off.
+    static void BuildPhoneTabs(SmartphoneUI phone)
+    {
+        foreach (UnityEngine.UI.Toggle tab in new[] { phone.LobbyToggle, phone.FriendsToggle, phone.OptionsToggle, phone.SocialGamesToggle })
+        {
+            tab.group = phone.SmartphoneOptionsToggleGroup;
+        }
+        // Each tab's panel is saved hidden; its toggle shows it.
+        foreach (Component panel in new Component[] { phone.LobbyRectTransform, phone.FriendsRectTransform, phone.SocialGamesRectTransform, phone.FeatureUnavailableInSmartphoneInstance })
+        {
+            panel.gameObject.SetActive(false);
+        }
+    }
+
+    // The map holds a button for each public room.
+    static void BuildMap(MapUI map)
+    {
+        map.MapCanvasGroup = Part<CanvasGroup>(map.gameObject, "MapCanvasGroup");
+        foreach (SceneConstants.Scene room in SceneConstants.RoomScenes)
+        {
+            GameObject button = Child(map.MapCanvasGroup.gameObject, room.ToString());
+            button.AddComponent<Button>();
+            button.AddComponent<MapRoomTransition>().destinationLobby = room;
+        }
     }
 
     // The HUD bars and their buttons are active at load (PlayerHUDUI.Awake finds them).
@@ -571,13 +745,14 @@ public static class Program
     {
         GameObject root = NewRoot("CharacterCreation");
         CharacterCreationFlow flow = root.AddComponent<CharacterCreationFlow>();
+        flow.DefaultMaleHairItem = Resources.Load<BodyItem>(InventoryHelpers.GetCustomisationResourcePath(HAIR_STYLES[0][0]));
+        flow.DefaultFemaleHairItem = Resources.Load<BodyItem>(InventoryHelpers.GetCustomisationResourcePath(HAIR_STYLES[0][1]));
         Fill(root);
         Body(flow.boySkinnedMeshCombiner.gameObject, GameConstants.DefaultBoyItems);
         Body(flow.girlSkinnedMeshCombiner.gameObject, GameConstants.DefaultGirlItems);
+        flow.hairTypeSelections = HAIR_STYLES.Select(style => HairStyle(flow.hairStyleParentGo.gameObject, style)).ToArray();
         SetItem(flow.defaultSkinColorItem, InventoryHelpers.InventoryItemClass.SkinColor, "Avatar_SkinColor_1");
         SetItem(flow.defaultHairColorItem, InventoryHelpers.InventoryItemClass.HairColor, "Avatar_HairColor_Black");
-        SetItem(flow.DefaultMaleHairItem, InventoryHelpers.InventoryItemClass.Crown, GameConstants.DefaultBoyItems[InventoryHelpers.InventoryItemClass.Crown]);
-        SetItem(flow.DefaultFemaleHairItem, InventoryHelpers.InventoryItemClass.Crown, GameConstants.DefaultGirlItems[InventoryHelpers.InventoryItemClass.Crown]);
         WireColorToggle(flow.defaultSkinColorItem, flow.ClickedSkinColor);
         WireColorToggle(flow.defaultHairColorItem, flow.ClickedHairColor);
 
@@ -594,7 +769,16 @@ public static class Program
         {
             toggle.onValueChanged.AddListener(state => flow.CheckToggle());
         }
-        root.SetActive(true);
+    }
+
+    static CharacterCreationHairTypeSelection HairStyle(GameObject parent, string[] style)
+    {
+        CharacterCreationHairTypeSelection selection = Part<CharacterCreationHairTypeSelection>(parent, style[0]);
+        selection.GetComponent<UnityEngine.UI.Toggle>().group = parent.GetComponent<ToggleGroup>() ?? parent.AddComponent<ToggleGroup>();
+        selection.maleBodyItem = Resources.Load<BodyItem>(InventoryHelpers.GetCustomisationResourcePath(style[0]));
+        selection.femaleBodyItem = Resources.Load<BodyItem>(InventoryHelpers.GetCustomisationResourcePath(style[1]));
+        Fill(selection.gameObject);
+        return selection;
     }
 
     static void SetItem(InventoryItem item, InventoryHelpers.InventoryItemClass itemClass, string itemId)
@@ -616,7 +800,8 @@ public static class Program
 
     // Empty, the rooms, the hangars and the minigame: where the avatar spawns and the camera that
     // follows it, plus what each room's own jobs look up.
-    static void BuildRoomScene(SceneConstants.Scene scene)
+    // Public so a test can build a room with objects of its own on top (UnityRuntime.RegisterScene).
+    public static void BuildRoomScene(SceneConstants.Scene scene)
     {
         if (scene == SceneConstants.Scene.Empty)
         {
@@ -625,14 +810,15 @@ public static class Program
 
         GameObject room = NewRoot(scene.ToString());
         room.AddComponent<SpawnManager>();
+        // Where the avatar appears, whichever room it comes from (an area without a mesh is its origin).
+        Part<SpawnArea>(room, "SpawnArea").EntryLobbyList = (SceneConstants.Scene[])Enum.GetValues(typeof(SceneConstants.Scene));
         switch (scene)
         {
             case SceneConstants.Scene.Airfield:
                 Part<PassengersController>(room, "Passengers");
                 break;
             case SceneConstants.Scene.Warehouse:
-                Part<WarehouseHose>(room, "Hose");
-                Part<WarehouseConveyors>(room, "Conveyors");
+                BuildWarehouseScreens(room);
                 break;
         }
         Fill(room);
@@ -642,18 +828,33 @@ public static class Program
         camera.AddComponent<Camera>();
         camera.AddComponent<CameraManager>();
         Fill(camera);
+    }
 
-        room.SetActive(true);
-        camera.SetActive(true);
+    // The warehouse's unloading and loading screens with the bags they show (hidden until used), and
+    // the conveyor roller's material.
+    static void BuildWarehouseScreens(GameObject room)
+    {
+        WarehouseHose hose = Part<WarehouseHose>(room, "Hose");
+        hose.BaggagesToGoUpHose = Enumerable.Range(0, 4).Select(i => Bag<Transform>(hose.gameObject, "HoseBag" + i).gameObject).ToArray();
+        WarehouseConveyors conveyors = Part<WarehouseConveyors>(room, "Conveyors");
+        conveyors.BaggagesArray = Enumerable.Range(0, 4).Select(i => Bag<SWS.bezierMove>(conveyors.gameObject, "ConveyorBag" + i)).ToArray();
+        conveyors.BaggagesInMachine = Enumerable.Range(0, 4).Select(i => Bag<SWS.bezierMove>(conveyors.gameObject, "MachineBag" + i)).ToArray();
+        conveyors.ConveyorsRollMaterial = new Material(Shader.Find("Standard"));
+    }
+
+    static T Bag<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject bag = Child(parent, name);
+        bag.AddComponent<MeshRenderer>();
+        bag.SetActive(false);
+        return bag.GetComponent<T>() ?? bag.AddComponent<T>();
     }
 
     // ---------------------------------------------------------------- building blocks
-    // Roots are built inactive and switched on when complete, so Awake sees every field set.
+    // A scene's objects get Awake once its builder returns (the engine holds it), so every field is set by then.
     static GameObject NewRoot(string name)
     {
-        GameObject root = new GameObject(name, typeof(RectTransform));
-        root.SetActive(false);
-        return root;
+        return new GameObject(name, typeof(RectTransform));
     }
 
     static GameObject Child(GameObject parent, string name)
@@ -838,6 +1039,10 @@ public static class Program
                 return placeholder;
             }
             return added != null ? (object)added : placeholder.transform;
+        }
+        if (type == typeof(Material))
+        {
+            return new Material(Shader.Find("Standard")) { name = name };
         }
         if (typeof(UnityEngine.Object).IsAssignableFrom(type))
         {

@@ -421,10 +421,10 @@ public class AirportManager : Photon.PunBehaviour
         bool isDone = false;
         while ( !isDone )
         {
-            // When the active plane is neither Ready nor TakingOff, the flow is meant to halt.
-            // This only stops the coroutine held in _airportFlowCoroutineReference, and
-            // LaunchPlaneNow checks the state again.
-            if ( Planes[_currentActivePlaneIndex].CurrentPlaneState !=  PlaneState.Ready &&  Planes[_currentActivePlaneIndex].CurrentPlaneState !=  PlaneState.TakingOff)
+            // When the active plane is still on its visit (neither Inactive, Ready nor TakingOff),
+            // the flow is meant to halt. This only stops the coroutine held in
+            // _airportFlowCoroutineReference, and LaunchPlaneNow checks the state again.
+            if ( Planes[_currentActivePlaneIndex].CurrentPlaneState != PlaneState.Inactive && Planes[_currentActivePlaneIndex].CurrentPlaneState !=  PlaneState.Ready &&  Planes[_currentActivePlaneIndex].CurrentPlaneState !=  PlaneState.TakingOff)
             {
                 TORBENIADebug.LogWarning( string.Format( "{1} is in state: {0}. Stopping Plane Flow.", Planes[_currentActivePlaneIndex].CurrentPlaneState, Planes[_currentActivePlaneIndex].name )); 
                 if ( _airportFlowCoroutineReference != null )
@@ -486,7 +486,7 @@ public class AirportManager : Photon.PunBehaviour
 
     private void LaunchPlaneNow()
     {
-        if ( Planes[_currentActivePlaneIndex].CurrentPlaneState ==  PlaneState.Ready || Planes[_currentActivePlaneIndex].CurrentPlaneState ==  PlaneState.TakingOff )
+        if ( Planes[_currentActivePlaneIndex].CurrentPlaneState == PlaneState.Inactive || Planes[_currentActivePlaneIndex].CurrentPlaneState ==  PlaneState.Ready || Planes[_currentActivePlaneIndex].CurrentPlaneState ==  PlaneState.TakingOff )
         {
             // A new flow begins here, so the stall timer read by FakeNextLanding starts again.
             _currentFlowDuration = 0;

@@ -87,7 +87,7 @@ public class AnimationHandler : MonoBehaviour
     void PlayAnimationLogic(int animationIndex)
     {
         if (AnimatorInstance == null)
-            AnimatorInstance = GetComponent<Animator>();
+            Start();
 
         AnimationHelper.AnimationType animationType = (AnimationHelper.AnimationType)animationIndex;
 
@@ -112,7 +112,7 @@ public class AnimationHandler : MonoBehaviour
     private void StopAnimationLogic(int animationIndex)
     {
         if (AnimatorInstance == null)
-            AnimatorInstance = GetComponent<Animator>();
+            Start();
 
         AnimationHelper.AnimationType animationType = (AnimationHelper.AnimationType)animationIndex;
 

@@ -25,6 +25,8 @@ public class AudioManager : MonoBehaviour {
 
     private bool _isFadingIn;
     private bool _isFadingOut;
+    // From the start of a room transition until the next room is activated.
+    private bool _isAwayFromRoom;
 
     private float _currentVoVolume;
     private float _currentSfxVolume;
@@ -89,6 +91,7 @@ public class AudioManager : MonoBehaviour {
 
     private void OnRoomActivated()
     {
+        _isAwayFromRoom = false;
         _isFadingIn = true;
         _isFadingOut = false;
         _elapsedTimeFading = 0;
@@ -96,13 +99,18 @@ public class AudioManager : MonoBehaviour {
 
     private void OnStartingRoomTransition()
     {
+        // Volumes are captured only when leaving a room at its levels, so the fade-in restores
+        // these levels even after a transition that starts mid-fade (a failed join goes back at
+        // once). With no transition yet, both are zero.
+        if (!_isAwayFromRoom && !_isFadingIn)
+        {
+            AudioMixerInstance.GetFloat("sfxVolume", out _currentSfxVolume);
+            AudioMixerInstance.GetFloat("voVolume", out _currentVoVolume);
+        }
+        _isAwayFromRoom = true;
+
         _isFadingIn = false;
         _isFadingOut = true;
         _elapsedTimeFading = 0;
-
-        // Volumes are captured only at the start of a fade-out, so the fade-in restores these
-        // levels. With no transition yet, both are zero.
-        AudioMixerInstance.GetFloat("sfxVolume", out _currentSfxVolume);
-        AudioMixerInstance.GetFloat("voVolume", out _currentVoVolume);
     }
 }

@@ -227,15 +227,14 @@ public class BGGameManager : TORBENIASingleton<BGGameManager> {
 
 		// Averages the last three saved scores, or all of them when three or fewer exist, and then
 		// picks the last threshold at or below that average. Example thresholds 0, 50, 120 with
-		// average 80 give wave 1. An average above every threshold keeps wave 0.
+		// average 80 give wave 1. An average above every threshold gives the last wave.
 		if(PlayerPrefs.HasKey("BGScores")) {
 			int average = 0;
 			string scores = PlayerPrefs.GetString("BGScores");
 			string[] splitted = scores.Split(',');
 
 			// In this branch int.Parse throws on a bad entry. The other branch skips bad entries
-			// with TryParse but still divides by the full count, and SaveScore's leading comma
-			// leaves an empty first entry.
+			// with TryParse but still divides by the full count.
 			if(splitted.Length > 3) {
 				int total = 0;
 
@@ -262,6 +261,7 @@ public class BGGameManager : TORBENIASingleton<BGGameManager> {
 				if(StartingWavePerCoins[i] > average) {
 					return i > 0 ? i - 1 : 0;
 				}
+				baseIndex = i;
 			}
 		}
 
@@ -362,9 +362,8 @@ public class BGGameManager : TORBENIASingleton<BGGameManager> {
 			score = PlayerPrefs.GetString("BGScores");
 		}
 
-		// Scores are appended as comma-separated values, and the first save produces a leading
-		// empty entry.
-		string final = string.Format("{0},{1}", score, GamePoints);
+		// Scores are appended as comma-separated values.
+		string final = string.IsNullOrEmpty(score) ? GamePoints.ToString() : string.Format("{0},{1}", score, GamePoints);
 
 		PlayerPrefs.SetString("BGScores", final);
 	}

@@ -68,13 +68,12 @@ public class BuffManager : TORBENIASingleton<BuffManager>
                         break;
 
                     case WAIT_TIMER:
-                        // Values are parsed from strings, so a reader that yields numbers as
-                        // non-strings makes Value as string null and the parse throws.
-                        WaitTimer = float.Parse(reader.Value as string);
+                        // The reader gives the numbers ToJson wrote as numbers (double, long).
+                        WaitTimer = Convert.ToSingle(reader.Value);
                         break;
 
                     case COLLISION_TYPE:
-                        CollisionType = (NetworkSpawner.CollisionType)int.Parse(reader.Value as string);
+                        CollisionType = (NetworkSpawner.CollisionType)Convert.ToInt32(reader.Value);
                         break;
                 }
                 // Moves past the value to the next property name or the end of the object.
@@ -219,15 +218,16 @@ public class BuffManager : TORBENIASingleton<BuffManager>
             var textReader = new System.IO.StringReader(savedBuffs);
             using (JsonReader reader = new JsonTextReader(textReader))
             {
-                // Stops at the first token that is not an object, an array start or an array end,
-                // such as the end of input.
-                bool done = false;
+                // Stops at the first token that is not an object or an array start, such as the
+                // array end.
+                bool done = !reader.Read();
                 do
                 {
                     if (reader.TokenType == JsonToken.StartObject)
                     {
                         BuffInfo info = new BuffInfo();
-                        info.FromJson(reader);
+                        // FromJson reads one token a call, so it is called until the object is read.
+                        do { info.FromJson(reader); } while (reader.TokenType != JsonToken.StartObject && reader.TokenType != JsonToken.EndArray);
                         _buffsRunning.Add(info);
                     }
                     else if (reader.TokenType == JsonToken.StartArray)
@@ -235,7 +235,7 @@ public class BuffManager : TORBENIASingleton<BuffManager>
                         // Skip this one and move to the next array item
                         reader.Read();
                     }
-                    else if (reader.TokenType != JsonToken.EndArray)
+                    else
                     {
                         done = true;
                     }

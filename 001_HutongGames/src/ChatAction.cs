@@ -19,7 +19,7 @@ public class ChatAction : FsmStateAction
     public override void OnEnter()
     {
         // Expects this FSM to sit on a child of the character object that holds PlayerOHD.
-        GameObject playerGameObject = Owner.transform.parent.gameObject;
+        GameObject playerGameObject = Owner.transform.parent != null ? Owner.transform.parent.gameObject : null;
 
         if (playerGameObject == null)
         {

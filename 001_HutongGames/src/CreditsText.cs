@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Appends the localised credits line with CreditNames as its format arguments.
+/// Shows the localised credits line with CreditNames as its format arguments.
 /// </summary>
 [RequireComponent(typeof(Text))]
 public class CreditsText : MonoBehaviour
@@ -35,8 +35,6 @@ public class CreditsText : MonoBehaviour
 
     private void LocaliseCreditsText()
     {
-        // This line appends with += rather than assigning, so every language change adds another
-        // copy of the text.
-        _creditsText.text += string.Format(LocalisationManager.Instance.GetTermTranslation("CreditsText"), CreditNames);
+        _creditsText.text = string.Format(LocalisationManager.Instance.GetTermTranslation("CreditsText"), CreditNames);
     }
 }

@@ -27,7 +27,7 @@ public class EquipItemAction : FsmStateAction
     /// </summary>
     public override void OnEnter()
     {
-        GameObject playerGameObject = Owner.transform.parent.gameObject;
+        GameObject playerGameObject = Owner.transform.parent != null ? Owner.transform.parent.gameObject : null;
 
         if (playerGameObject == null)
         {

@@ -281,6 +281,7 @@ public class GallonCar : MetaInteractionObject
             FsmActiveStateNameData = FsmStateMachine.ActiveStateName,
             SWSCurrentPoint = BezierMoveInstance.currentPoint,
             ElapsedWaitingTimeData = ElapsedWaitingTime,
+            ElapsedInteractionAnimationTimeData = ElapsedInteractionAnimationTime,
             HasInteractionStartedData = HasInteractionStarted
         };
 
@@ -516,6 +517,7 @@ public class GallonCar : MetaInteractionObject
         _brokenInteractionProgress = gallonMessage.BrokenInteractionProgressData;
 
         ElapsedWaitingTime = gallonMessage.ElapsedWaitingTimeData;
+        ElapsedInteractionAnimationTime = gallonMessage.ElapsedInteractionAnimationTimeData;
         HasInteractionStarted = gallonMessage.HasInteractionStartedData;
 
         if (_showingFuellingInteraction)

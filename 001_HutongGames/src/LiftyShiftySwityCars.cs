@@ -693,6 +693,14 @@ public class LiftyShiftySwityCars : MetaInteractionObject {
 			return;
 		}
 
+		if (metaInteraction == MetaInteractionsManager.MetaInteraction.LssBrokenInteraction && _brokenInteractionProgress < 1.0f) 
+		{
+			ShowBrokenInteraction (true);
+			HasInteractionStarted = true;
+			_isWaitingForInteraction = false;
+			return;
+		}
+
 		if (metaInteraction == MetaInteractionsManager.MetaInteraction.LssMaintenanceInteraction) 
 		{
 			TORBENIADebug.LogWarning ("[Lss:o] - Received message - Someone completed maintainance...");
@@ -1238,9 +1246,6 @@ public class LiftyShiftySwityCars : MetaInteractionObject {
 
 		_lssWaitTimer = lssStateMessage.LSSTimer;
 
-		FuelState = lssStateMessage.FuelStateData;
-		MaintenanceState = lssStateMessage.MaintenanceStateData;
-
 		if (_showingRefuellingInteraction == false &&
 			_showingMaintainanceInteraction == false &&
 			_showingBrokenInteraction == false && 
@@ -1251,6 +1256,9 @@ public class LiftyShiftySwityCars : MetaInteractionObject {
 		{
 			StopInteraction (false);
 		}
+
+		FuelState = lssStateMessage.FuelStateData;
+		MaintenanceState = lssStateMessage.MaintenanceStateData;
 	}
 
 	private LssStateMessage SerializeLss()

@@ -84,13 +84,12 @@ public class LitterManager : TORBENIASingleton<LitterManager>
             litter.ShowLitter(false);
         }
 
-        // One roll per room decides whether any litter appears at all.
-        if(Random.Range(0f, 1f) < PercentageToLitter)
+        // One roll per room decides whether any litter appears at all (in a room with litter spots).
+        if(litterObjects.Length > 0 && Random.Range(0f, 1f) < PercentageToLitter)
         {
             for(int i =0;i< LitterAmountToSpawn;i++)
             {
-                // Picks with repetition, so fewer than LitterAmountToSpawn items may show. An
-                // empty scene makes this index out of range.
+                // Picks with repetition, so fewer than LitterAmountToSpawn items may show.
                 int r = Random.Range(0, litterObjects.Length);
                 litterObjects[r].ShowLitter(true);
             }

@@ -51,7 +51,8 @@ public class NetworkSpawner : MonoBehaviour
 
         if (_spawnedObjects.ContainsKey(collisionType))
         {
-            _spawnedObjects[collisionType].Remove(null);
+            // Drops the spawned objects that are gone (a destroyed object compares equal to null).
+            _spawnedObjects[collisionType].RemoveAll(p => p == null);
 
             if (_spawnedObjects[collisionType].Count > 0)
             {

@@ -22,9 +22,7 @@ public class OpenGate : MonoBehaviour
 
     private void OnEnable()
     {
-        // The closed pose is captured as world rotation but is applied as localRotation. The two
-        // only match on an unrotated parent.
-        _closedRotation = transform.rotation;
+        _closedRotation = transform.localRotation;
         AirportManager.Instance.OnOpenGateAction += OnOpenGateAction;
     }
 

@@ -39,6 +39,9 @@ public class PassengersController : MonoBehaviour
     private Passenger[] _allPassengers;
 
     private SWS.PathManager _embarkPathManager;
+    // The paths' own waypoints; each run adds the plane's door to a copy of them.
+    private Transform[] _embarkWaypoints;
+    private Transform[] _disembarkWaypoints;
     private SWS.PathManager _embarkBGPathManager;
     private SWS.PathManager _disembarkPathManager;
     private SWS.PathManager _disembarkBGPathManager;
@@ -113,14 +116,13 @@ public class PassengersController : MonoBehaviour
         if (_embarkPathManager == null)
         {
             _embarkPathManager = NavHelper.Instance.GetSwsNavPath(NavHelper.WayPointsPath.PassengersEmbark);
+            _embarkWaypoints = _embarkPathManager.waypoints;
         }
 
         // The plane's spawn point is appended as the last waypoint so embarking passengers end at
         // the plane.
         var extraSpawnPoint = AirportManager.Instance.CurrentActivePlane.DisembarkingSpawnPoint;
-        var waypoints = _embarkPathManager.waypoints.ToList();
-        // This edits the shared path's waypoints, so each call adds one more point; calling it
-        // twice leaves two copies of the plane point at the end.
+        var waypoints = _embarkWaypoints.ToList();
         waypoints.Insert(waypoints.Count, extraSpawnPoint);
         _embarkPathManager.waypoints = waypoints.ToArray();
 
@@ -137,12 +139,12 @@ public class PassengersController : MonoBehaviour
         if (_disembarkPathManager == null)
         {
             _disembarkPathManager = NavHelper.Instance.GetSwsNavPath(NavHelper.WayPointsPath.PassengersDisembark);
+            _disembarkWaypoints = _disembarkPathManager.waypoints;
         }
 
         var extraSpawnPoint = AirportManager.Instance.CurrentActivePlane.DisembarkingSpawnPoint;
-        var waypoints = _disembarkPathManager.waypoints.ToList();
-        // Putting the plane point first makes disembarking passengers start at the plane. Like
-        // embarking, every call adds another copy.
+        var waypoints = _disembarkWaypoints.ToList();
+        // Putting the plane point first makes disembarking passengers start at the plane.
         waypoints.Insert(0, extraSpawnPoint);
         _disembarkPathManager.waypoints = waypoints.ToArray();
 

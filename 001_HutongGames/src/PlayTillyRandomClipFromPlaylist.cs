@@ -28,8 +28,8 @@ public class PlayTillyRandomClipFromPlaylist : FsmStateAction
             return;
         }
 
-        // The room test uses AndyController, so "P" becomes "P_AP" based on Andy's room state.
-        if (PlayOverPaIfNotInSameRoom && !AndyController.Instance.IsInSameRoom)
+        // When Tilly is in another room, "P" becomes "P_AP", the public-address variant.
+        if (PlayOverPaIfNotInSameRoom && !TillyController.Instance.IsInSameRoom)
         {
             playlistName += "_AP";
         }

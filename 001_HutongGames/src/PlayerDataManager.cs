@@ -1996,9 +1996,9 @@ public class PlayerDataManager : MonoBehaviour
             if (accountCreationTimespan >= remindedTimespan && !kvp.Value)
             {
                 long triggeredReminderTicks = kvp.Key;
-                // The value is the time from this reminder to the last reminder, not to the
-                // time-up point. Example: 14-day longest minus 7-day triggered leaves 7 days.
-                long timespanLeftTicks = longestReminderTicks - triggeredReminderTicks;
+                // The value is the time from this reminder to the time-up point (last reminder
+                // plus time-up span). Example: 14 + 7 days minus the 7-day triggered leaves 14 days.
+                long timespanLeftTicks = longestReminderTicks + _timeUpTimespanTicks - triggeredReminderTicks;
                 triggeredInfos.Add(triggeredReminderTicks, timespanLeftTicks);
                 TORBENIADebug.LogFormat("PlayerDataManager.NeedsToSendParentReminder - Need to send a reminder: Account Status: {0}, Account Creation: {1}, Timespan triggered: {2:c}, Timespan left: {3:c}",
                                     AccountStatusData.ApprovalStatus, AccountStatusData.CreationDate, new TimeSpan(triggeredReminderTicks), new TimeSpan(timespanLeftTicks));

@@ -20,7 +20,7 @@ public class SetHairColorAction : FsmStateAction
     /// </summary>
     public override void OnEnter()
     {
-        GameObject playerGameObject = Owner.transform.parent.gameObject;
+        GameObject playerGameObject = Owner.transform.parent != null ? Owner.transform.parent.gameObject : null;
 
         if (playerGameObject == null)
         {

@@ -102,12 +102,12 @@ public class ShardHelper
 	private static Shard GetMostPopulatedServer(List<Shard> knownShards)
 	{
 		// Throws on an empty list; callers are expected to have run CreateNewServerIfRequired
-		// first. Ties keep the earliest shard.
-		Shard mostPopulatedServer = knownShards[0];
+		// first, which adds a shard with room when all are full. Ties keep the earliest shard.
+		Shard mostPopulatedServer = knownShards.FirstOrDefault(shard => shard.PercentageFull < MAX_PERCENTAGE_FULL) ?? knownShards[0];
 
 		foreach (Shard shard in knownShards)
 		{
-			if (shard.PercentageFull > mostPopulatedServer.PercentageFull)
+			if (shard.PercentageFull > mostPopulatedServer.PercentageFull && shard.PercentageFull < MAX_PERCENTAGE_FULL)
 			{
 				mostPopulatedServer = shard;
 			}

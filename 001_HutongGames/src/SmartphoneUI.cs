@@ -94,6 +94,7 @@ public class SmartphoneUI : MonoBehaviour
     private void FriendsToggleCallback(bool state)
     {
         ShowFriendLanyard(false);
+        if (!state) FriendsRectTransform.gameObject.SetActive(false);
         if (state)
         {
             // Friends opens only for approved accounts; otherwise the parental approval notice is

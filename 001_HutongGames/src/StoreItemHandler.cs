@@ -116,9 +116,10 @@ public class StoreItemHandler : MonoBehaviour, IPointerClickHandler
 
         if (_storeDisplayHandler != null && _storeDisplayHandler.AlreadyPurchasedTick != null)
         {
-            // The tick is read from the store UI's selection even for vending machine slots, so it
-            // only shows while a store is selected there.
-            if (StoreUIManager.Instance.SelectedStore != null)
+            // The tick shows while a store is selected on the slot's own screen (the vending
+            // machine's for its slots).
+            BaseStoreUIManager storeUI = _isInVendingMachine ? (BaseStoreUIManager)VendingMachineUIManager.Instance : StoreUIManager.Instance;
+            if (storeUI.SelectedStore != null)
             {
                 _storeDisplayHandler.AlreadyPurchasedTick.gameObject.SetActive(!CanPurchaseMore);
             }

@@ -29,6 +29,16 @@ public class TORBENIAWaitAction : FsmStateAction
         _timer.Init();
     }
 
+    public override void OnExit()
+    {
+        // A state left before its wait is over takes its timer along, so the old timer cannot end
+        // the next visit's wait.
+        if (_timer != null)
+        {
+            Object.Destroy(_timer.gameObject);
+        }
+    }
+
     /// <summary>
     /// Returning true ends the loop after one tick, so the total wait equals one TimerSpeed
     /// interval.

@@ -1,8 +1,9 @@
 // Stand-in for the app store's billing service (Google Play Billing / App Store in-app purchases),
 // which the game's own IAPManager wraps: the products this app sells with their prices (the store
 // listing, read from Data/Products.json beside the program), purchases (the store's screen
-// pauses the app meanwhile), and the purchases the player owns (subscriptions until cancelled,
-// one-off products until consumed). In memory.
+// pauses the app meanwhile), and the purchases the player owns (subscriptions until cancelled, a
+// non-renewing one as well, whose time the app's server counts; one-off products until consumed).
+// In memory.
 // Every purchase comes back as not paid. Only a test's own call to SetNextPurchasePaidForTests
 // makes the next purchase paid; no setting, start option or environment variable does.
 using System;

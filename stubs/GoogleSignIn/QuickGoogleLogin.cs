@@ -52,6 +52,8 @@ public class QuickGoogleLogin : MonoBehaviour
                 return;
             }
             Token = "local-google-token:" + LOCAL_PROFILE_ID;
+            // Google's token check, which PlayFab asks on LoginWithGoogleAccount, knows the tokens Google issued.
+            PlayFab.Server.PlayFabServer.RegisterGoogleToken(Token, LOCAL_PROFILE_ID);
             if (OnTokenObtained != null) OnTokenObtained(Token);
         });
     }

@@ -1,7 +1,7 @@
 // Stand-in for Master Audio (DarkTonic.MasterAudio.MasterAudio): sound is a device here, so the
-// static API records what plays and stops (History, Playing) instead of making sound. The sound
-// groups are the names the game's own DarkTonic.MasterAudio.SoundNames enum lists; playlists go to
-// the PlaylistController named in the call.
+// static API records what plays and stops (History, Playing) instead of making sound. There is no
+// Master Audio prefab, so any named sound group plays and is recorded; playlists go to the
+// PlaylistController named in the call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +28,6 @@ namespace DarkTonic.MasterAudio
         private const int HISTORY_LIMIT = 1000;
         private static readonly List<SoundEvent> _history = new List<SoundEvent>();
         private static readonly List<SoundEvent> _playing = new List<SoundEvent>();
-        private static HashSet<string> _groups;
 
         /// <summary>Everything played, stopped and triggered, oldest first (the last 1000).</summary>
         public static IReadOnlyList<SoundEvent> History => _history;
@@ -38,15 +37,7 @@ namespace DarkTonic.MasterAudio
 
         public static bool SoundGroupExists(string sType)
         {
-            if (_groups == null)
-            {
-                // The sound groups of the game's Master Audio prefab are the members of its SoundNames enum.
-                Type names = AppDomain.CurrentDomain.GetAssemblies()
-                    .Select(a => a.GetType("DarkTonic.MasterAudio.SoundNames", false))
-                    .FirstOrDefault(t => t != null && t.IsEnum);
-                _groups = names == null ? new HashSet<string>() : new HashSet<string>(Enum.GetNames(names));
-            }
-            return !string.IsNullOrEmpty(sType) && _groups.Contains(sType);
+            return !string.IsNullOrEmpty(sType);
         }
 
         public static void PlaySound(string sType, float volumePercentage = 1f, float? pitch = null)

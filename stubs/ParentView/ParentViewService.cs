@@ -3,7 +3,9 @@
 // reminderrequest, deleterequest and updateparent with the JSON ParentViewRequestResult and
 // GenerateInitialRequestResult read. Each request is signed as the client signs it (SHA-1 of the URL
 // text followed by the key, sent as "&hash="); a wrong hash is answered "fail". The service keeps
-// each player's parent e-mail and the e-mails it would send to parents, in memory.
+// each player's parent e-mail (in a JSON file under Application.persistentDataPath, read at Start and
+// written after each request, as a service keeps its records) and the e-mails it would send to
+// parents, in memory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +14,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 public class ParentViewMail
@@ -41,17 +44,30 @@ public static class ParentViewService
     private static Thread _thread;
     private static string _authority;
     private static string _hashKey;
+    private static string _statePath;
 
     /// <summary>Listens on rootUrl (e.g. "http://localhost:48088/") and checks every request's hash with hashKey.</summary>
     public static void Start(string rootUrl, string hashKey)
     {
         Stop();
+        lock (_lock)
+        {
+            if (_statePath == null)
+            {
+                _statePath = Path.Combine(UnityEngine.Application.persistentDataPath, "ParentViewService.json");
+                if (File.Exists(_statePath))
+                {
+                    JsonConvert.PopulateObject(File.ReadAllText(_statePath), _players);
+                }
+            }
+        }
         _authority = new Uri(rootUrl).GetLeftPart(UriPartial.Authority);
         _hashKey = hashKey;
-        _listener = new HttpListener();
-        _listener.Prefixes.Add(rootUrl);
-        _listener.Start();
-        HttpListener listener = _listener;
+        // Kept only once it listens, so a start that fails (the port is taken) leaves nothing to stop.
+        HttpListener listener = new HttpListener();
+        listener.Prefixes.Add(rootUrl);
+        listener.Start();
+        _listener = listener;
         _thread = new Thread(() => Serve(listener)) { IsBackground = true, Name = "ParentViewService" };
         _thread.Start();
     }
@@ -68,11 +84,13 @@ public static class ParentViewService
         _thread = null;
     }
 
-    /// <summary>Forgets every player and sent e-mail (tests call it between tests).</summary>
+    /// <summary>Forgets every player (and the saved file) and sent e-mail (tests call it between tests).</summary>
     public static void Reset()
     {
         lock (_lock)
         {
+            _statePath = Path.Combine(UnityEngine.Application.persistentDataPath, "ParentViewService.json");
+            File.Delete(_statePath);
             _players.Clear();
             _sentMails.Clear();
         }
@@ -109,14 +127,22 @@ public static class ParentViewService
             lock (_lock)
             {
                 answer = Answer(context.Request.RawUrl, context.Request.QueryString, ref status);
+                File.WriteAllText(_statePath, JsonConvert.SerializeObject(_players, Formatting.Indented));
             }
             byte[] body = Encoding.UTF8.GetBytes(answer.ToString(Newtonsoft.Json.Formatting.None));
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
-            context.Response.ContentLength64 = body.Length;
-            using (Stream output = context.Response.OutputStream)
+            try
             {
-                output.Write(body, 0, body.Length);
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json";
+                context.Response.ContentLength64 = body.Length;
+                using (Stream output = context.Response.OutputStream)
+                {
+                    output.Write(body, 0, body.Length);
+                }
+            }
+            catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
+            {
+                return; // closed by Stop while answering
             }
         }
     }

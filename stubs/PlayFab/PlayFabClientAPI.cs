@@ -182,12 +182,17 @@ namespace PlayFab
                 {
                     throw new PlayFabServerException(PlayFabErrorCode.InvalidParams, "Request is null");
                 }
+                PlayFabServer.LoadSavedState();
                 serve();
                 return null;
             }
             catch (PlayFabServerException e)
             {
                 return e.ToError();
+            }
+            finally
+            {
+                PlayFabServer.SaveState();
             }
         }
 

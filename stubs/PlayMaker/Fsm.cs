@@ -24,10 +24,11 @@ namespace HutongGames.PlayMaker
         /// <summary>Most state switches allowed inside one another (an FSM whose states all finish at once loops).</summary>
         const int MaxLoopCount = 1000;
 
-        readonly PlayMakerFSM component;
-        readonly List<FsmState> states = new List<FsmState>();
-        readonly Dictionary<string, string> globalTransitions = new Dictionary<string, string>();
-        readonly List<NamedVariable> variables = new List<NamedVariable>();
+        // Not readonly: Instantiate copies them into the clone's FSM.
+        PlayMakerFSM component;
+        List<FsmState> states = new List<FsmState>();
+        Dictionary<string, string> globalTransitions = new Dictionary<string, string>();
+        List<NamedVariable> variables = new List<NamedVariable>();
 
         FsmState activeState;
         bool running;
@@ -153,7 +154,8 @@ namespace HutongGames.PlayMaker
         /// <summary>Enters StartState (after waking every action the first time). Does nothing while running.</summary>
         public void Start()
         {
-            if (running)
+            // An FSM without states (a component nobody filled in) simply does nothing.
+            if (running || states.Count == 0)
             {
                 return;
             }
@@ -180,6 +182,22 @@ namespace HutongGames.PlayMaker
 
             running = true;
             SwitchState(start);
+        }
+
+        /// <summary>Back to not started, as a freshly loaded FSM (a copy made by Instantiate starts afresh).</summary>
+        internal void Rewind()
+        {
+            activeState = null;
+            running = exiting = finishedSent = false;
+            switchDepth = 0;
+            Initialized = false;
+            foreach (var state in states)
+            {
+                foreach (var action in state.Actions)
+                {
+                    action.Entered = action.Finished = false;
+                }
+            }
         }
 
         /// <summary>Leaves the active state (OnExit of its entered actions); the FSM then ignores events until Start.</summary>

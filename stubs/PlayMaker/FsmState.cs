@@ -6,10 +6,11 @@ namespace HutongGames.PlayMaker
 {
     public class FsmState
     {
-        public string Name { get; }
-        public FsmStateAction[] Actions { get; }
+        // Settable only so that Instantiate copies them into a cloned FSM.
+        public string Name { get; private set; }
+        public FsmStateAction[] Actions { get; private set; }
 
-        internal readonly Dictionary<string, string> Transitions = new Dictionary<string, string>();
+        internal Dictionary<string, string> Transitions = new Dictionary<string, string>();
 
         internal FsmState(string name, FsmStateAction[] actions)
         {

@@ -16,6 +16,7 @@ namespace HutongGames.PlayMaker
         public override string ToString() => Name;
     }
 
+    [System.Serializable]
     public class FsmFloat : NamedVariable
     {
         public float Value { get; set; }
@@ -26,6 +27,7 @@ namespace HutongGames.PlayMaker
         public static implicit operator FsmFloat(float value) => new FsmFloat { Value = value };
     }
 
+    [System.Serializable]
     public class FsmBool : NamedVariable
     {
         public bool Value { get; set; }
@@ -36,6 +38,7 @@ namespace HutongGames.PlayMaker
         public static implicit operator FsmBool(bool value) => new FsmBool { Value = value };
     }
 
+    [System.Serializable]
     public class FsmString : NamedVariable
     {
         public string Value { get; set; }
@@ -46,6 +49,7 @@ namespace HutongGames.PlayMaker
         public static implicit operator FsmString(string value) => new FsmString { Value = value };
     }
 
+    [System.Serializable]
     public class FsmGameObject : NamedVariable
     {
         public GameObject Value { get; set; }
@@ -56,6 +60,7 @@ namespace HutongGames.PlayMaker
         public static implicit operator FsmGameObject(GameObject value) => new FsmGameObject { Value = value };
     }
 
+    [System.Serializable]
     public class FsmVector3 : NamedVariable
     {
         public Vector3 Value { get; set; }
@@ -76,6 +81,7 @@ namespace HutongGames.PlayMaker
     /// The FSM's own GameObject (UseOwner, the default) or the one in GameObject (SpecifyGameObject).
     /// Read through Fsm.GetOwnerDefaultTarget.
     /// </summary>
+    [System.Serializable]
     public class FsmOwnerDefault
     {
         public OwnerDefaultOption OwnerOption { get; set; }

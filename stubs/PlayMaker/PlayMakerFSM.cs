@@ -5,7 +5,8 @@ using UnityEngine;
 
 public class PlayMakerFSM : MonoBehaviour
 {
-    public Fsm Fsm { get; }
+    // Copied with the component by Instantiate (states, actions, variables), as Unity copies a serialized FSM.
+    public Fsm Fsm { get; private set; }
 
     public PlayMakerFSM()
     {
@@ -17,6 +18,11 @@ public class PlayMakerFSM : MonoBehaviour
     public void SendEvent(string eventName)
     {
         Fsm.Event(eventName);
+    }
+
+    private void Awake()
+    {
+        Fsm.Rewind();
     }
 
     private void Start()

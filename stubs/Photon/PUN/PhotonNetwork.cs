@@ -29,7 +29,8 @@ public static class PhotonNetwork
     static PhotonPlayer localPlayer = NewLocalPlayer();
     static RoomInfo[] roomList = new RoomInfo[0];
     static int lastViewNumber;
-    // The objects this client made with Instantiate; they go when it leaves the room, as in PUN.
+    // The networked objects of the room on this client (its own and its copies of the others'); they go when it
+    // leaves the room, as in PUN.
     static readonly List<GameObject> instantiated = new List<GameObject>();
 
     public static bool autoJoinLobby = true;
@@ -271,6 +272,16 @@ public static class PhotonNetwork
             Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current state: " + state);
             return null;
         }
+        return InstantiateFor(localPlayer, prefabName, position, rotation);
+    }
+
+    // This client's copy of a networked object that a player of the room made; its views get that player's IDs.
+    internal static GameObject InstantiateFor(PhotonPlayer owner, string prefabName, Vector3 position, Quaternion rotation)
+    {
+        if (!inRoom || !currentRoom.Players.Contains(owner))
+        {
+            return null;
+        }
 
         GameObject prefab = Resources.Load(prefabName) as GameObject;
         if (prefab == null)
@@ -286,7 +297,7 @@ public static class PhotonNetwork
         for (int i = 0; i < prefabViews.Length; i++)
         {
             prefabIds[i] = prefabViews[i].viewID;
-            prefabViews[i].viewID = AllocateViewId();
+            prefabViews[i].viewID = AllocateViewId(owner);
         }
         GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
         for (int i = 0; i < prefabViews.Length; i++)
@@ -295,17 +306,17 @@ public static class PhotonNetwork
         }
         if (prefabViews.Length == 0)
         {
-            go.AddComponent<PhotonView>().viewID = AllocateViewId();
+            go.AddComponent<PhotonView>().viewID = AllocateViewId(owner);
         }
 
         instantiated.Add(go);
         return go;
     }
 
-    static int AllocateViewId()
+    static int AllocateViewId(PhotonPlayer owner)
     {
         lastViewNumber++;
-        return localPlayer.ID * PhotonView.MAX_VIEW_IDS + lastViewNumber;
+        return owner.ID * PhotonView.MAX_VIEW_IDS + lastViewNumber;
     }
 
     // Destroys a networked object; only its owner (or the master client, for scene objects) may.
@@ -382,6 +393,14 @@ public static class PhotonNetwork
         PhotonPlayer newMaster = where.MasterClient;
         Later(session, () =>
         {
+            // The server removes what the leaving player made.
+            foreach (PhotonView view in UnityEngine.Object.FindObjectsOfType<PhotonView>())
+            {
+                if (view.ownerId == otherPlayer.ID && view.transform.parent == null)
+                {
+                    UnityEngine.Object.Destroy(view.gameObject);
+                }
+            }
             UnityRuntime.Broadcast("OnPhotonPlayerDisconnected", otherPlayer);
             if (masterChanged)
             {

@@ -1,17 +1,21 @@
 // Stand-in for Photon PUN classic (PhotonServer: the Photon server it connects to; not a Photon API): the rooms,
 // in memory, in this process. The local client (PhotonNetwork) joins and leaves them; tests and the host can put
-// other players into a room (as other clients joining) and reset everything between runs.
+// other players into a room (as other clients joining), let them make networked objects and call RPCs, read the
+// RPCs this client sent them, and reset everything between runs.
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 
 public static class PhotonServer
 {
     static readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
+    static readonly List<RelayedRpc> sentToOthers = new List<RelayedRpc>();
 
     // Clears every room and sets the local client back to disconnected.
     public static void Reset()
     {
         rooms.Clear();
+        sentToOthers.Clear();
         PhotonNetwork.ResetClient();
     }
 
@@ -44,6 +48,34 @@ public static class PhotonServer
         Leave(room, remotePlayer);
         PhotonNetwork.OnRemotePlayerLeft(room, remotePlayer, wasMaster && room.Players.Count > 0);
         PhotonNetwork.OnRoomListChanged();
+    }
+
+    // That other client makes a networked object from a prefab in Resources (PhotonNetwork.Instantiate on its
+    // side): this client, in the same room, gets its copy, whose views belong to that player. Null otherwise.
+    public static GameObject InstantiateForRemotePlayer(PhotonPlayer owner, string prefabName, Vector3 position, Quaternion rotation)
+    {
+        return PhotonNetwork.InstantiateFor(owner, prefabName, position, rotation);
+    }
+
+    // That other client calls an RPC on a view: the server relays it, and it runs on this client (a call to All,
+    // to Others, or to this player).
+    public static void RpcFromRemotePlayer(PhotonPlayer sender, PhotonView view, string methodName, params object[] parameters)
+    {
+        if (PhotonNetwork.inRoom && PhotonNetwork.room.Players.Contains(sender))
+        {
+            view.ExecuteRpc(methodName, parameters, sender);
+        }
+    }
+
+    // The RPCs this client sent to the other players of its room, oldest first: what the server relays to them.
+    public static IReadOnlyList<RelayedRpc> SentToOthers
+    {
+        get { return sentToOthers; }
+    }
+
+    internal static void Relay(PhotonView view, string methodName, object[] parameters, PhotonPlayer target)
+    {
+        sentToOthers.Add(new RelayedRpc(view.viewID, methodName, parameters, target));
     }
 
     internal static int PlayersInRooms
@@ -95,4 +127,22 @@ public static class PhotonServer
             rooms.Remove(room.name);
         }
     }
+}
+
+// An RPC this client sent to other players: the view, the method, its arguments, and the one player it went to
+// (null: every other player of the room).
+public class RelayedRpc
+{
+    internal RelayedRpc(int viewID, string methodName, object[] parameters, PhotonPlayer target)
+    {
+        ViewID = viewID;
+        MethodName = methodName;
+        Parameters = parameters;
+        Target = target;
+    }
+
+    public int ViewID { get; private set; }
+    public string MethodName { get; private set; }
+    public object[] Parameters { get; private set; }
+    public PhotonPlayer Target { get; private set; }
 }

@@ -74,6 +74,10 @@ public class PhotonView : Photon.MonoBehaviour
         }
 
         // The server hands the call to every player the target names; the local client runs its own copy.
+        if (PhotonNetwork.room.playerCount > 1)
+        {
+            PhotonServer.Relay(this, methodName, parameters, null);
+        }
         if (target == PhotonTargets.All)
         {
             ExecuteRpc(methodName, parameters, PhotonNetwork.player);
@@ -97,11 +101,15 @@ public class PhotonView : Photon.MonoBehaviour
         {
             ExecuteRpc(methodName, parameters, PhotonNetwork.player);
         }
+        else
+        {
+            PhotonServer.Relay(this, methodName, parameters, targetPlayer);
+        }
     }
 
     // Runs the RPC on this client: every [PunRPC] method of that name whose parameters fit, on every
     // MonoBehaviour of this GameObject.
-    void ExecuteRpc(string methodName, object[] parameters, PhotonPlayer sender)
+    internal void ExecuteRpc(string methodName, object[] parameters, PhotonPlayer sender)
     {
         if (parameters == null)
         {

@@ -246,6 +246,14 @@ namespace PlayFab.Server
             SharedGroupData[USERNAMES_KEY] = JsonConvert.SerializeObject(names);
         }
 
+        /// <summary>Takes a name in the list, as AddNewUsername does (PlayFabServer.SeedAccount).</summary>
+        internal static void ClaimUsername(string name)
+        {
+            List<string> names = Usernames();
+            names.Add(name.ToLowerInvariant());
+            SaveUsernames(names);
+        }
+
         // [] → string[]
         private static object GetAllUsernames(Call c)
         {

@@ -60,7 +60,8 @@ namespace PlayFab.Server
 
             int state;
             int timeToEnable = 0;
-            double percentage = 100.0;
+            // The share of the target reached, 0 to 1 (the board's progress bar fills by it).
+            double percentage = 1.0;
             if (progress.CompletedAt.HasValue)
             {
                 state = OPTION_COMPLETED;
@@ -75,7 +76,7 @@ namespace PlayFab.Server
             else
             {
                 state = OPTION_ACTIVE;
-                percentage = Math.Round(100.0 * progress.Contributed / (int)settings["Target"], 2);
+                percentage = (double)progress.Contributed / (int)settings["Target"];
             }
             return new JObject
             {

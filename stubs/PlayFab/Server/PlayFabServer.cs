@@ -10,7 +10,7 @@ using PlayFab.ClientModels;
 
 namespace PlayFab.Server
 {
-    public static class PlayFabServer
+    public static partial class PlayFabServer
     {
         private const string TITLE_FILE = "PlayFabTitle.json";
 
@@ -28,9 +28,10 @@ namespace PlayFab.Server
         // Reset, seed and read (tests and host)
         // ---------------------------------------------------------------------------------------
 
-        /// <summary>Forgets every account, session and cloud-script state, reloads the title file, and logs the client out.</summary>
+        /// <summary>Forgets every account, session and cloud-script state (and the saved state file), reloads the title file, and logs the client out.</summary>
         public static void Reset()
         {
+            ForgetSavedState();
             _accounts.Clear();
             _sessions.Clear();
             _googleTokens.Clear();
@@ -54,12 +55,17 @@ namespace PlayFab.Server
             return account != null && !string.IsNullOrEmpty(token) && account.PhotonToken == token;
         }
 
-        /// <summary>Creates an account reached by LoginWithCustomID(customId); returns its PlayFab id.</summary>
+        /// <summary>Creates an account reached by LoginWithCustomID(customId), its display name taken; returns its PlayFab id.</summary>
         public static string SeedAccount(string customId, string displayName = null)
         {
             Account account = CreateAccount(UserOrigination.CustomId);
             account.CustomId = customId;
             account.DisplayName = displayName;
+            if (displayName != null)
+            {
+                // As sign-up leaves it: the name is taken in the title's list of names.
+                CloudScript.ClaimUsername(displayName);
+            }
             return account.PlayFabId;
         }
 

@@ -107,6 +107,13 @@ namespace UnityEngine
             return t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace?.StartsWith("System") != true;
         }
 
+        static bool FromStandIn(Type t)
+        {
+            for (; t != null && t != typeof(object); t = t.BaseType)
+                if (t.Assembly == engineAssembly) return true;
+            return false;
+        }
+
         static object CopyValue(object value, Dictionary<object, object> map, int depth)
         {
             if (value == null) return null;
@@ -136,9 +143,10 @@ namespace UnityEngine
                 foreach (DictionaryEntry e in dict) copy[CopyValue(e.Key, map, depth + 1)] = CopyValue(e.Value, map, depth + 1);
                 return copy;
             }
-            // Serializable classes (Unity copies them), and the stand-ins' own state objects.
+            // Serializable classes (Unity copies them), and the stand-ins' own state objects, also those a game class
+            // extends (the game's PlayMaker actions, held by the FSM that Unity serializes with its component).
             bool serializable = t.IsDefined(typeof(SerializableAttribute), false) && t.Namespace?.StartsWith("System") != true;
-            if (depth < 10 && t.IsClass && (serializable || t.Assembly == engineAssembly))
+            if (depth < 10 && t.IsClass && (serializable || FromStandIn(t)))
             {
                 object copy = UnityRuntime.CreateInstance(t);
                 map[value] = copy;

@@ -5,6 +5,7 @@ namespace UnityEngine
     {
         internal GameObject gameObjectRef;
         internal bool awoken;
+        internal bool heldForLoad;  // made while a scene builds: its messages wait until the build is done
 
         public GameObject gameObject => gameObjectRef;
         public Transform transform => gameObjectRef?.transformComponent;
@@ -17,7 +18,7 @@ namespace UnityEngine
         // Called whenever the owner's active state may have changed: Awake the first time the object is active.
         internal virtual void RefreshState()
         {
-            if (!awoken && !destroyed && gameObjectRef.activeInHierarchy)
+            if (!awoken && !destroyed && !heldForLoad && gameObjectRef.activeInHierarchy)
             {
                 awoken = true;
                 Messages.Send(this, "Awake");
@@ -78,7 +79,7 @@ namespace UnityEngine
         internal override void RefreshState()
         {
             base.RefreshState();
-            if (destroyed) return;
+            if (destroyed || heldForLoad) return;
             bool run = IsRunning;
             if (run && !enableSent)
             {

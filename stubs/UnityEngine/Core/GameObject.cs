@@ -79,16 +79,28 @@ namespace UnityEngine
             c.gameObjectRef = this;
             components.Add(c);
             UnityRuntime.Register(c);
+            SceneManager.HoldWhileBuilding(c);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        readonly HashSet<Type> addingComponents = new HashSet<Type>();
+
         public Component AddComponent(Type componentType)
         {
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return componentType == typeof(RectTransform) && !(transformComponent is RectTransform) ? ReplaceTransform(new RectTransform()) : null;
-            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in req.types)
-                    if (GetComponent(t) == null) AddComponent(t);
+            // Two components may require each other: one being added is not added again for the other.
+            addingComponents.Add(componentType);
+            try
+            {
+                foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                    foreach (Type t in req.types)
+                        if (GetComponent(t) == null && !addingComponents.Any(t.IsAssignableFrom)) AddComponent(t);
+            }
+            finally
+            {
+                addingComponents.Remove(componentType);
+            }
             Component c = (Component)UnityRuntime.CreateInstance(componentType);
             AttachComponent(c);
             c.RefreshState();

@@ -52,7 +52,8 @@ namespace UnityEngine
         static void MarkFrame() => stateFrame = Time.frameCount + (UnityRuntime.inStep ? 0 : 1);
         static void Expire()
         {
-            if (stateFrame < 0 || Time.frameCount <= stateFrame) return;
+            // Current until the frame that sees it has run.
+            if (stateFrame < 0 || Time.frameCount < stateFrame || (Time.frameCount == stateFrame && UnityRuntime.inStep)) return;
             stateFrame = -1;
             keysDown.Clear(); keysUp.Clear();
             for (int i = 0; i < 3; i++) { mouseDown[i] = false; mouseUp[i] = false; }

@@ -55,12 +55,12 @@ namespace UnityEngine
             }
         }
 
-        // Tests: forget the in-memory values and the saved file.
+        // Tests: forget the in-memory values and the saved file (the next use reads the file again, as a new launch does).
         internal static void ResetAll()
         {
             lock (sync)
             {
-                values = new Dictionary<string, object>();
+                values = null;
                 if (File.Exists(FilePath)) File.Delete(FilePath);
             }
         }

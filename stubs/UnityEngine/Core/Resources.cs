@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.Resources): text files are read from Application.dataPath/Resources; a prefab
-// (a GameObject or a component) loads as a blank placeholder asset; other assets (sprites, controllers...) do not exist: null.
+// (a GameObject or a component) loads as a blank placeholder asset, and LoadAll lists the prefabs loaded so far under a folder;
+// other assets (sprites, controllers...) do not exist: null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,6 +35,18 @@ namespace UnityEngine
             if (!component) return prefab;
             return prefab.GetComponent(systemTypeInstance) ?? prefab.AddComponent(systemTypeInstance);
         }
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+        // The prefabs of that folder (and its subfolders) that carry a T; text assets are not listed.
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string folder = path.TrimEnd('/') + "/";
+            var found = new List<T>();
+            foreach (KeyValuePair<string, GameObject> prefab in prefabs)
+            {
+                if (!prefab.Key.StartsWith(folder, StringComparison.Ordinal) || prefab.Value == null) continue;
+                T asset = typeof(T) == typeof(GameObject) || typeof(T) == typeof(Object) ? prefab.Value as T : prefab.Value.GetComponent(typeof(T)) as T;
+                if (asset != null) found.Add(asset);
+            }
+            return found.ToArray();
+        }
     }
 }

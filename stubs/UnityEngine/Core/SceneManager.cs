@@ -35,6 +35,7 @@ namespace UnityEngine.SceneManagement
         static readonly List<(string name, Action build)> builders = new List<(string, Action)>();
         static readonly Dictionary<int, string> loaded = new Dictionary<int, string>(); // handle -> name, in load order
         static readonly List<PendingLoad> pending = new List<PendingLoad>();
+        static List<Component> held; // made during the running scene build, in creation order
         static int nextHandle;
         static int activeHandle;
 
@@ -47,6 +48,7 @@ namespace UnityEngine.SceneManagement
             builders.Clear();
             loaded.Clear();
             pending.Clear();
+            held = null;
             sceneLoaded = null;
             nextHandle = 1;
             // Objects made before any load go to an untitled scene, as in a fresh player.
@@ -115,8 +117,17 @@ namespace UnityEngine.SceneManagement
             }
         }
 
+        // A component made while a builder runs gets Awake/OnEnable only when the build is done, as Unity sets every field
+        // of a loaded scene before the first Awake.
+        internal static void HoldWhileBuilding(Component c)
+        {
+            if (held == null) return;
+            c.heldForLoad = true;
+            held.Add(c);
+        }
+
         // Single-mode load: the roots of the loaded scenes go (not those kept by DontDestroyOnLoad), the builder makes the new
-        // scene's objects, then OnLevelWasLoaded and sceneLoaded go out.
+        // scene's objects, their Awake/OnEnable go out in creation order, then OnLevelWasLoaded and sceneLoaded.
         static void Load(int buildIndex)
         {
             (string name, Action build) = builders[buildIndex];
@@ -128,8 +139,16 @@ namespace UnityEngine.SceneManagement
             }
             activeHandle = nextHandle++;
             loaded[activeHandle] = name;
+            held = new List<Component>();
             try { build?.Invoke(); }
             catch (Exception e) { Debug.LogException(e); }
+            List<Component> built = held;
+            held = null;
+            foreach (Component c in built)
+            {
+                c.heldForLoad = false;
+                if (!c.destroyed && !c.gameObjectRef.destroyed) c.RefreshState();
+            }
             UnityRuntime.Broadcast("OnLevelWasLoaded", buildIndex);
             sceneLoaded?.Invoke(new Scene(activeHandle), LoadSceneMode.Single);
         }

@@ -71,6 +71,15 @@ namespace UnityEngine
                 Time.Advance(deltaTime);
                 SceneManager.ProcessPending();
 
+                // Start for every running behaviour that has not started yet, before anything of
+                // this frame reaches it (as in Unity, where server answers come in the Update phase).
+                foreach (Component c in LiveComponents())
+                    if (c is Behaviour b && !b.started && b.IsRunning)
+                    {
+                        b.started = true;
+                        Messages.Send(b, "Start");
+                    }
+
                 Action[] actions;
                 lock (laterLock) { actions = later.ToArray(); later.Clear(); }
                 foreach (Action a in actions)
@@ -78,14 +87,6 @@ namespace UnityEngine
                     try { a(); }
                     catch (Exception e) { Debug.LogException(e); }
                 }
-
-                // Start for every running behaviour that has not started yet.
-                foreach (Component c in LiveComponents())
-                    if (c is Behaviour b && !b.started && b.IsRunning)
-                    {
-                        b.started = true;
-                        Messages.Send(b, "Start");
-                    }
 
                 SendToRunning("FixedUpdate");
                 SendToRunning("Update");
@@ -98,6 +99,10 @@ namespace UnityEngine
                     if (c is MonoBehaviour mb && !mb.destroyed) mb.RunInvokes();
 
                 SendToRunning("LateUpdate");
+
+                GUI.BeginPass();
+                SendToRunning("OnGUI");
+                GUI.EndPass();
 
                 foreach (Coroutine co in coroutines.ToArray())
                     if (!co.done && co.atEndOfFrame) co.Advance();
@@ -144,6 +149,8 @@ namespace UnityEngine
             PlayerPrefs.ResetAll();
             Time.ResetAll();
             Input.ResetAll();
+            GUI.BeginPass();
+            GUI.EndPass();
             Application.ResetAll();
         }
     }

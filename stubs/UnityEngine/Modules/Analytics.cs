@@ -7,6 +7,12 @@ namespace UnityEngine.Analytics
     {
         static readonly List<KeyValuePair<string, IDictionary<string, object>>> sent = new List<KeyValuePair<string, IDictionary<string, object>>>();
 
+        // The events accepted so far, oldest first (read by tests; not Unity API).
+        public static KeyValuePair<string, IDictionary<string, object>>[] Sent
+        {
+            get { lock (sent) return sent.ToArray(); }
+        }
+
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
             lock (sent) sent.Add(new KeyValuePair<string, IDictionary<string, object>>(customEventName, eventData == null ? null : new Dictionary<string, object>(eventData)));

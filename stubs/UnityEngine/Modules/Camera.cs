@@ -57,6 +57,7 @@ namespace UnityEngine
     {
         bool playing;
 
+        public bool isPlaying => playing;
         public void Play() => Play(true);
         public void Play(bool withChildren) => SetPlaying(true, withChildren);
         public void Stop() => Stop(true);

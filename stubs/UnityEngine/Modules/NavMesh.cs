@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.NavMeshAgent, NavMeshObstacle, NavMesh, NavMeshHit, ObstacleAvoidanceType; and
 // UnityEngine.AI.NavMeshPathStatus): there is no baked navigation mesh, so the whole world is walkable and every path is the
-// straight line to the destination. An agent walks that line at its speed each frame, turning toward it at its angular speed,
-// and stops at its stopping distance.
+// straight line to the destination. An agent walks that line at its speed each frame, turning toward it at its angular speed;
+// inside its stopping distance it brakes (slowing evenly) and comes to rest at the destination, as an auto-braking agent does.
 using System;
 using UnityEngine.AI;
 
@@ -94,15 +94,17 @@ namespace UnityEngine
             Vector3 position = transform.position;
             Vector3 to = destinationValue - position;
             float distance = to.magnitude;
-            if (distance <= stoppingDistance || distance < 1e-4f)
+            if (distance < 1e-4f)
             {
                 velocity = Vector3.zero;
-                if (distance < 1e-4f) hasPathValue = false;
+                hasPathValue = false;
                 return;
             }
 
+            // Inside the stopping distance the agent brakes evenly: its speed falls with the square root of the distance left.
+            float currentSpeed = distance < stoppingDistance ? speed * (float)Math.Sqrt(distance / stoppingDistance) : speed;
             Vector3 direction = to / distance;
-            float travel = Mathf.Min(speed * dt, distance - stoppingDistance);
+            float travel = Mathf.Min(currentSpeed * dt, distance);
             transform.position = position + direction * travel;
             velocity = dt > 0f ? direction * (travel / dt) : Vector3.zero;
 

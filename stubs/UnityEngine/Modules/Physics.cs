@@ -32,13 +32,14 @@ namespace UnityEngine
 
         public static RaycastHit[] RaycastAll(Ray ray) => RaycastAll(ray, Mathf.Infinity, DefaultRaycastLayers);
 
-        // Every collider hit, nearest first.
+        // Every collider hit, nearest first. As in Unity, a collider the ray starts inside is not hit.
         static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
         {
             var hits = new List<RaycastHit>();
             foreach (Collider c in Colliders())
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (StrictlyInside(c.bounds, ray.origin)) continue;
                 if (IntersectRay(c.bounds, ray, out float distance, out Vector3 normal) && distance <= maxDistance)
                     hits.Add(new RaycastHit(c, ray.GetPoint(distance), normal, distance));
             }
@@ -89,6 +90,9 @@ namespace UnityEngine
             distance = tMin;
             return true;
         }
+
+        static bool StrictlyInside(Bounds b, Vector3 p)
+            => p.x > b.min.x && p.x < b.max.x && p.y > b.min.y && p.y < b.max.y && p.z > b.min.z && p.z < b.max.z;
 
         internal static float Axis(Vector3 v, int axis) => axis == 0 ? v.x : axis == 1 ? v.y : v.z;
         internal static Vector3 Unit(int axis, float sign) => axis == 0 ? new Vector3(sign, 0f, 0f) : axis == 1 ? new Vector3(0f, sign, 0f) : new Vector3(0f, 0f, sign);

@@ -85,20 +85,21 @@ namespace HutongGames.PlayMaker.Actions
 			SetDestinationStateInstance = SetDestinationState.None;
 		}
 
-		/// <summary>
-		/// Room events are subscribed here and removed in OnExit, so a state entered again after
-		/// exit gets no room callbacks until Awake runs again.
-		/// </summary>
 		public override void Awake()
 		{
 			base.Awake();
-			ShardManager.OnRoomActivated += OnRoomActivated;
 			SetDestinationStateInstance = SetDestinationState.None;
-			ShardManager.OnStartingRoomTransition += OnStartingRoomTransition;
 		}
 
 		public override void OnEnter()
 		{
+			// Each entry is a new trip: the delay counts from now, and the room events are heard
+			// until OnExit removes them.
+			ElapsedTime = 0f;
+			SetDestinationStateInstance = SetDestinationState.None;
+			ShardManager.OnRoomActivated += OnRoomActivated;
+			ShardManager.OnStartingRoomTransition += OnStartingRoomTransition;
+
 			if ( NavTarget == NavHelper.NavTarget.None )
 			{
 				TORBENIADebug.LogFormat( "{0} - SetAgentDestination.OnEnter() - Nav target is not set. Using TargetTransform", Owner.name );

@@ -13,9 +13,6 @@ namespace TORBENIA.BelsaFen.Services
     /// </summary>
     public class IAPManager : MonoBehaviour
     {
-        // Membership SKUs share the prefix of the membership inventory item (MembershipIAPButton).
-        private const string MEMBERSHIP_SKU_PREFIX = "iap_membership";
-
         private static IAPManager _instance;
         public static IAPManager Instance { get { return _instance; } }
 
@@ -83,16 +80,16 @@ namespace TORBENIA.BelsaFen.Services
                 return;
             }
 
-            if (purchase.Type == BillingProductType.Subscription || sku.StartsWith(MEMBERSHIP_SKU_PREFIX))
+            // A membership is a store subscription, the one-time one a subscription that does not
+            // renew: PlayerDataManager sends every subscription the store lists to the server as
+            // membership time, and cancels a membership the store no longer lists. Subscriptions are
+            // not consumed.
+            if (purchase.Type == BillingProductType.Subscription)
             {
                 TORBENIADebug.LogFormat("IAPManager.OnStorePurchaseFinished - Membership {0} paid, order {1}", sku, purchase.OrderId);
                 CustomPurchaseCallback = granted =>
                 {
                     CustomPurchaseCallback = null;
-                    if (granted)
-                    {
-                        BillingStore.Consume(purchase.OrderId);
-                    }
                     onComplete(granted);
                 };
                 // The same pairs as PlayerDataManager.CheckIfNeedAdditionalTime sends.

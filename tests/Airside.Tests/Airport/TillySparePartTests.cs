@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using HutongGames.PlayMaker;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Airside.Tests.Airport
+{
+    /// <summary>Job 21: a player takes a spare part from Tilly's shelf in the warehouse.</summary>
+    [Collection("Engine")]
+    public class TillySparePartTests : IDisposable
+    {
+        readonly AirportGame _game = new AirportGame();
+        TillySparePartConsumable[] _parts;
+        Image _emptySlot;
+
+        public void Dispose() => _game.Dispose();
+
+        // Tilly's shelf as the warehouse holds it: four parts, the spot where the player stands to
+        // take one, and the board that shows an empty slot while the player has no part.
+        void BuildShelf()
+        {
+            GameObject shelf = new GameObject("TillyShelf");
+            GameObject spot = AirportGame.Child(shelf, "PickUpSpot");
+            spot.transform.position = new Vector3(4, 0, 3);
+            spot.AddComponent<MeshFilter>();
+            spot.AddComponent<PositionPicker>();
+            _parts = Enumerable.Range(0, 4).Select(i =>
+            {
+                TillySparePartConsumable part = AirportGame.Child(shelf, "TillyPart" + i).AddComponent<TillySparePartConsumable>();
+                part.LocationIndex = i;
+                part.VisualElement = AirportGame.Child(part.gameObject, "Visual");
+                return part;
+            }).ToArray();
+            TillySparePartVisualInteraction board = new GameObject("SparePartBoard").AddComponent<TillySparePartVisualInteraction>();
+            board.BackgroundImageComponent = AirportGame.Child(board.gameObject, "EmptySlot").AddComponent<Image>();
+            _emptySlot = board.BackgroundImageComponent;
+        }
+
+        [Fact]
+        public void PlayerWithoutAPartWalksToTheShelfAndGetsOneAndTillyRestocks()
+        {
+            _game.AddToRoom(SceneConstants.Scene.Warehouse, BuildShelf);
+            _game.Airport.TillyPrefab.MaxSpareParts = 1;
+            _game.OnSpawned(() =>
+            {
+                Fsm tilly = AirportGame.BuildFsm(TillyController.Instance, "Idle",
+                    (TillyController.TillyInteraction.UpdatingPartsStock.ToString(), new FsmStateAction[] { new TillyReleasePart(), new TillyEndJob() }));
+                tilly.AddTransition(TillyController.TillyInteraction.UpdatingPartsStock.ToString(), "FINISHED", "Idle");
+            });
+            _game.JoinFirstRoom();
+            var peer = new ChatPeer("P-OTHER", "Alpha");
+            _game.TravelTo(SceneConstants.Scene.Warehouse);
+            World.Wait(1f);
+            Assert.False(PlayerDataManager.Instance.HasSparePart());
+            Assert.True(_emptySlot.gameObject.activeSelf);
+
+            // Tapping the board sends the player to the shelf; on arrival a part is bought for 0 coins.
+            int coins = PlayerDataManager.Instance.Coins;
+            TillySparePartVisualInteraction.Instance.GetSparePart();
+            Assert.True(World.WaitUntil(() => PlayerDataManager.Instance.HasSparePart(), 10f));
+            World.Wait(0.5f);
+            Assert.Equal(coins, PlayerDataManager.Instance.Coins);
+            Assert.True(Vector3.Distance(PlayerAPI.Instance.transform.position, new Vector3(4, 0, 3)) < 1f);
+            Assert.False(_parts[0].VisualElement.activeSelf);
+            Assert.False(_parts[0].IsInteractable);
+            Assert.True(_parts[1].IsInteractable);
+            Assert.False(_emptySlot.gameObject.activeSelf);
+            Assert.True(UIManager.Instance.PlayerHUDUIInstance.TopBarPanelUI.SparePartUI.PartAvailableImage.enabled);
+            // The master tells the shard's other rooms which parts are gone.
+            Assert.Contains(peer.Public<UpdateInternalStateMessage>(), m => m.StateTarget == UpdateInternalStateMessage.SerializationForState.Tilly_Parts);
+
+            // Holding a part, the next tap walks the player over but buys nothing.
+            TillySparePartVisualInteraction.Instance.GetSparePart();
+            World.Wait(5f);
+            Assert.Equal(1, PlayerDataManager.Instance.ConsumableInventoryItems.Count(i => i.ItemId == TillyController.TILLY_PART_ITEM_ID));
+            Assert.Equal(1, PlayerDataManager.Instance.ConsumableInventoryItems.Single(i => i.ItemId == TillyController.TILLY_PART_ITEM_ID).RemainingUses);
+
+            // With MaxSpareParts used, idle Tilly restocks the shelf.
+            Assert.True(World.WaitUntil(() => _parts[0].VisualElement.activeSelf, 6f));
+            Assert.All(_parts, p => Assert.True(p.IsInteractable));
+        }
+    }
+}

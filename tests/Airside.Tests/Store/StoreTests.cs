@@ -1,0 +1,104 @@
+using System;
+using PlayFab.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Airside.Tests.Store
+{
+    /// <summary>
+    /// Job 14: the coin store and the vending machine, in the room the player stands in: walk up,
+    /// pick an item, buy it with coins through PlayerDataManager and the PlayFab stand-in.
+    /// </summary>
+    [Collection("Engine")]
+    public class StoreTests : IDisposable
+    {
+        public StoreTests()
+        {
+            World.Reset();
+            Player.NewGuestIntoWorkshop();
+        }
+
+        public void Dispose()
+        {
+            Program.Shutdown();
+            World.Reset();
+        }
+
+        static WarningScreensUI Warnings { get { return UIManager.Instance.WarningScreensInstance; } }
+        static int ServerCoins { get { return PlayFabServer.GetVirtualCurrency(PlayerDataManager.Instance.PlayFabId, "cn"); } }
+        static bool Owns(string itemId) { return PlayerDataManager.Instance.AllInventoryItems.Exists(i => i.ItemId == itemId); }
+
+        static StoreManager WalkInto(string storeId, bool isVendingMachine)
+        {
+            StoreManager store = StoreRoom.Store(storeId, isVendingMachine, 3);
+            UnityRuntime.Step(World.FrameTime);
+            Player.Do("click " + storeId + "/ZoomedOutPanel");
+            BaseStoreUIManager screen = isVendingMachine ? (BaseStoreUIManager)VendingMachineUIManager.Instance : StoreUIManager.Instance;
+            Player.Until(() => screen.StorePanel.activeInHierarchy);
+            Assert.Same(store, screen.SelectedStore);
+            return store;
+        }
+
+        /// <summary>Taps Buy and waits for the store's answer to be shown.</summary>
+        static void Buy(string button)
+        {
+            Player.Do("click " + button);
+            Player.Until(() => !Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.Store_PleaseWait));
+        }
+
+        [Fact]
+        public void ClothesAreBoughtWithCoinsAndWorn()
+        {
+            WalkInto("Store_Shirts", false);
+            Player.Do("click Store_Shirts/Avatar_Torso_3");
+            Assert.Equal("150", StoreUIManager.Instance.PriceText.text);
+
+            Buy("StoreUI/BuyButton");
+            Assert.True(Owns("Avatar_Torso_3"));
+            Assert.Equal(50, PlayerDataManager.Instance.Coins);
+            Assert.Equal(50, ServerCoins);
+            Assert.Equal("Avatar_Torso_3", PlayerDataManager.Instance.CharacterVisualDataInstance.CustomisationItemIds[InventoryHelpers.InventoryItemClass.Torso]);
+            Player.Until(() => PlayFabServer.GetUserData(PlayerDataManager.Instance.PlayFabId, "Torso") == "Avatar_Torso_3");
+        }
+
+        [Fact]
+        public void OwnedItemAndTooFewCoinsBuyNothing()
+        {
+            WalkInto("Store_Shirts", false);
+            Player.Do("click Store_Shirts/Avatar_Torso_3");
+            Buy("StoreUI/BuyButton");
+
+            // Owned: shown as owned, Buy takes no tap.
+            Player.Do("click Store_Shirts/Avatar_Torso_3");
+            Assert.False(StoreUIManager.Instance.BuyButton.interactable);
+            Assert.Equal("Owned", StoreUIManager.Instance.PriceText.text);
+
+            // 250 coins with 50: the warning's Buy leads an unapproved player to the parent's approval.
+            Player.Do("click Store_Shirts/Avatar_Torso_5", "click StoreUI/BuyButton");
+            Assert.True(Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.Store_NotEnoughCoinsTitle));
+            Player.Do("click WarningScreensUI/secondButton");
+            Assert.True(Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.FeatureUnavailable));
+            Assert.False(Owns("Avatar_Torso_5"));
+            Assert.Equal(50, ServerCoins);
+        }
+
+        [Fact]
+        public void VendingMachineSellsUpToTheMostAPlayerMayHold()
+        {
+            StoreManager machine = WalkInto("Store_VendingMachine01", true);
+            Player.Do("click Store_VendingMachine01/Consumable_Small");
+            Assert.Equal("50", VendingMachineUIManager.Instance.PurchaseButtonText.text);
+            Buy("VendingMachineUI/BuyButton");
+            Assert.False(VendingMachineUIManager.Instance.VendingMachineParentObject.gameObject.activeSelf);
+            Assert.Equal(3, PlayFabServer.GetRemainingUses(PlayerDataManager.Instance.PlayFabId, "Consumable_Small"));
+            Assert.Equal(150, ServerCoins);
+
+            // Three held, three the most: the shelf ticks it, and Buy says so.
+            StoreItemHandler slot = machine.SpawnPoints[0];
+            Assert.True(slot.GetComponentInChildren<StoreDisplayHandler>().AlreadyPurchasedTick.gameObject.activeSelf);
+            Player.Do("click Store_VendingMachine01/Consumable_Small", "click VendingMachineUI/BuyButton");
+            Assert.True(Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.Store_MaxPurchasedTitle));
+            Assert.Equal(150, ServerCoins);
+        }
+    }
+}

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PlayFab.Server;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Player = Airside.Tests.Store.Player;
+
+namespace Airside.Tests.WorldJobs
+{
+    /// <summary>
+    /// Job 23, the baggage minigame: a new guest in the Workshop is sent to the minigame room as
+    /// Lifty's bubble sends them, plays it, and quits back to the airfield with the coins.
+    /// </summary>
+    [Collection("Engine")]
+    public class BaggageGameTests : IDisposable
+    {
+        public BaggageGameTests()
+        {
+            World.Reset();
+        }
+
+        public void Dispose()
+        {
+            Program.Shutdown();
+            World.Reset();
+        }
+
+        // As LiftyShiftySwityCars.OnClick: the flow (1 unloading, 0 loading) is kept, the minigame room loads.
+        static void PlayMinigame(bool unloading)
+        {
+            PlayerPrefs.SetInt("BGMinigameUnloading", unloading ? 1 : 0);
+            ShardManager.Instance.SwitchRoom(SceneConstants.Scene.BGMinigame);
+            Player.Until(() => SceneManager.GetActiveScene().name == "BGMinigame" && BGGameManager.Instance != null);
+        }
+
+        static bool Over => BGUIManager.Instance.EndOfGamePanel.activeSelf;
+
+        [Fact]
+        public void UnloadingGamePaysItsCoinsAndReturnsToTheAirfield()
+        {
+            Player.NewGuestIntoWorkshop();
+            BaggageScene.Register("0|1|Medium|0|1|Medium|", 0, 100);
+            string id = PlayerDataManager.Instance.PlayFabId;
+            int coins = PlayFabServer.GetVirtualCurrency(id, "cn");
+            int airportPoints = PlayFabServer.GetVirtualCurrency(id, "AP");
+
+            PlayMinigame(true);
+            Player.Until(() => Over);
+
+            // Both bags fell from the unloading hub onto the belt; the bonus level rose after a second.
+            Assert.True(BGGameManager.Instance.IsCurrentState(BGGameMode.RightToLeft));
+            Assert.Equal(2, BGLuggageManager.Instance.LuggagesCatch);
+            Assert.Equal(0, BGLuggageManager.Instance.LuggagesDrop);
+            Assert.Equal(25, BGGameManager.Instance.GamePoints);
+            Assert.Equal("25", BGUIManager.Instance.CoinsText.text);
+            Assert.Equal("2", BGUIManager.Instance.AirportPointsText.text);
+            Assert.Equal("25", PlayerPrefs.GetString("BGScores"));
+            World.Wait(0.1f);
+            Func<string, string> line = name => BGUIManager.Instance.EndOfGamePanel.transform.Find(name).GetComponent<UnityEngine.UI.Text>().text;
+            Assert.Equal(new[] { "Bags caught: 2", "Bags dropped: 0", "Power-ups: 1", "Coins earned: 25", "Airport points: 2" },
+                new[] { "luggagesCatch", "luggagesDrop", "powerCatch", "totalCoins", "totalAP" }.Select(line));
+            Assert.Equal(25, UnityEngine.Analytics.Analytics.Sent.Last(e => e.Key == AnalyticsConstants.FinishedBgGame).Value[AnalyticsConstants.BGGamePoints]);
+
+            Player.Do("click EndOfGame/QuitButton");
+            Player.Until(() => SceneManager.GetActiveScene().name == "Airfield" && PhotonNetwork.inRoom);
+            Player.Until(() => PlayFabServer.GetVirtualCurrency(id, "cn") == coins + 25);
+            Assert.Equal(airportPoints + 2, PlayFabServer.GetVirtualCurrency(id, "AP"));
+        }
+
+        [Fact]
+        public void LoadingGameBagOnTheFloorCostsItsTimeAndTheBonus()
+        {
+            Player.NewGuestIntoWorkshop();
+            BaggageScene.Register("0|1|Medium|", 0, 100);
+            PlayMinigame(false);
+            float start = 0;
+            BGGameManager.Instance.OnGameStarting += () => start = Time.time;
+            Player.Until(() => Over);
+
+            // The bag fell from the loading hub onto the floor: no coins, two seconds of the five
+            // lost, and the bonus level back to 0 (so level 1 and its five gold came twice).
+            Assert.True(BGGameManager.Instance.IsCurrentState(BGGameMode.LeftToRight));
+            Assert.Equal(1, BGLuggageManager.Instance.LuggagesDrop);
+            Assert.Equal(0, BGLuggageManager.Instance.LuggagesCatch);
+            Assert.InRange(Time.time - start, 2.6f, 3.6f);
+            Assert.Equal(10, BGGameManager.Instance.GamePoints);
+        }
+
+        [Fact]
+        public void NextGameStartsAtTheWaveThePastScoresReach()
+        {
+            Player.NewGuestIntoWorkshop();
+            BaggageScene.Register("0|1|Medium|0|1|Medium|", 0, 20);
+            PlayMinigame(true);
+            Player.Until(() => Over);
+            Assert.Equal(25, BGGameManager.Instance.GamePoints);
+            Player.Do("click EndOfGame/QuitButton");
+            Player.Until(() => SceneManager.GetActiveScene().name == "Airfield" && PhotonNetwork.inRoom);
+
+            // The one past score, 25, is past every threshold (0, 20): the next game starts at the last wave.
+            PlayMinigame(true);
+            List<int> waves = new List<int>();
+            BGGameManager.Instance.OnWaveStart += waves.Add;
+            Player.Until(() => waves.Count > 0);
+            Assert.Equal(1, waves[0]);
+        }
+
+        [Fact]
+        public void TwoFingersSteerLiftyAndShiftyWithinTheApron()
+        {
+            Player.NewGuestIntoWorkshop();
+            BaggageScene.Register("0|1|Medium|", 0, 100);
+            PlayMinigame(true);
+            BGGameManager game = BGGameManager.Instance;
+            Player.Until(() => game.IsCurrentState(BGGameMode.RightToLeft));
+
+            // Both fingers land nearest Lifty: the second one takes Shifty. Dragged to the screen's
+            // edges, Lifty stops at the apron's right border, Shifty goes left.
+            Room.Touch(TouchPhase.Began, new Vector2(960, 500), new Vector2(960, 500));
+            Room.Touch(TouchPhase.Moved, new Vector2(1919, 500), new Vector2(480, 500));
+            World.Wait(1.5f);
+            Assert.Equal(8f, game.Lifty.transform.position.x, 2);
+            Assert.InRange(game.Shifty.transform.position.x, -4.6f, -4.3f);
+            Room.Touch(TouchPhase.Ended, new Vector2(1919, 500), new Vector2(480, 500));
+            Assert.False(game.Lifty.NavMeshAgentInstance.hasPath);
+            Assert.False(game.Shifty.NavMeshAgentInstance.hasPath);
+        }
+
+        [Fact]
+        public void PowerUpCaughtByLiftyRaisesItForFiveSeconds()
+        {
+            Player.NewGuestIntoWorkshop();
+            BaggageScene.Register("0|1|Medium|", 0, 100);
+            PlayMinigame(true);
+            BGLifty lifty = BGGameManager.Instance.Lifty;
+            Player.Until(() => lifty.IsPowerupActive());
+
+            Assert.Equal(1, BGPowerManager.Instance.PowerCatch);
+            World.Wait(0.1f);
+            Assert.Equal(3f, lifty.GetComponent<BoxCollider>().size.y);
+            World.Wait(4.5f);
+            Assert.True(lifty.IsPowerupActive());
+            World.Wait(0.6f);
+            Assert.False(lifty.IsPowerupActive());
+            Assert.Equal(1f, lifty.GetComponent<BoxCollider>().size.y);
+        }
+    }
+}
