@@ -74,4 +74,14 @@ public class ApplicationManager : MonoBehaviour
             _isLoggedInAsGuest = Convert.ToBoolean(PlayerPrefs.GetString(IS_LOGGED_IN_AS_GUEST_KEY));
         }
     }
+
+    private void Start()
+    {
+        // Buffs saved at the last disconnect are loaded once at launch; the first avatar spawn
+        // (SkinnedMeshCombiner) respawns them.
+        if (BuffManager.Instance != null)
+        {
+            BuffManager.Instance.Init();
+        }
+    }
 }

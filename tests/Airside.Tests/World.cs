@@ -28,12 +28,16 @@ namespace Airside.Tests
             UnityRuntime.RunFrames(Mathf.Max(1, Mathf.CeilToInt(seconds / FrameTime)), FrameTime);
         }
 
-        /// <summary>Runs frames until the condition holds or the game time runs out; returns the condition.</summary>
+        /// <summary>
+        /// Runs frames until the condition holds or the game time runs out; returns the condition.
+        /// Servers on loopback (ParentView) answer in real time, so each frame lets a little real time pass.
+        /// </summary>
         public static bool WaitUntil(System.Func<bool> condition, float seconds = 10f)
         {
             for (float t = 0; t < seconds && !condition(); t += FrameTime)
             {
                 UnityRuntime.Step(FrameTime);
+                System.Threading.Thread.Sleep(1);
             }
             return condition();
         }

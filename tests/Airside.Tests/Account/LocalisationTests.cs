@@ -23,7 +23,7 @@ namespace Airside.Tests.Account
         [Fact]
         public void TermsLoadAtBootAndTheLoginScreenFollowsTheLanguage()
         {
-            Returning.Boot();
+            Game.Boot();
             LocalisationManager manager = LocalisationManager.Instance;
             Localise connectionText = UnityEngine.Object.FindObjectOfType<LoginUI>().ConnectionStateText;
             Assert.Equal("English", manager.CurrentLanguage);
@@ -40,7 +40,7 @@ namespace Airside.Tests.Account
         [Fact]
         public void LabelsTranslateTheirTermWithParamsAndOnlyOnRealChanges()
         {
-            Returning.Boot();
+            Game.Boot();
             LocalisationManager manager = LocalisationManager.Instance;
             int changes = 0;
             manager.OnLanguageChanged += () => changes++;

@@ -35,8 +35,7 @@ namespace Airside.Tests.Account
         {
             Returning.Guest(daysAgo: 3, status: "Approved");
             Assert.True(Returning.Continue(() => UIManager.Instance.LoggedInUIInstance.LoggedInUIIsShowing));
-            Program.Do("click LoggedInUI/PlayButton");
-            Assert.True(Returning.Until(() => PhotonNetwork.inRoom && GameObject.Find("SmartphoneButtonUI") != null, 30));
+            Game.PlayIntoRoom();
 
             Program.Do("click SmartphoneButtonUI");
             Program.Do("toggle OptionsToggle");
@@ -59,7 +58,7 @@ namespace Airside.Tests.Account
             Assert.Equal("Made by the Airside team", credits.text);
 
             Program.Do("click LinkGooglePlayAccountButton");
-            Assert.True(Returning.Until(() => !ApplicationManager.Instance.IsLoggedInAsGuest, 10));
+            Assert.True(World.WaitUntil(() => !ApplicationManager.Instance.IsLoggedInAsGuest));
             Assert.False(Options.LinkGooglePlayAccountButton.interactable);
             Assert.Equal("False", PlayerPrefs.GetString("IsLoggedWithGuestAccount"));
         }

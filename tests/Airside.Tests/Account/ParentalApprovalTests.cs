@@ -72,7 +72,7 @@ namespace Airside.Tests.Account
 
             Assert.Equal("CaptainZed still needs your consent: 7 days left.", Mails("time_left_reminder").Single().Text);
             PlayerDataManager.Instance.ParentReminder();
-            Assert.False(Returning.Until(() => Mails("time_left_reminder").Length > 1, 2));
+            Assert.False(World.WaitUntil(() => Mails("time_left_reminder").Length > 1, 2));
         }
 
         [Fact]
@@ -82,7 +82,7 @@ namespace Airside.Tests.Account
 
             Assert.True(Returning.Continue(() => UIManager.Instance.LoggedInUIInstance.LoggedInUIIsShowing));
 
-            Assert.False(Returning.Until(() => Warning.IsShowing || Mails("time_left_reminder").Length > 0, 2));
+            Assert.False(World.WaitUntil(() => Warning.IsShowing || Mails("time_left_reminder").Length > 0, 2));
             Assert.False(PlayerDataManager.Instance.IsTimeUp);
             Assert.True(PlayFabServer.AccountExists(id));
         }
@@ -106,7 +106,7 @@ namespace Airside.Tests.Account
         [Fact]
         public void MathGateOpensThePageOnlyForTheRightAnswer()
         {
-            Returning.Boot();
+            Game.Boot();
             MathGateUI gate = UIManager.Instance.MathGateUIInstance;
 
             UIManager.Instance.LoggedInUIInstance.ShowParentViewMathGate();
@@ -114,7 +114,7 @@ namespace Airside.Tests.Account
             Assert.False(gate.SubmitButton.interactable);
 
             // A wrong number and a non-number are both wrong: a fresh sum, the field emptied, the hint shown.
-            foreach (string wrong in new[] { (Answer(gate) + 1).ToString(), "abc" })
+            foreach (string wrong in new[] { (Answer() + 1).ToString(), "abc" })
             {
                 string log = Returning.Log(() => Program.Do("type MathGateUI/InputText " + wrong));
                 Assert.True(gate.SubmitButton.interactable);
@@ -127,23 +127,18 @@ namespace Airside.Tests.Account
 
             string opened = Returning.Log(() =>
             {
-                Program.Do("type MathGateUI/InputText " + Answer(gate));
+                Program.Do("type MathGateUI/InputText " + Answer());
                 Program.Do("click MathGateUI/SubmitButton");
             });
             Assert.Contains("OpenURL: https://www.kids-world.example/parent-view/", opened);
             Assert.False(gate.Background.activeInHierarchy);
         }
 
-        /// <summary>The answer to the sum the gate shows ("7 + 3 - 2 = "), never below zero.</summary>
-        static int Answer(MathGateUI gate)
+        /// <summary>The answer to the sum the gate shows, never below zero.</summary>
+        static int Answer()
         {
-            string[] parts = gate.MathText.text.Split(' ');
-            int result = int.Parse(parts[0]);
-            for (int i = 1; parts[i] != "="; i += 2)
-            {
-                result += (parts[i] == "+" ? 1 : -1) * int.Parse(parts[i + 1]);
-            }
-            Assert.True(result >= 0, gate.MathText.text);
+            int result = Game.MathGateAnswer();
+            Assert.True(result >= 0, UIManager.Instance.MathGateUIInstance.MathText.text);
             return result;
         }
     }

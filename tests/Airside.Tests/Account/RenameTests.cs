@@ -43,7 +43,7 @@ namespace Airside.Tests.Account
             Program.Do("type UsernameInputField CaptainAce");
             Assert.True(ChangeName.UsernameOkImage.enabled);
             Program.Do("click ChangeNameUI/DoneButton");
-            Assert.True(Returning.Until(() => UIManager.Instance.LoggedInUIInstance.LoggedInUIIsShowing, 10));
+            Assert.True(World.WaitUntil(() => UIManager.Instance.LoggedInUIInstance.LoggedInUIIsShowing));
 
             Assert.False(ChangeName.ChangeNameUIIsShowing);
             Assert.Equal("CaptainAce", PlayerDataManager.Instance.DisplayName);
@@ -87,12 +87,12 @@ namespace Airside.Tests.Account
             Program.Do("type UsernameInputField CaptainAce");
             Program.Do("click ChangeNameUI/DoneButton");
             WarningScreensUI warning = UIManager.Instance.WarningScreensInstance;
-            Assert.True(Returning.Until(() => warning.IsShowing, 10));
+            Assert.True(World.WaitUntil(() => warning.IsShowing));
 
             Assert.True(warning.IsShowingScreen(WarningScreensUI.WarningTitles.UserNotRenamed));
             Assert.Equal("Quit", warning.firstButton.GetComponentInChildren<Localise>().Text);
             Assert.False(ChangeName.ChangeNameUIIsShowing);
-            Assert.Equal(Returning.Name, PlayerDataManager.Instance.DisplayName);
+            Assert.Equal(Game.Name, PlayerDataManager.Instance.DisplayName);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,21 +8,18 @@ namespace Airside.Tests.Airport
 {
     /// <summary>Job 22: the airport expansion voting board in a room.</summary>
     [Collection("Engine")]
-    public class AirportExpansionVotingTests : IDisposable
+    public class AirportExpansionVotingTests : GameTest
     {
-        readonly AirportGame _game = new AirportGame();
         AirportExpansionVotingUI _board;
         AirportExpansionVotingOptionUI[] _cards;
         AirportExpansionVotingCompletedUI _completed;
-
-        public void Dispose() => _game.Dispose();
 
         // The board as the room holds it: the four panels, three option cards, the completed card.
         void BuildBoard()
         {
             GameObject go = new GameObject("VotingBoard", typeof(RectTransform));
             _board = go.AddComponent<AirportExpansionVotingUI>(); // brings its manager (RequireComponent)
-            _board.lookAtTransform = AirportGame.Child(go, "LookAt").transform;
+            _board.lookAtTransform = Game.Child(go, "LookAt").transform;
             _board.lookAtTrigger = Panel(go, "LookAtTrigger");
             _board.exitVotingButton = Panel(go, "ExitButton");
             _board.votingLoadingUIElement = Panel(go, "Loading");
@@ -34,30 +30,30 @@ namespace Airside.Tests.Airport
                 GameObject card = new GameObject("Option" + i, typeof(RectTransform));
                 card.transform.SetParent(_board.votingInProgressUIElement.transform, false);
                 var option = card.AddComponent<AirportExpansionVotingOptionUI>();
-                option.progressBarForegroundImage = AirportGame.Child(card, "Progress").AddComponent<Image>();
-                option.votingOptionImage = AirportGame.Child(card, "Picture").AddComponent<Image>();
-                option.votingOptionName = AirportGame.Child(card, "Name").AddComponent<Text>();
-                option.purchaseButton = AirportGame.Child(card, "Purchase").AddComponent<Button>();
-                option.contributeButton = AirportGame.Child(card, "Contribute").AddComponent<Button>();
+                option.progressBarForegroundImage = Game.Child(card, "Progress").AddComponent<Image>();
+                option.votingOptionImage = Game.Child(card, "Picture").AddComponent<Image>();
+                option.votingOptionName = Game.Child(card, "Name").AddComponent<Text>();
+                option.purchaseButton = Game.Child(card, "Purchase").AddComponent<Button>();
+                option.contributeButton = Game.Child(card, "Contribute").AddComponent<Button>();
                 option.contributeButton.onClick.AddListener(option.OnContributeButtonPressed);
                 return option;
             }).ToArray();
             _board.votingCompletedUIElement = Panel(go, "Completed");
             _completed = _board.votingCompletedUIElement.gameObject.AddComponent<AirportExpansionVotingCompletedUI>();
-            _completed.votingOptionImage = AirportGame.Child(_completed.gameObject, "Picture").AddComponent<Image>();
-            _completed.votingOptionName = AirportGame.Child(_completed.gameObject, "Name").AddComponent<Text>();
-            _completed.timer = AirportGame.Child(_completed.gameObject, "Timer").AddComponent<Text>();
+            _completed.votingOptionImage = Game.Child(_completed.gameObject, "Picture").AddComponent<Image>();
+            _completed.votingOptionName = Game.Child(_completed.gameObject, "Name").AddComponent<Text>();
+            _completed.timer = Game.Child(_completed.gameObject, "Timer").AddComponent<Text>();
         }
 
-        static CanvasGroup Panel(GameObject board, string name) => AirportGame.Child(board, name).AddComponent<CanvasGroup>();
+        static CanvasGroup Panel(GameObject board, string name) => Game.Child(board, name).AddComponent<CanvasGroup>();
 
         string[] CardNames => _cards.Where(c => c.gameObject.activeSelf).Select(c => c.VotingOption).ToArray();
 
         [Fact]
         public void RoomJoinShowsOpenOptionsAndContributionsReachServerAndRoom()
         {
-            _game.AddToRoom(SceneConstants.Scene.Workshop, BuildBoard);
-            _game.JoinFirstRoom();
+            Game.AddToRoom(SceneConstants.Scene.Workshop, BuildBoard);
+            Game.NewGuestIntoRoom();
             var roommate = new ChatPeer("P-ROOMMATE", "Workshop");
 
             // Joining the room fetches the vote: the first three open options, in the board's order.
@@ -93,8 +89,8 @@ namespace Airside.Tests.Airport
         [Fact]
         public void AnOptionCompletedInTheRoomShowsItsCountdownThenTheOpenOptions()
         {
-            _game.AddToRoom(SceneConstants.Scene.Workshop, BuildBoard);
-            _game.JoinFirstRoom();
+            Game.AddToRoom(SceneConstants.Scene.Workshop, BuildBoard);
+            Game.NewGuestIntoRoom();
             var roommate = new ChatPeer("P-ROOMMATE", "Workshop");
             Assert.True(World.WaitUntil(() => _board.State == AirportExpansionVotingUI.VotingUIState.InProgress, 2f));
 

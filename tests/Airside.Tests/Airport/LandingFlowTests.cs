@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -7,17 +6,13 @@ namespace Airside.Tests.Airport
 {
     /// <summary>Job 18: the landing flow of the airport, from the program's start.</summary>
     [Collection("Engine")]
-    public class LandingFlowTests : IDisposable
+    public class LandingFlowTests : GameTest
     {
-        readonly AirportGame _game = new AirportGame();
-
-        public void Dispose() => _game.Dispose();
-
         [Fact]
         public void NewShardMasterSpawnsTheAirportAndLandsTheFirstPlane()
         {
-            _game.JoinFirstRoom();
-            AirportManager airport = _game.Airport;
+            Game.NewGuestIntoRoom();
+            AirportManager airport = AirportManager.Instance;
 
             Assert.True(PhotonNetwork.isMasterClient);
             Plane plane = airport.CurrentActivePlane;
@@ -39,13 +34,13 @@ namespace Airside.Tests.Airport
         [Fact]
         public void PlaneVisitEndsInTakeOffAndTheCountdownLaunchesTheNextSkin()
         {
-            _game.Airport.PlanePrefabs = new[]
+            AirportManager.Instance.PlanePrefabs = new[]
             {
-                _game.PlanePrefab("Jumbo", GameConstants.PlanePhotonId.Plane01, 2),
-                _game.PlanePrefab("Cargo", GameConstants.PlanePhotonId.Plane02, 1)
+                AirportGame.PlanePrefab("Jumbo", GameConstants.PlanePhotonId.Plane01, 2),
+                AirportGame.PlanePrefab("Cargo", GameConstants.PlanePhotonId.Plane02, 1)
             };
-            _game.JoinFirstRoom();
-            AirportManager airport = _game.Airport;
+            Game.NewGuestIntoRoom();
+            AirportManager airport = AirportManager.Instance;
             Plane jumbo = airport.Planes[0];
             Text label = new GameObject("NextLanding").AddComponent<TimeToNextPlaneLanding>().GetComponent<Text>();
 
@@ -91,10 +86,10 @@ namespace Airside.Tests.Airport
         [Fact]
         public void ResetFromTheShardAndTheStallWatchdogRelaunchTheFlow()
         {
-            _game.Airport.PlanePrefabs = new[] { _game.PlanePrefab("Jumbo", GameConstants.PlanePhotonId.Plane01, 3, animationSeconds: 5f) };
-            _game.JoinFirstRoom();
+            AirportManager.Instance.PlanePrefabs = new[] { AirportGame.PlanePrefab("Jumbo", GameConstants.PlanePhotonId.Plane01, 3, animationSeconds: 5f) };
+            Game.NewGuestIntoRoom();
             var peer = new ChatPeer("P-OTHER", "Alpha");
-            AirportManager airport = _game.Airport;
+            AirportManager airport = AirportManager.Instance;
             Plane jumbo = airport.Planes[0];
             World.Wait(16f);
             Assert.Equal(PlaneState.Landed, jumbo.CurrentPlaneState);

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using DarkTonic.MasterAudio;
@@ -12,9 +11,8 @@ namespace Airside.Tests.Airport
 {
     /// <summary>Job 18: Andy's and Tilly's job queues, their FSM actions, and Roger's lines about them.</summary>
     [Collection("Engine")]
-    public class NpcJobsTests : IDisposable
+    public class NpcJobsTests : GameTest
     {
-        readonly AirportGame _game = new AirportGame();
         readonly List<Andy> _andyFinished = new List<Andy>();
         readonly List<Tilly> _tillyFinished = new List<Tilly>();
         ChatPeer _peer;
@@ -26,22 +24,22 @@ namespace Airside.Tests.Airport
             // Heard before the vehicles subscribe, as the first listener.
             AndyController.OnAndyFinishingAction += _andyFinished.Add;
             TillyController.OnTillyFinishingAction += _tillyFinished.Add;
-            _game.Airport.TillyPrefab.MaxSpareParts = 4; // a full shelf: no restocking here
-            _game.OnSpawned(BuildFsms);
-            _game.JoinFirstRoom();
+            AirportManager.Instance.TillyPrefab.MaxSpareParts = 4; // a full shelf: no restocking here
+            Game.OnSpawned(BuildFsms);
+            Game.NewGuestIntoRoom();
             // The jobs belong to a plane's visit: a landing clears the queues, so they start after it.
             World.Wait(10.5f);
-            Assert.Equal(PlaneState.Landing, _game.Airport.CurrentActivePlane.CurrentPlaneState);
+            Assert.Equal(PlaneState.Landing, AirportManager.Instance.CurrentActivePlane.CurrentPlaneState);
             _peer = new ChatPeer("P-OTHER", "Alpha");
             _rogerThanks = new GameObject("RogerThanksTeam_AP").AddComponent<PlaylistController>();
             _rogerAsksForHelp = new GameObject("RogerWaitingForPlayersToHelp_AP").AddComponent<PlaylistController>();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             AndyController.OnAndyFinishingAction -= _andyFinished.Add;
             TillyController.OnTillyFinishingAction -= _tillyFinished.Add;
-            _game.Dispose();
+            base.Dispose();
         }
 
         // The NPCs' FSMs (assets in the game), built from the game's own actions: each job event
@@ -145,7 +143,7 @@ namespace Airside.Tests.Airport
         {
             AndyController.Instance.GetComponent<PlayMakerFSM>().SendEvent("GoToAirfield");
             Assert.Equal(SceneConstants.Scene.Airfield, AndyController.Instance.AndysInRoom);
-            _game.TravelTo(SceneConstants.Scene.Warehouse);
+            Game.TravelTo(SceneConstants.Scene.Warehouse);
             PlaylistController inRoom = new GameObject("TillyNeedsToGoToALocation").AddComponent<PlaylistController>();
             PlaylistController overPa = new GameObject("TillyNeedsToGoToALocation_AP").AddComponent<PlaylistController>();
 

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -6,16 +5,12 @@ namespace Airside.Tests.Airport
 {
     /// <summary>Job 18: the airfield gates a vehicle's FSM opens on its way.</summary>
     [Collection("Engine")]
-    public class OpenGateTests : IDisposable
+    public class OpenGateTests : GameTest
     {
-        readonly AirportGame _game = new AirportGame();
-
-        public void Dispose() => _game.Dispose();
-
         [Fact]
         public void VehicleFsmOpensItsGateWhichClosesBackToItsPose()
         {
-            _game.JoinFirstRoom();
+            Game.NewGuestIntoRoom();
             // Two gates in a fence turned a quarter round; Gallon's FSM drives through its gate.
             GameObject fence = new GameObject("Fence");
             fence.transform.rotation = Quaternion.Euler(0, 90, 0);

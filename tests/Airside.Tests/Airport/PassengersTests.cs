@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using SWS;
 using UnityEngine;
@@ -8,14 +7,11 @@ namespace Airside.Tests.Airport
 {
     /// <summary>Job 18: passengers leave and board the plane on the airfield while Stella's door is open.</summary>
     [Collection("Engine")]
-    public class PassengersTests : IDisposable
+    public class PassengersTests : GameTest
     {
-        readonly AirportGame _game = new AirportGame();
         PassengersController _passengers;
         BezierPathManager _disembarkPath;
         BezierPathManager _embarkPath;
-
-        public void Dispose() => _game.Dispose();
 
         // The airfield's passenger paths (terminal to stand and back) and the crowd of passengers.
         void BuildAirfield()
@@ -27,7 +23,7 @@ namespace Airside.Tests.Airport
             _passengers = UnityEngine.Object.FindObjectOfType<PassengersController>();
             for (int i = 0; i < 5; i++)
             {
-                GameObject passenger = AirportGame.Child(_passengers.gameObject, "Passenger" + i);
+                GameObject passenger = Game.Child(_passengers.gameObject, "Passenger" + i);
                 passenger.AddComponent<Passenger>();
                 passenger.AddComponent<splineMove>();
             }
@@ -35,10 +31,10 @@ namespace Airside.Tests.Airport
 
         static BezierPathManager Path(GameObject nav, NavHelper.WayPointsPath name, params Vector3[] points)
         {
-            GameObject path = AirportGame.Child(nav, name.ToString());
+            GameObject path = Game.Child(nav, name.ToString());
             for (int i = 0; i < points.Length; i++)
             {
-                AirportGame.Child(path, "Point" + i).transform.position = points[i];
+                Game.Child(path, "Point" + i).transform.position = points[i];
             }
             return path.AddComponent<BezierPathManager>();
         }
@@ -48,15 +44,15 @@ namespace Airside.Tests.Airport
         [Fact]
         public void PassengersWalkFromEachPlanesDoorAndBoardItAgain()
         {
-            Plane jumboPrefab = _game.PlanePrefab("Jumbo", GameConstants.PlanePhotonId.Plane01, 1);
+            Plane jumboPrefab = AirportGame.PlanePrefab("Jumbo", GameConstants.PlanePhotonId.Plane01, 1);
             jumboPrefab.DisembarkingSpawnPoint.localPosition = new Vector3(5, 0, 0);
-            Plane cargoPrefab = _game.PlanePrefab("Cargo", GameConstants.PlanePhotonId.Plane02, 1);
+            Plane cargoPrefab = AirportGame.PlanePrefab("Cargo", GameConstants.PlanePhotonId.Plane02, 1);
             cargoPrefab.DisembarkingSpawnPoint.localPosition = new Vector3(-5, 0, 0);
-            _game.Airport.PlanePrefabs = new[] { jumboPrefab, cargoPrefab };
-            _game.AddToRoom(SceneConstants.Scene.Airfield, BuildAirfield);
-            _game.JoinFirstRoom();
-            _game.TravelTo(SceneConstants.Scene.Airfield);
-            AirportManager airport = _game.Airport;
+            AirportManager.Instance.PlanePrefabs = new[] { jumboPrefab, cargoPrefab };
+            Game.AddToRoom(SceneConstants.Scene.Airfield, BuildAirfield);
+            Game.NewGuestIntoRoom();
+            Game.TravelTo(SceneConstants.Scene.Airfield);
+            AirportManager airport = AirportManager.Instance;
             Plane jumbo = airport.Planes[0];
             Assert.True(World.WaitUntil(() => jumbo.CurrentPlaneState == PlaneState.Landed, 20f));
 

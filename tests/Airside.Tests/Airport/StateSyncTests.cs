@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -9,12 +8,9 @@ namespace Airside.Tests.Airport
 {
     /// <summary>Job 18: a joining player gets the landing flow from the shard's master client.</summary>
     [Collection("Engine")]
-    public class StateSyncTests : IDisposable
+    public class StateSyncTests : GameTest
     {
         const string Master = "P-MASTER";
-        readonly AirportGame _game = new AirportGame();
-
-        public void Dispose() => _game.Dispose();
 
         static string Me => PlayerDataManager.Instance.PlayFabId;
 
@@ -23,8 +19,8 @@ namespace Airside.Tests.Airport
         {
             PhotonServer.AddRemotePlayer("Live_Alpha_Workshop", "Remote", Master, new RoomOptions { isOpen = true, isVisible = true, maxPlayers = 20 });
             var master = new ChatPeer(Master, "Alpha");
-            _game.Airport.PlanePrefabs = new[] { _game.PlanePrefab("Jumbo", GameConstants.PlanePhotonId.Plane01, 2) };
-            _game.JoinFirstRoom();
+            AirportManager.Instance.PlanePrefabs = new[] { AirportGame.PlanePrefab("Jumbo", GameConstants.PlanePhotonId.Plane01, 2) };
+            Game.NewGuestIntoRoom();
             Assert.False(PhotonNetwork.isMasterClient);
             return master;
         }
@@ -32,7 +28,7 @@ namespace Airside.Tests.Airport
         [Fact]
         public void MasterAnswersAJoinersRequestWithTheFlowAndEachPart()
         {
-            _game.JoinFirstRoom();
+            Game.NewGuestIntoRoom();
             World.Wait(10.5f);
             AndyController.Instance.AddJob(Andy.FrankFood);
             var joiner = new ChatPeer("P-JOINER", "Alpha");
@@ -56,7 +52,7 @@ namespace Airside.Tests.Airport
         public void JoinerTakesTheFirstRepliersFlowAndAndysBufferedState()
         {
             ChatPeer master = JoinAfterAnotherPlayer();
-            AirportManager airport = _game.Airport;
+            AirportManager airport = AirportManager.Instance;
             Assert.True(World.WaitUntil(() => master.Public<RequestLandingFlowStateMessage>().Count == 1, 2f));
             Assert.True(airport._isWaitingForAirportFlowReply);
 
@@ -91,7 +87,7 @@ namespace Airside.Tests.Airport
         public void UnansweredJoinerAsksThreeTimesThenKeepsItsOwnState()
         {
             ChatPeer master = JoinAfterAnotherPlayer();
-            AirportManager airport = _game.Airport;
+            AirportManager airport = AirportManager.Instance;
 
             AirportGame.Fast(25f);
             Assert.Equal(3, master.Public<RequestLandingFlowStateMessage>().Count);

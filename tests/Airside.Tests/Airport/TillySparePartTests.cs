@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using HutongGames.PlayMaker;
 using UnityEngine;
@@ -9,49 +8,46 @@ namespace Airside.Tests.Airport
 {
     /// <summary>Job 21: a player takes a spare part from Tilly's shelf in the warehouse.</summary>
     [Collection("Engine")]
-    public class TillySparePartTests : IDisposable
+    public class TillySparePartTests : GameTest
     {
-        readonly AirportGame _game = new AirportGame();
         TillySparePartConsumable[] _parts;
         Image _emptySlot;
-
-        public void Dispose() => _game.Dispose();
 
         // Tilly's shelf as the warehouse holds it: four parts, the spot where the player stands to
         // take one, and the board that shows an empty slot while the player has no part.
         void BuildShelf()
         {
             GameObject shelf = new GameObject("TillyShelf");
-            GameObject spot = AirportGame.Child(shelf, "PickUpSpot");
+            GameObject spot = Game.Child(shelf, "PickUpSpot");
             spot.transform.position = new Vector3(4, 0, 3);
             spot.AddComponent<MeshFilter>();
             spot.AddComponent<PositionPicker>();
             _parts = Enumerable.Range(0, 4).Select(i =>
             {
-                TillySparePartConsumable part = AirportGame.Child(shelf, "TillyPart" + i).AddComponent<TillySparePartConsumable>();
+                TillySparePartConsumable part = Game.Child(shelf, "TillyPart" + i).AddComponent<TillySparePartConsumable>();
                 part.LocationIndex = i;
-                part.VisualElement = AirportGame.Child(part.gameObject, "Visual");
+                part.VisualElement = Game.Child(part.gameObject, "Visual");
                 return part;
             }).ToArray();
             TillySparePartVisualInteraction board = new GameObject("SparePartBoard").AddComponent<TillySparePartVisualInteraction>();
-            board.BackgroundImageComponent = AirportGame.Child(board.gameObject, "EmptySlot").AddComponent<Image>();
+            board.BackgroundImageComponent = Game.Child(board.gameObject, "EmptySlot").AddComponent<Image>();
             _emptySlot = board.BackgroundImageComponent;
         }
 
         [Fact]
         public void PlayerWithoutAPartWalksToTheShelfAndGetsOneAndTillyRestocks()
         {
-            _game.AddToRoom(SceneConstants.Scene.Warehouse, BuildShelf);
-            _game.Airport.TillyPrefab.MaxSpareParts = 1;
-            _game.OnSpawned(() =>
+            Game.AddToRoom(SceneConstants.Scene.Warehouse, BuildShelf);
+            AirportManager.Instance.TillyPrefab.MaxSpareParts = 1;
+            Game.OnSpawned(() =>
             {
                 Fsm tilly = AirportGame.BuildFsm(TillyController.Instance, "Idle",
                     (TillyController.TillyInteraction.UpdatingPartsStock.ToString(), new FsmStateAction[] { new TillyReleasePart(), new TillyEndJob() }));
                 tilly.AddTransition(TillyController.TillyInteraction.UpdatingPartsStock.ToString(), "FINISHED", "Idle");
             });
-            _game.JoinFirstRoom();
+            Game.NewGuestIntoRoom();
             var peer = new ChatPeer("P-OTHER", "Alpha");
-            _game.TravelTo(SceneConstants.Scene.Warehouse);
+            Game.TravelTo(SceneConstants.Scene.Warehouse);
             World.Wait(1f);
             Assert.False(PlayerDataManager.Instance.HasSparePart());
             Assert.True(_emptySlot.gameObject.activeSelf);

@@ -27,7 +27,9 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void AnotherPlayersAvatarWavesAndWalksAsItsPlayerTellsIt()
         {
-            Play.IntoFirstRoom(() => Resources.Load<PlayerAPI>("Avatar").GetComponent<Animator>().runtimeAnimatorController = Play.AvatarController());
+            Game.Boot();
+            Play.UseAvatarController();
+            Game.NewGuestIntoRoom();
             PhotonPlayer friend = PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Friend", "F1");
 
             // The friend's avatar arrives with a wave already under way: both come in the same
@@ -57,7 +59,9 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void PlayersOwnGesturesGoToEveryoneUnlessLocked()
         {
-            PlayerAPI avatar = Play.IntoFirstRoom(() => Resources.Load<PlayerAPI>("Avatar").GetComponent<Animator>().runtimeAnimatorController = Play.AvatarController());
+            Game.Boot();
+            Play.UseAvatarController();
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Friend", "F1");
             World.Wait(0.1f);
             Animator animator = avatar.AnimationHandler.AnimatorInstance;

@@ -26,11 +26,10 @@ namespace Airside.Tests.Avatar
         public void NewGuestAppearsInTheRoomDressedAndWalksWhereTapped()
         {
             Color skin = new Color(0.8f, 0.6f, 0.4f), hair = new Color(0.9f, 0.8f, 0.1f);
-            PlayerAPI avatar = Play.IntoFirstRoom(() =>
-            {
-                Resources.Load<BodyColorItem>(InventoryHelpers.GetCustomisationResourcePath("Avatar_SkinColor_1")).bodyColor = skin;
-                Resources.Load<BodyColorItem>(InventoryHelpers.GetCustomisationResourcePath("Avatar_HairColor_Black")).bodyColor = hair;
-            });
+            Game.Boot();
+            Resources.Load<BodyColorItem>(InventoryHelpers.GetCustomisationResourcePath("Avatar_SkinColor_1")).bodyColor = skin;
+            Resources.Load<BodyColorItem>(InventoryHelpers.GetCustomisationResourcePath("Avatar_HairColor_Black")).bodyColor = hair;
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
 
             Assert.Equal("Player_" + PhotonNetwork.player.ID, avatar.name);
             Assert.True(avatar.PhotonViewInstance.isMine);
@@ -51,7 +50,7 @@ namespace Airside.Tests.Avatar
             Play.Floor();
             Play.LookDownOnTheRoom();
             Vector3 start = avatar.transform.position;
-            Play.Tap(new Vector2(Screen.width * 0.8f, Screen.height * 0.4f));
+            Game.Tap(new Vector2(Screen.width * 0.8f, Screen.height * 0.4f));
             NavMeshAgent agent = avatar.GetComponent<NavMeshAgent>();
             Assert.True(agent.hasPath);
             Vector3 destination = agent.destination;
@@ -67,7 +66,8 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void ArrivingFromAnotherRoomSpawnsInTheAreaServingThatRoom()
         {
-            Play.IntoFirstRoom();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             Assert.Equal("Workshop", SceneManager.GetActiveScene().name);
 
             // The office has one spawn area by the Workshop door and one by the Airfield door.
@@ -84,7 +84,7 @@ namespace Airside.Tests.Avatar
             });
 
             ShardManager.Instance.SwitchRoom(SceneConstants.Scene.Office);
-            Play.Until(() => SceneManager.GetActiveScene().name == "Office" && PlayerAPI.Instance != null);
+            Game.Until(() => SceneManager.GetActiveScene().name == "Office" && PlayerAPI.Instance != null);
 
             Assert.Equal(workshopDoor, PlayerAPI.Instance.transform.position);
         }

@@ -28,12 +28,13 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void RunningPotionGoesOnInTheNextRoomForTheTimeItHadLeft()
         {
-            PlayerAPI avatar = Play.IntoFirstRoom();
+            Game.Boot();
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             avatar.NetworkSpawner.SpawnResourceObject(GrowPotion, NetworkSpawner.CollisionType.ScaleCollision);
             World.Wait(10f);
 
             ShardManager.Instance.SwitchRoom(SceneConstants.Scene.Airfield);
-            Play.Until(() => SceneManager.GetActiveScene().name == "Airfield" && PlayerAPI.Instance != null);
+            Game.Until(() => SceneManager.GetActiveScene().name == "Airfield" && PlayerAPI.Instance != null);
             World.Wait(0.1f);
 
             ConsumableItem potion = PlayerAPI.Instance.GetComponentInChildren<ConsumableItem>();
@@ -47,7 +48,8 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void PotionWaitingForItsAvatarWhenTheConnectionDropsComesBackAtTheNextStart()
         {
-            Play.IntoFirstRoom();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             // Left behind by a room change that the dropped connection cut short.
             BuffManager.Instance.AddBuff(new BuffManager.BuffInfo { ResourcePath = GrowPotion, WaitTimer = 42.5f, CollisionType = NetworkSpawner.CollisionType.ScaleCollision });
 
@@ -61,7 +63,7 @@ namespace Airside.Tests.Avatar
             managers.AddComponent<BuffManager>().Init();
             Assert.False(PlayerPrefs.HasKey("Buffs"));
             // The game reconnects by itself.
-            Play.Until(() => PlayerAPI.Instance != null);
+            Game.Until(() => PlayerAPI.Instance != null);
             World.Wait(0.1f);
 
             ConsumableItem potion = PlayerAPI.Instance.GetComponentInChildren<ConsumableItem>();

@@ -28,17 +28,16 @@ namespace Airside.Tests.Avatar
         public void PlayerSitsOnAFreeChairAndATapStandsThemUpBeforeWalking()
         {
             ChairHandler chair = null;
-            PlayerAPI avatar = Play.IntoFirstRoom(() =>
+            Game.Boot();
+            Play.UseAvatarController();
+            SceneManager.sceneLoaded += (scene, mode) =>
             {
-                Resources.Load<PlayerAPI>("Avatar").GetComponent<Animator>().runtimeAnimatorController = Play.AvatarController();
-                SceneManager.sceneLoaded += (scene, mode) =>
+                if (scene.name == "Workshop")
                 {
-                    if (scene.name == "Workshop")
-                    {
-                        chair = Chair();
-                    }
-                };
-            });
+                    chair = Chair();
+                }
+            };
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             World.Wait(0.5f);
             PlayMakerFSM chairFsm = chair.GetComponent<PlayMakerFSM>();
             Animator animator = avatar.AnimationHandler.AnimatorInstance;
@@ -61,7 +60,7 @@ namespace Airside.Tests.Avatar
             Play.Floor();
             Play.LookDownOnTheRoom();
             Vector3 start = avatar.transform.position;
-            Play.Tap(new Vector2(Screen.width * 0.8f, Screen.height * 0.4f));
+            Game.Tap(new Vector2(Screen.width * 0.8f, Screen.height * 0.4f));
             Assert.False(avatar.PlayerChairHelperInstance.IsSitting);
             Assert.Equal(-1, (int)PhotonServer.SentToOthers.Last(rpc => rpc.MethodName == "SerializeState").Parameters[0]);
             Assert.False(animator.GetBool(AnimationHelper.SittingBoolHashId));

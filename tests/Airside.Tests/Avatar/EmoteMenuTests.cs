@@ -28,7 +28,8 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void PlayerUsesAConsumableAndAnUnlockedEmoteFromTheMenu()
         {
-            PlayerAPI avatar = Play.IntoFirstRoom();
+            Game.Boot();
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             string player = PlayerDataManager.Instance.PlayFabId;
             PlayFabServer.GrantItem(player, "Consumable_Large");
             PlayerDataManager.Instance.GetUserInventory();
@@ -36,7 +37,7 @@ namespace Airside.Tests.Avatar
             EmoteUI menu = UIManager.Instance.EmoteUIInstance;
             WarningScreensUI warnings = UIManager.Instance.WarningScreensInstance;
 
-            Play.Do("click EmoteButtonUI");
+            Game.Do("click EmoteButtonUI");
             Assert.True(menu.Toggle);
             Assert.False(avatar.PlayerMovement.CanMove);
             ConsumableMenuItemUI[] consumables = menu.ConsumablePanelUI.GetComponentsInChildren<ConsumableMenuItemUI>();
@@ -47,42 +48,42 @@ namespace Airside.Tests.Avatar
             Assert.Same(large.transform, large.transform.parent.GetChild(0));
 
             // Using the grow potion: the menu closes, a use goes, the potion works on the avatar.
-            Play.Do("click EmoteUI/Consumable_Large");
+            Game.Do("click EmoteUI/Consumable_Large");
             Assert.False(menu.Toggle);
             Assert.True(avatar.PlayerMovement.CanMove);
             Assert.NotNull(avatar.GetComponentInChildren<ConsumableItem>());
             World.Wait(0.2f);
             Assert.Equal(2, PlayFabServer.GetRemainingUses(player, "Consumable_Large"));
-            Play.Do("click EmoteButtonUI");
+            Game.Do("click EmoteButtonUI");
             Assert.Equal("2", large.NumberSlot.text);
 
             // Another size potion while this one runs: "can't do that now", nothing used.
-            Play.Do("click EmoteUI/Consumable_Large");
+            Game.Do("click EmoteUI/Consumable_Large");
             Assert.True(warnings.IsShowingScreen(WarningScreensUI.WarningTitles.EmoteFailed));
             World.Wait(0.2f);
             Assert.Equal(2, PlayFabServer.GetRemainingUses(player, "Consumable_Large"));
             warnings.HideWarning();
 
             // None left of the shrink potion: it says it is locked.
-            Play.Do("click EmoteUI/Consumable_Small");
+            Game.Do("click EmoteUI/Consumable_Small");
             Assert.True(warnings.IsShowingScreen(WarningScreensUI.WarningTitles.ConsumableFailed));
             warnings.HideWarning();
 
             // The potion's time is up (its FSM removes it): the next one may be used.
             UnityEngine.Object.Destroy(avatar.GetComponentInChildren<ConsumableItem>().gameObject);
             World.Wait(0.1f);
-            Play.Do("click EmoteUI/Consumable_Large");
+            Game.Do("click EmoteUI/Consumable_Large");
             Assert.False(warnings.IsShowing);
             Assert.False(menu.Toggle);
             World.Wait(0.2f);
             Assert.Equal(1, PlayFabServer.GetRemainingUses(player, "Consumable_Large"));
-            Play.Do("click EmoteButtonUI");
+            Game.Do("click EmoteButtonUI");
 
             // The pilot's salute is locked until the whole pilot costume is owned.
             EmoteMenuItemUI salute = menu.EmotePanelUI.GetComponentInChildren<EmoteMenuItemUI>();
             Assert.Equal("Emote_PilotSalute", salute.Id);
             Assert.True(salute.LockIcon.activeSelf);
-            Play.Do("click EmoteUI/Emote_PilotSalute");
+            Game.Do("click EmoteUI/Emote_PilotSalute");
             Assert.True(warnings.IsShowingScreen(WarningScreensUI.WarningTitles.EmoteFailed));
             warnings.HideWarning();
             foreach (string item in new[] { "Avatar_Crown_Pilot", "Avatar_Torso_Pilot", "Avatar_Legs_Pilot" })
@@ -91,10 +92,10 @@ namespace Airside.Tests.Avatar
             }
             PlayerDataManager.Instance.GetUserInventory();
             World.Wait(0.2f);
-            Play.Do("click EmoteButtonUI");
-            Play.Do("click EmoteButtonUI");
+            Game.Do("click EmoteButtonUI");
+            Game.Do("click EmoteButtonUI");
             Assert.False(salute.LockIcon.activeSelf);
-            Play.Do("click EmoteUI/Emote_PilotSalute");
+            Game.Do("click EmoteUI/Emote_PilotSalute");
             Assert.False(menu.Toggle);
             Assert.NotNull(avatar.GetComponentInChildren<EmoteItem>());
         }

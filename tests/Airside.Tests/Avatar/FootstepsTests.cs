@@ -27,7 +27,8 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void StepsSoundOfTheFloorUnderfootOrOfTheRunningPowerUp()
         {
-            PlayerAPI avatar = Play.IntoFirstRoom();
+            Game.Boot();
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             PlayerFootsteps feet = avatar.GetComponent<PlayerFootsteps>();
             Play.Floor("Floor_Metal");
             World.Wait(1.1f);

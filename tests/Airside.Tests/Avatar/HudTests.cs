@@ -31,7 +31,8 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void CountersCountUpWhatThePlayerEarnsAndTheBarIsReady()
         {
-            Play.IntoFirstRoom();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             World.Wait(0.2f);
             PlayerHUDUI hud = UIManager.Instance.PlayerHUDUIInstance;
             Text coins = hud.TopBarPanelUI.CoinsFieldElementUI.CurrencyText;
@@ -62,22 +63,19 @@ namespace Airside.Tests.Avatar
             World.Wait(0.2f);
             Assert.True(hud.TopBarPanelUI.SparePartUI.PartAvailableImage.enabled);
             Assert.False(hud.TopBarPanelUI.SparePartUI.PartMissingImage.enabled);
-
-            // The shop's Buy button waits for the parent's approval.
-            Play.Do("click BuyButton");
-            Assert.True(UIManager.Instance.WarningScreensInstance.IsShowingScreen(WarningScreensUI.WarningTitles.FeatureUnavailable));
-            Assert.False(UIManager.Instance.IAPUIInstance.MainPanelBg.gameObject.activeSelf);
         }
 
         [Fact]
         public void PhoneInHandWhileItsMenuIsOpenAndItsTabsShowOneAtATime()
         {
-            PlayerAPI avatar = Play.IntoFirstRoom(() => Resources.Load<PlayerAPI>("Avatar").GetComponent<Animator>().runtimeAnimatorController = Play.AvatarController());
+            Game.Boot();
+            Play.UseAvatarController();
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Friend", "F1");
             World.Wait(0.1f);
             SmartphoneUI phone = UIManager.Instance.SmartphoneUIInstance;
 
-            Play.Do("click SmartphoneButtonUI");
+            Game.Do("click SmartphoneButtonUI");
             World.Wait(0.1f);
             Assert.True(phone.SmartPhoneParentRectTransform.gameObject.activeSelf);
             Assert.False(avatar.PlayerMovement.CanMove);
@@ -94,10 +92,10 @@ namespace Airside.Tests.Avatar
             Assert.True(phone.FeatureUnavailableInSmartphoneInstance.gameObject.activeSelf);
             Assert.Equal("FeatureRequiresParentApprovalDaysLeft", phone.FeatureUnavailableInSmartphoneInstance.DaysLeftToApproveText.LocalisationTerm);
 
-            Play.Do("toggle OptionsToggle");
+            Game.Do("toggle OptionsToggle");
             Assert.False(phone.FeatureUnavailableInSmartphoneInstance.gameObject.activeSelf);
 
-            Play.Do("click SmartphoneUI/CloseButton");
+            Game.Do("click SmartphoneUI/CloseButton");
             World.Wait(0.1f);
             Assert.False(phone.SmartPhoneParentRectTransform.gameObject.activeSelf);
             Assert.True(avatar.PlayerMovement.CanMove);
@@ -105,11 +103,11 @@ namespace Airside.Tests.Avatar
             Assert.True(UIManager.Instance.PlayerHUDUIInstance.BottomBarPanelUI.gameObject.activeSelf);
 
             // Approved: Friends opens; going to another tab hides it.
-            Play.ApprovedByParent();
-            Play.Do("click SmartphoneButtonUI");
-            Play.Do("toggle FriendsToggle");
+            Game.ApprovedByParent();
+            Game.Do("click SmartphoneButtonUI");
+            Game.Do("toggle FriendsToggle");
             Assert.True(phone.FriendsRectTransform.gameObject.activeSelf);
-            Play.Do("toggle LobbyToggle");
+            Game.Do("toggle LobbyToggle");
             Assert.True(phone.LobbyRectTransform.gameObject.activeSelf);
             Assert.False(phone.FriendsRectTransform.gameObject.activeSelf);
         }

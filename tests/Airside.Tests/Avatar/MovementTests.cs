@@ -24,7 +24,9 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void LockedAvatarStaysScriptedWalksReportAndForcedTurnsEnd()
         {
-            PlayerAPI avatar = Play.IntoFirstRoom(() => Resources.Load<PlayerMovement>("Avatar").RotationSpeed = 5f);
+            Game.Boot();
+            Resources.Load<PlayerMovement>("Avatar").RotationSpeed = 5f;
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             PlayerMovement movement = avatar.PlayerMovement;
             NavMeshAgent agent = avatar.GetComponent<NavMeshAgent>();
             PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Friend", "F1");

@@ -27,7 +27,8 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void NewcomerHearsThePlayersNameAndLook()
         {
-            PlayerAPI avatar = Play.IntoFirstRoom();
+            Game.Boot();
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             PhotonPlayer friend = PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Friend", "F1");
             World.Wait(0.1f);
 
@@ -49,7 +50,8 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void ProxyTakesTheNameAndLookItsPlayerSends()
         {
-            Play.IntoFirstRoom();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             PhotonPlayer friend = PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Friend", "F1");
             GameObject proxy = PhotonServer.InstantiateForRemotePlayer(friend, "Avatar", new Vector3(3f, 0f, 3f), Quaternion.identity);
             World.Wait(0.1f);

@@ -24,7 +24,8 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void ChatBubbleShowsOverTheSpeakerHoldsThenFades()
         {
-            PlayerAPI avatar = Play.IntoFirstRoom();
+            Game.Boot();
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             PhotonPlayer friend = PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Friend", "F1");
             World.Wait(0.1f);
             PlayerOHD ohd = avatar.PlayerOHD;

@@ -24,7 +24,9 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void TapAimsTheLauncherAndTheProjectileFliesThereThenGoes()
         {
-            PlayerAPI avatar = Play.IntoFirstRoom(BubbleGunAssets);
+            Game.Boot();
+            BubbleGunAssets();
+            PlayerAPI avatar = Game.NewGuestIntoRoom();
             Play.Floor();
             Play.LookDownOnTheRoom();
             PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Friend", "F1");
@@ -34,7 +36,7 @@ namespace Airside.Tests.Avatar
             Assert.False(avatar.PlayerMovement.CanMove);
 
             Vector3 start = avatar.transform.position;
-            Play.Tap(new Vector2(Screen.width * 0.8f, Screen.height * 0.4f));
+            Game.Tap(new Vector2(Screen.width * 0.8f, Screen.height * 0.4f));
             World.Wait(0.1f);
             ProjectileItem bubble = UnityEngine.Object.FindObjectOfType<ProjectileItem>();
             Assert.NotNull(bubble);

@@ -25,16 +25,6 @@ namespace Airside.Tests.CommonCode
             UnityRuntime.Reset();
         }
 
-        private static T RunUntil<T>(ref T result) where T : class
-        {
-            for (int i = 0; i < 300 && result == null; i++)
-            {
-                UnityRuntime.Step(1f / 30f);
-                System.Threading.Thread.Sleep(5);
-            }
-            return result;
-        }
-
         [Fact]
         public void ConsentRequestThenReminderAnsweredByService()
         {
@@ -42,11 +32,13 @@ namespace Airside.Tests.CommonCode
 
             GenerateInitialRequestResult initial = null;
             manager.GenerateInitialRequest(RootUrl, HashKey, "parent@example.com", "P1", "Pilot", r => initial = r);
-            Assert.True(RunUntil(ref initial).IsSuccessful, initial.ToString());
+            Game.Until(() => initial != null);
+            Assert.True(initial.IsSuccessful, initial.ToString());
 
             ParentViewRequestResult reminder = null;
             manager.DaysLeftReminderRequest(RootUrl, HashKey, "P1", 3, r => reminder = r);
-            Assert.True(RunUntil(ref reminder).IsSuccessful, reminder.ToString());
+            Game.Until(() => reminder != null);
+            Assert.True(reminder.IsSuccessful, reminder.ToString());
         }
 
         [Fact]
@@ -56,11 +48,13 @@ namespace Airside.Tests.CommonCode
 
             ParentViewRequestResult wrongKey = null;
             manager.DeleteUserRequest(RootUrl, "other-key", "P1", r => wrongKey = r);
-            Assert.False(RunUntil(ref wrongKey).IsSuccessful);
+            Game.Until(() => wrongKey != null);
+            Assert.False(wrongKey.IsSuccessful);
 
             ParentViewRequestResult unknown = null;
             manager.NewUsernameReminderRequest(RootUrl, HashKey, "nobody", r => unknown = r);
-            Assert.False(RunUntil(ref unknown).IsSuccessful);
+            Game.Until(() => unknown != null);
+            Assert.False(unknown.IsSuccessful);
         }
 
         [Fact]
@@ -70,7 +64,8 @@ namespace Airside.Tests.CommonCode
 
             ParentViewRequestResult result = null;
             manager.DeleteUserRequest("http://localhost:1/", HashKey, "P1", r => result = r);
-            Assert.Equal("100", RunUntil(ref result).error_code);
+            Game.Until(() => result != null);
+            Assert.Equal("100", result.error_code);
         }
     }
 }

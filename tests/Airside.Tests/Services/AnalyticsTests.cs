@@ -25,9 +25,8 @@ namespace Airside.Tests.Services
         {
             int before = Analytics.Sent.Length;
 
-            Program.Boot();
-            Walk.NewGuestToLoggedIn();
-            Walk.LoggedInToFirstRoom();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
 
             var sent = Analytics.Sent.Skip(before).ToList();
             Assert.Equal(new[] { "AppStartedAndroid", "StartedCharacterCreation", "FinishedCharacterCreation", "RoomTransition" },

@@ -34,20 +34,21 @@ namespace Airside.Tests.Services
         [Fact]
         public void TapsPlaySoundsAndRoomChangeFadesVoiceAndEffects()
         {
-            Program.Boot();
+            Game.Boot();
             int before = MasterAudio.History.Count;
-            Walk.NewGuestToLoggedIn();
+            Game.RegisterGuest();
+            Game.CreateCharacter();
             Assert.Contains(MasterAudio.History.Skip(before), s => s.Action == "Play" && s.Name == SoundNames.AA_AVATAR_GENDER_SELECT_MALE.ToString());
 
             float voice = Level("voVolume"), effects = Level("sfxVolume");
-            Walk.Lines("click LoggedInUI/PlayButton");
+            Game.Do("click LoggedInUI/PlayButton");
             float quietest = 0f;
             for (int frame = 0; frame < 600 && ApplicationManager.Instance.ConnectionState != GameConstants.ConnectionState.ConnectedToChannels; frame++)
             {
-                Walk.Lines("wait 0");
+                Game.Do("wait 0");
                 quietest = Math.Min(quietest, Math.Min(Level("voVolume"), Level("sfxVolume")));
             }
-            Walk.Lines("wait 1.2");
+            Game.Do("wait 1.2");
 
             Assert.True(quietest < -75f, "faded to " + quietest);
             Assert.Equal(voice, Level("voVolume"));
@@ -57,20 +58,19 @@ namespace Airside.Tests.Services
         [Fact]
         public void FailedRoomJoinThenReturnRestoresLevels()
         {
-            Program.Boot();
-            Walk.NewGuestToLoggedIn();
-            Walk.LoggedInToFirstRoom();
-            Walk.Lines("wait 1.2");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            Game.Do("wait 1.2");
             float voice = Level("voVolume"), effects = Level("sfxVolume");
             // Another player fills the control room.
             PhotonServer.AddRemotePlayer("Live_Alpha_ControlRoom", "Other", "other", new RoomOptions { maxPlayers = 1 });
 
             // The map sends the player there; the join fails and the game takes the player back at once.
             ShardManager.Instance.SwitchRoom(SceneConstants.Scene.ControlRoom);
-            Walk.Lines("wait 0.5");
-            Assert.True(Walk.Until(() => SceneManager.GetActiveScene().name == "Workshop"
-                && ApplicationManager.Instance.ConnectionState == GameConstants.ConnectionState.ConnectedToChannels));
-            Walk.Lines("wait 1.2");
+            Game.Do("wait 0.5");
+            Assert.True(World.WaitUntil(() => SceneManager.GetActiveScene().name == "Workshop"
+                && ApplicationManager.Instance.ConnectionState == GameConstants.ConnectionState.ConnectedToChannels, 15f));
+            Game.Do("wait 1.2");
 
             Assert.Equal(voice, Level("voVolume"));
             Assert.Equal(effects, Level("sfxVolume"));

@@ -29,8 +29,9 @@ namespace Airside.Tests.Services
         [Fact]
         public void PreviewOnLoggedInScreenThenPlayerCamerasInRoom()
         {
-            Program.Boot();
-            Walk.NewGuestToLoggedIn();
+            Game.Boot();
+            Game.RegisterGuest();
+            Game.CreateCharacter();
 
             GameObject preview = GameObject.Find("AvatarViewTemporaryAvatar");
             Camera previewCamera = preview.GetComponentInChildren<Camera>();
@@ -51,8 +52,8 @@ namespace Airside.Tests.Services
             Assert.True(UIManager.Instance.LoggedInUIInstance.LoggedInUIIsShowing);
 
             // A tap on the preview takes the player in, like Play.
-            Walk.Lines("click LoggedInUI/LoggedInAvatarView");
-            Assert.True(Walk.Until(() => ApplicationManager.Instance.ConnectionState == GameConstants.ConnectionState.ConnectedToChannels));
+            Game.Do("click LoggedInUI/LoggedInAvatarView");
+            Assert.True(World.WaitUntil(() => ApplicationManager.Instance.ConnectionState == GameConstants.ConnectionState.ConnectedToChannels, 15f));
             Assert.Equal(0, Camera.main.cullingMask & Layer(LayerName.TemporaryAvatarUI));
 
             Camera face = PlayerAPI.Instance.FaceAvatarView.Camera;
@@ -67,9 +68,8 @@ namespace Airside.Tests.Services
         [Fact]
         public void LanyardSnapshotIsA256PngAndOthersAvatarsGetNoCamera()
         {
-            Program.Boot();
-            Walk.NewGuestToLoggedIn();
-            Walk.LoggedInToFirstRoom();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             LanyardAvatarView lanyard = PlayerAPI.Instance.LanyardAvatarView;
 
             RenderTexture screen = new RenderTexture(64, 32, 16);

@@ -35,9 +35,8 @@ namespace Airside.Tests.Services
         [Fact]
         public void F12ShowsRoomAndPlayerStateInTheFirstRoom()
         {
-            Program.Boot();
-            Walk.NewGuestToLoggedIn();
-            Walk.LoggedInToFirstRoom();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             Assert.Empty(GUI.Drawn);
 
             PressF12();
@@ -54,7 +53,7 @@ namespace Airside.Tests.Services
         [Fact]
         public void FourFingerHoldWithTwoInRightCornersToggles()
         {
-            Program.Boot();
+            Game.Boot();
             Vector2 bottomRight = new Vector2(1800, 100), topRight = new Vector2(1800, 1000), left = new Vector2(200, 500), middle = new Vector2(900, 500);
 
             // Three fingers, or four with only one in a corner, do nothing.

@@ -41,8 +41,9 @@ namespace Airside.Tests.Services
         [Fact]
         public void LoggedInScreenSchedulesTheComebackReminders()
         {
-            Program.Boot();
-            Walk.NewGuestToLoggedIn();
+            Game.Boot();
+            Game.RegisterGuest();
+            Game.CreateCharacter();
 
             List<AndroidNotificationConfiguration> pending = Pending();
             Assert.Equal(new long[] { 3 * 86400, 7 * 86400 }, pending.Select(n => n.secondsFromNow).ToArray());
@@ -53,7 +54,7 @@ namespace Airside.Tests.Services
         [Fact]
         public void RelaunchReplacesRemindersAndDisablingCancelsThem()
         {
-            Program.Boot();
+            Game.Boot();
             TORBENIASingleton<LocalNotificationManager>.Instance.InitLocalNotifications();
             List<int> first = EtceteraAndroid.Scheduled.Keys.Where(k => !_earlier.Contains(k)).ToList();
             Assert.Equal(2, first.Count);

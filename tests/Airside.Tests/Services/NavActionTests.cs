@@ -42,9 +42,8 @@ namespace Airside.Tests.Services
         [Fact]
         public void WarpThenDriveAfterTheDelayEachTripAndPauseOverRoomChange()
         {
-            Program.Boot();
-            Walk.NewGuestToLoggedIn();
-            Walk.LoggedInToFirstRoom();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             GameObject targets = Kept("NavTargets", Vector3.zero);
             targets.SetActive(false);
             Vector3 start = Kept("LiftyParked", Vector3.zero, targets.transform).AddComponent<TORBENIAWayPoint>().transform.position;

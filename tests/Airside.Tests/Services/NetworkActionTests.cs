@@ -1,4 +1,3 @@
-using System;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using Xunit;
@@ -8,19 +7,11 @@ namespace Airside.Tests.Services
     // Job 33, the game's chat and network PlayMaker actions on the player's own avatar in a room:
     // ChatAction, PhotonNetworkInstantiateAction and DestroyProjectileItemAction.
     [Collection("Engine")]
-    public class NetworkActionTests : IDisposable
+    public class NetworkActionTests : GameTest
     {
         public NetworkActionTests()
         {
-            World.Reset();
-            Program.Boot();
-            Walk.NewGuestToLoggedIn();
-            Walk.LoggedInToFirstRoom();
-        }
-
-        public void Dispose()
-        {
-            Program.Shutdown();
+            Game.NewGuestIntoRoom();
         }
 
         [Fact]
@@ -49,13 +40,14 @@ namespace Airside.Tests.Services
             World.Wait(0.1f);
             Assert.True(ball == null);
 
-            // A chat action outside any avatar only logs and finishes.
+            // A chat action outside any avatar only logs and finishes: nothing says it.
             Fsm loose = PlayerActionTests.FsmOn(null, "LooseChat");
             loose.AddState("Say", new ChatAction { Term = "Ok" });
             loose.AddState("Done");
             loose.AddTransition("Say", "FINISHED", "Done");
             World.Wait(0.1f);
             Assert.Equal("Done", loose.ActiveStateName);
+            Assert.Equal("OK", bubble.ChatMessageText.text);
         }
     }
 }

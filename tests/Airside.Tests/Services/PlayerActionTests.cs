@@ -1,4 +1,3 @@
-using System;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using Xunit;
@@ -11,19 +10,11 @@ namespace Airside.Tests.Services
     // SetDestination) and appearance (EquipItem, UnequipItem, OnEquipItemCleanup, SetInvisibility,
     // SetPropVisibility, SetHairColor, SetSkinColor).
     [Collection("Engine")]
-    public class PlayerActionTests : IDisposable
+    public class PlayerActionTests : GameTest
     {
         public PlayerActionTests()
         {
-            World.Reset();
-            Program.Boot();
-            Walk.NewGuestToLoggedIn();
-            Walk.LoggedInToFirstRoom();
-        }
-
-        public void Dispose()
-        {
-            Program.Shutdown();
+            Game.NewGuestIntoRoom();
         }
 
         internal static Fsm FsmOn(GameObject parent, string name)

@@ -19,16 +19,10 @@ namespace Airside.Tests.Services
             Program.Shutdown();
         }
 
-        private static void Touch(Vector2 position, TouchPhase phase)
-        {
-            Input.SetTouches(new Touch { position = position, phase = phase });
-            World.Wait(0.03f);
-        }
-
         [Fact]
         public void TouchLiftedOverTheObjectFiresTheEvent()
         {
-            Program.Boot();
+            Game.Boot();
             GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
             camera.AddComponent<Camera>();
             camera.transform.position = new Vector3(0f, 1f, -10f);
@@ -43,15 +37,15 @@ namespace Airside.Tests.Services
             Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f), corner = new Vector2(100f, 100f);
 
             // A touch starting on it, or lifted elsewhere, is no tap; the hit is kept on the FSM.
-            Touch(centre, TouchPhase.Began);
+            Game.Touch(TouchPhase.Began, centre);
             Assert.Equal("Idle", fsm.ActiveStateName);
             Assert.Same(button.transform, fsm.RaycastHitInfo.transform);
-            Touch(corner, TouchPhase.Ended);
+            Game.Touch(TouchPhase.Ended, corner);
             Assert.Equal("Idle", fsm.ActiveStateName);
             Assert.Null(fsm.RaycastHitInfo.transform);
 
-            Touch(centre, TouchPhase.Began);
-            Touch(centre, TouchPhase.Ended);
+            Game.Touch(TouchPhase.Began, centre);
+            Game.Touch(TouchPhase.Ended, centre);
             Assert.Equal("Tapped", fsm.ActiveStateName);
         }
     }

@@ -28,18 +28,22 @@ namespace Airside.Tests.Services
             // A returning guest whose account is gone from the server.
             PlayerPrefs.SetString("IsLoggedWithGuestAccount", "True");
             PlayerPrefs.SetString("GuestCustomId", "no-such-guest");
-            Program.Boot();
-            Walk.Lines("click GuestLoginButton");
-            Assert.True(Walk.Until(() => Dialog.IsShowing, 5f));
+            Game.Boot();
+            Game.Do("click GuestLoginButton");
+            Assert.True(World.WaitUntil(() => Dialog.IsShowing, 5f));
 
             Assert.True(Dialog.IsShowingScreen(W.WarningTitles.ConnectionFailed));
             Assert.Equal("Connection failed", Dialog.warningTitle.Text);
+            Assert.Equal(W.WarningMessageKeys.LoginFailed.ToString(), Dialog.warningMessage1.LocalisationTerm);
             Assert.Equal("Login failed.", Dialog.warningMessage1.Text);
             Assert.Equal("Please try again later.", Dialog.warningMessage2.Text);
             Assert.Equal("OK", Dialog.firstButton.GetComponentInChildren<Localise>().Text);
             Assert.False(Dialog.secondButton.gameObject.activeSelf);
+            // No one is logged in, and Continue is offered again.
+            Assert.Null(PlayerDataManager.Instance.PlayFabId);
+            Assert.True(UnityEngine.Object.FindObjectOfType<LoginUI>().GuestLoginButton.gameObject.activeInHierarchy);
 
-            Walk.Lines("click WarningScreensUI/firstButton");
+            Game.Do("click WarningScreensUI/firstButton");
             Assert.False(Dialog.IsShowing);
             Assert.False(Dialog.warningGroup.gameObject.activeSelf);
         }
@@ -47,7 +51,7 @@ namespace Airside.Tests.Services
         [Fact]
         public void ButtonsAreLaidOutAndRewiredOnEachWarning()
         {
-            Program.Boot();
+            Game.Boot();
             int retries = 0;
             Dialog.ShowWarning(W.WarningTitles.ConnectionFailed, W.WarningMessageKeys.FailToJoinRoom, W.WarningMessageKeys.LetsRetry,
                 new W.WarningScreenButtonInfo { Key = W.WarningButtonKeys.Retry, OnClick = () => retries++ }, W.APPLICATIONQUIT_BUTTONINFO);
@@ -74,7 +78,7 @@ namespace Airside.Tests.Services
         [Fact]
         public void ReconnectingLabelAnimatesDotsUntilHidden()
         {
-            Program.Boot();
+            Game.Boot();
             Dialog.ShowWarning(W.WarningTitles.ReestablishingConnection, W.WarningMessageKeys.HoldOnWeAreReconnecting,
                 W.WarningMessageKeys.IfFailsTryAgainLater, W.WarningLabelKeys.Retrying, W.WarningLabelAnimation.Dots);
             Assert.False(Dialog.firstButton.gameObject.activeSelf);
@@ -97,7 +101,7 @@ namespace Airside.Tests.Services
         [Fact]
         public void ErrorPanelFillsValuesAndFollowsLanguage()
         {
-            Program.Boot();
+            Game.Boot();
             ErrorMessagePanelUI panel = new GameObject("ErrorPanel").AddComponent<ErrorMessagePanelUI>();
             panel.Text = panel.gameObject.AddComponent<Text>();
             World.Wait(0.1f);

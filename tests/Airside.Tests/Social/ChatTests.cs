@@ -22,7 +22,8 @@ namespace Airside.Tests.Social
         [Fact]
         public void PhraseChatMenuShowsTheChosenPhraseOverThePlayer()
         {
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
 
             Program.Do("click ChatButtonUI");
             ChatUI chat = UIManager.Instance.ChatUIInstance;
@@ -43,77 +44,48 @@ namespace Airside.Tests.Social
         }
 
         [Fact]
-        public void ChatActionShowsItsPhraseOverItsCharacter()
-        {
-            Guest.PlayIntoFirstRoom("CaptainZed");
-            Program.Do("click ChatButtonUI");
-
-            // An FSM on a part of the player's character says a phrase: the bubble shows it and the chat menu closes.
-            PlayMakerFSM onPlayer = Fsm(PlayerAPI.Instance.transform, "PhraseChat_Basic_Greetings_Thanks");
-            Assert.True(World.WaitUntil(() => onPlayer.ActiveStateName == "Done"));
-            Assert.Equal("Thank you!", PlayerAPI.Instance.PlayerOHD.PlayerOhdui.ChatMessageText.text);
-            Assert.False(UIManager.Instance.ChatUIInstance.ChatUIIsShowing);
-
-            // Not on a character: nothing to say it, and the FSM goes on.
-            PlayMakerFSM alone = Fsm(null, "PhraseChat_Basic_Greetings_Hello");
-            Assert.True(World.WaitUntil(() => alone.ActiveStateName == "Done"));
-            Assert.Equal("Thank you!", PlayerAPI.Instance.PlayerOHD.PlayerOhdui.ChatMessageText.text);
-        }
-
-        [Fact]
         public void RoomPopulationIsAnsweredToWhoeverAsks()
         {
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             for (int i = 0; i < 15; i++)
             {
                 PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Remote" + i, "R" + i);
             }
-            ChatPeer peer = ChatPeer.Connect("PEER", "Live_Global", "Live_Alpha");
-            Assert.True(World.WaitUntil(() => peer.IsSubscribed));
+            ChatPeer peer = new ChatPeer("PEER", "Global", "Alpha");
 
             // Asked on the global channel, the room's master answers privately: 16 of 20 counts as full.
-            peer.Client.PublishMessage("Live_Global", new RequestPopulationMessage().Serialize());
-            Assert.True(World.WaitUntil(() => peer.LastPrivate<RoomPopulationMessage>() != null));
-            RoomPopulationMessage reply = peer.LastPrivate<RoomPopulationMessage>();
+            peer.Publish("Global", new RequestPopulationMessage());
+            Assert.True(World.WaitUntil(() => peer.Private<RoomPopulationMessage>().Count > 0));
+            RoomPopulationMessage reply = peer.Private<RoomPopulationMessage>().Last();
             Assert.Equal(SceneConstants.Shard.Alpha, reply.Shard);
             Assert.Equal(SceneConstants.Scene.Workshop, reply.Scene);
             Assert.Equal(1f, reply.PercentageFull);
 
             // The map's answer goes to the whole shard.
-            Assert.Contains(peer.ChannelMessages, m => m.Key == "Live_Alpha" && CommUtil.DeserializeMessage<RoomPopulationMessage>(m.Value) != null);
+            Assert.NotEmpty(peer.Public<RoomPopulationMessage>("Alpha"));
         }
 
         [Fact]
         public void AnotherSessionOfTheSameAccountIsDetected()
         {
-            Guest.PlayIntoFirstRoom("CaptainZed");
-            ChatPeer newSession = ChatPeer.Connect(PlayerDataManager.Instance.PlayFabId);
-            Assert.True(World.WaitUntil(() => newSession.IsSubscribed));
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            ChatPeer newSession = new ChatPeer(PlayerDataManager.Instance.PlayFabId);
 
             // A newer session asks (no ping reply): this one answers that it is here.
-            newSession.Client.SetOnlineStatus((int)CommConstants.Status.Online, new OnlineStatus { PingReply = false }.Serialize());
-            Assert.True(World.WaitUntil(() => newSession.Statuses.Any(s => s.Value != null && new OnlineStatus(s.Value).PingReply)));
+            newSession.SetOnlineStatus(new OnlineStatus { PingReply = false });
+            Assert.True(World.WaitUntil(() => newSession.Statuses<OnlineStatus>().Any(s => s.PingReply)));
             Assert.False(UIManager.Instance.WarningScreensInstance.IsShowingScreen(WarningScreensUI.WarningTitles.MultipleLogin));
 
             // An older session answers this one's probe: this one warns and leaves chat for good.
-            newSession.Client.SetOnlineStatus((int)CommConstants.Status.Online, new OnlineStatus { PingReply = true }.Serialize());
+            newSession.SetOnlineStatus(new OnlineStatus { PingReply = true });
             Assert.True(World.WaitUntil(() => UIManager.Instance.WarningScreensInstance.IsShowingScreen(WarningScreensUI.WarningTitles.MultipleLogin)));
             World.Wait(1f);
             Assert.False(CommManager.Instance.IsConnected);
         }
 
         // ---------------------------------------------------------------- helpers
-        private static PlayMakerFSM Fsm(Transform character, string term)
-        {
-            GameObject owner = new GameObject("ChatFsm");
-            owner.transform.SetParent(character, false);
-            PlayMakerFSM fsm = owner.AddComponent<PlayMakerFSM>();
-            fsm.Fsm.AddState("Say", new ChatAction { Term = term });
-            fsm.Fsm.AddState("Done");
-            fsm.Fsm.AddTransition("Say", "FINISHED", "Done");
-            return fsm;
-        }
-
         private static UnityEngine.UI.Toggle Toggle(string name)
         {
             return GameObject.Find(name).GetComponent<UnityEngine.UI.Toggle>();

@@ -8,43 +8,48 @@ using Xunit;
 
 namespace Airside.Tests.Social
 {
-    /// <summary>Job 10: every typed network message and status survives the trip through CommUtil.</summary>
+    /// <summary>Job 10: every typed network message and status (the vehicles' state messages of job 19 too) survives the trip through CommUtil.</summary>
     public class CommMessageTests
     {
         [Fact]
         public void EveryMessageTypeRoundTripsThroughCommUtil()
         {
             MethodInfo deserialize = typeof(CommUtil).GetMethod("DeserializeMessage");
-            Type previous = typeof(ResetLandingFlowMessage);
-            foreach (KeyValuePair<CommUtil.CommMessageType, Type> entry in CommUtil.MessageEnumToTypeDictionary)
+            // Two fillings: each bool is true in one of them, and beside a false one in both.
+            foreach (int seed in new[] { 1, 2 })
             {
-                CommMessageBase sent = (CommMessageBase)Filled(entry.Value, 1);
-                byte[] bytes = sent.Serialize();
+                Type previous = typeof(ResetLandingFlowMessage);
+                foreach (KeyValuePair<CommUtil.CommMessageType, Type> entry in CommUtil.MessageEnumToTypeDictionary)
+                {
+                    CommMessageBase sent = (CommMessageBase)Filled(entry.Value, seed);
+                    byte[] bytes = sent.Serialize();
 
-                object received = deserialize.MakeGenericMethod(entry.Value).Invoke(null, new object[] { bytes });
-                Assert.True(received != null, entry.Key + " did not come back as itself");
-                Assert.Equal(entry.Key, ((CommMessageBase)received).Type);
-                AssertSame(sent, received, entry.Key.ToString());
-                // Read as another message type it is not that message.
-                Assert.Null(deserialize.MakeGenericMethod(previous).Invoke(null, new object[] { bytes }));
-                previous = entry.Value;
+                    object received = deserialize.MakeGenericMethod(entry.Value).Invoke(null, new object[] { bytes });
+                    Assert.True(received != null, entry.Key + " did not come back as itself");
+                    Assert.Equal(entry.Key, ((CommMessageBase)received).Type);
+                    AssertSame(sent, received, entry.Key.ToString());
+                    // Read as another message type it is not that message.
+                    Assert.Null(deserialize.MakeGenericMethod(previous).Invoke(null, new object[] { bytes }));
+                    previous = entry.Value;
+                }
+
+                FriendStatus friend = (FriendStatus)Filled(typeof(FriendStatus), seed);
+                AssertSame(friend, CommUtil.DeserializedStatus<FriendStatus>(friend.Serialize()), "FriendStatus");
+                Assert.Null(CommUtil.DeserializedStatus<OnlineStatus>(friend.Serialize()));
             }
-
-            FriendStatus friend = (FriendStatus)Filled(typeof(FriendStatus), 1);
-            AssertSame(friend, CommUtil.DeserializedStatus<FriendStatus>(friend.Serialize()), "FriendStatus");
-            Assert.Null(CommUtil.DeserializedStatus<OnlineStatus>(friend.Serialize()));
             OnlineStatus online = new OnlineStatus { PingReply = true };
             Assert.True(CommUtil.DeserializedStatus<OnlineStatus>(online.Serialize()).PingReply);
         }
 
         // ---------------------------------------------------------------- helpers
-        // A value of the type with every public member set to something other than its default.
+        // A value of the type with every public member set to a value of its own (bools alternate), so
+        // that two members read in each other's place would show.
         private static object Filled(Type type, int seed)
         {
             if (type == typeof(string)) return "text" + seed;
             if (type == typeof(int)) return seed + 1;
             if (type == typeof(float)) return seed + 0.5f;
-            if (type == typeof(bool)) return true;
+            if (type == typeof(bool)) return seed % 2 == 0;
             if (type == typeof(byte)) return (byte)(seed + 7);
             if (type == typeof(long)) return (long)seed * 1000000007L;
             if (type == typeof(DateTime)) return new DateTime(2016, 5, 4 + seed % 20, 3, 2, 1);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PlayFab.Server;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -24,12 +25,13 @@ namespace Airside.Tests.Social
         public void AcceptedFriendIsSeenOnlineAndJoinedInTheirRoom()
         {
             string bravoId = PlayFabServer.SeedAccount("bravo-device", BRAVO);
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             string myId = PlayerDataManager.Instance.PlayFabId;
-            ChatPeer bravo = ChatPeer.Connect(bravoId);
+            ChatPeer bravo = new ChatPeer(bravoId);
             FriendsListPanelUI panel = Build();
             BecomeFriends(panel, bravo, bravoId, myId);
-            Assert.Equal(FriendInviteStatusMessage.InviteStatusType.Accepted, bravo.LastPrivate<FriendInviteStatusMessage>().StatusType);
+            Assert.Equal(FriendInviteStatusMessage.InviteStatusType.Accepted, bravo.Private<FriendInviteStatusMessage>().Last().StatusType);
             Assert.Contains(myId, PlayFabServer.GetUserReadOnlyData(bravoId, "AcceptedFriendsList"));
 
             // Bravo plays on its shard's Airfield.
@@ -39,7 +41,7 @@ namespace Airside.Tests.Social
                 ShardName = SceneConstants.Shard.Bravo, RoomName = SceneConstants.Scene.Airfield, RoomFullnessPercentage = 0.25f,
                 PlayerSince = new DateTime(2016, 3, 1), CharacterVisualData = PlayerDataManager.Instance.CharacterVisualDataInstance,
             };
-            bravo.Client.SetOnlineStatus((int)CommConstants.Status.Online, status.Serialize());
+            bravo.SetOnlineStatus(status);
             FriendListElementUI row = null;
             Assert.True(World.WaitUntil(() => (row = panel.GetComponentInChildren<FriendListElementUI>()) != null && row.viewButton.interactable));
 
@@ -62,24 +64,25 @@ namespace Airside.Tests.Social
         {
             string bravoId = PlayFabServer.SeedAccount("bravo-device", BRAVO);
             string charlieId = PlayFabServer.SeedAccount("charlie-device", "PilotCharlie");
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             string myId = PlayerDataManager.Instance.PlayFabId;
-            ChatPeer bravo = ChatPeer.Connect(bravoId);
-            ChatPeer charlie = ChatPeer.Connect(charlieId);
+            ChatPeer bravo = new ChatPeer(bravoId);
+            ChatPeer charlie = new ChatPeer(charlieId);
             FriendsListPanelUI panel = Build();
 
             // Charlie's invite is declined.
             Invited(panel, charlie, charlieId, "PilotCharlie", myId);
             panel.GetComponentInChildren<RequestsListElementUI>().Decline();
-            Assert.True(World.WaitUntil(() => charlie.LastPrivate<FriendInviteStatusMessage>() != null));
-            Assert.Equal(FriendInviteStatusMessage.InviteStatusType.Declined, charlie.LastPrivate<FriendInviteStatusMessage>().StatusType);
+            Assert.True(World.WaitUntil(() => charlie.Private<FriendInviteStatusMessage>().Count > 0));
+            Assert.Equal(FriendInviteStatusMessage.InviteStatusType.Declined, charlie.Private<FriendInviteStatusMessage>().Last().StatusType);
             Assert.True(World.WaitUntil(() => Rows<RequestsListElementUI>(panel).Length == 0));
             Assert.DoesNotContain(myId, PlayFabServer.GetUserReadOnlyData(charlieId, "PendingInvitesList"));
 
             // Bravo, a friend, is removed.
             BecomeFriends(panel, bravo, bravoId, myId);
             panel.GetComponentInChildren<FriendListElementUI>().Uninvite();
-            Assert.True(World.WaitUntil(() => bravo.LastPrivate<FriendInviteStatusMessage>().StatusType == FriendInviteStatusMessage.InviteStatusType.Uninvited));
+            Assert.True(World.WaitUntil(() => bravo.Private<FriendInviteStatusMessage>().Last().StatusType == FriendInviteStatusMessage.InviteStatusType.Uninvited));
             Assert.True(World.WaitUntil(() => Rows<FriendListElementUI>(panel).Length == 0 && FriendsManager.Instance.IsReady));
             Assert.Empty(PlayFabServer.GetFriendIds(myId));
             Assert.Contains(myId, PlayFabServer.GetUserReadOnlyData(bravoId, "UninvitedFriendList"));

@@ -4,6 +4,7 @@ using PlayFab.Server;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Airside.Tests.Game;
 
 namespace Airside.Tests.Social
 {
@@ -20,7 +21,6 @@ namespace Airside.Tests.Social
         {
             PlayFabServer.SetUserReadOnlyData(myId, "FriendRequestsList", Summary(otherId, otherName));
             PlayFabServer.SetUserReadOnlyData(otherId, "PendingInvitesList", Summary(myId, "CaptainZed"));
-            Assert.True(World.WaitUntil(() => other.IsSubscribed));
             Tell(other, myId, FriendInviteStatusMessage.InviteStatusType.Invited, otherName);
             Assert.True(World.WaitUntil(() => Rows<RequestsListElementUI>(panel).Contains(otherName)));
         }
@@ -37,7 +37,7 @@ namespace Airside.Tests.Social
         public static void Tell(ChatPeer from, string to, FriendInviteStatusMessage.InviteStatusType what, string fromName)
         {
             FriendInviteStatusMessage message = new FriendInviteStatusMessage { StatusType = what, DisplayName = fromName };
-            from.Client.SendPrivateMessage(to, message.Serialize());
+            from.Tell(to, message);
         }
 
         public static string Summary(string playFabId, string displayName)
@@ -111,13 +111,6 @@ namespace Airside.Tests.Social
             page.SetActive(true);
             World.Wait(0.1f);
             return panel;
-        }
-
-        private static T Part<T>(GameObject parent, string name) where T : Component
-        {
-            GameObject child = new GameObject(name, typeof(RectTransform));
-            child.transform.SetParent(parent.transform, false);
-            return child.AddComponent<T>();
         }
     }
 }

@@ -28,17 +28,18 @@ namespace Airside.Tests.Social
         public void InviteByNameReachesTheOtherPlayerWhoseAcceptanceMakesThemFriends()
         {
             string bravoId = PlayFabServer.SeedAccount("bravo-device", BRAVO);
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             string myId = PlayerDataManager.Instance.PlayFabId;
-            ChatPeer bravo = ChatPeer.Connect(bravoId);
+            ChatPeer bravo = new ChatPeer(bravoId);
             FriendsListPanelUI panel = Build();
 
             panel.inviteField.text = BRAVO;
             Assert.True(panel.inviteButton.interactable);
             panel.inviteButton.onClick.Invoke();
             Assert.Equal(FriendsResponseUI.PLEASE_WAIT, Notice(panel));
-            Assert.True(World.WaitUntil(() => bravo.LastPrivate<FriendInviteStatusMessage>() != null));
-            FriendInviteStatusMessage invite = bravo.LastPrivate<FriendInviteStatusMessage>();
+            Assert.True(World.WaitUntil(() => bravo.Private<FriendInviteStatusMessage>().Count > 0));
+            FriendInviteStatusMessage invite = bravo.Private<FriendInviteStatusMessage>().Last();
             Assert.Equal(FriendInviteStatusMessage.InviteStatusType.Invited, invite.StatusType);
             Assert.Equal("CaptainZed", invite.DisplayName);
             Assert.Equal("FriendInviteSuccess", Notice(panel));
@@ -64,7 +65,8 @@ namespace Airside.Tests.Social
         public void InviteByNameRejectsUnknownOwnAndInvalidNames()
         {
             PlayFabServer.SeedAccount("bravo-device", BRAVO);
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             FriendsListPanelUI panel = Build();
 
             Assert.Equal("FriendInviteFailedUserNotFound", InviteAndWait(panel, "NobodyByThatName"));
@@ -85,8 +87,9 @@ namespace Airside.Tests.Social
             PlayFabClientAPI.LoginWithGoogleAccount(new LoginWithGoogleAccountRequest { TitleId = PlayFabSettings.TitleId, AccessToken = "bravo-token", CreateAccount = true },
                 result => bravoId = result.PlayFabId, error => { });
             Assert.True(World.WaitUntil(() => bravoId != null));
-            Guest.PlayIntoFirstRoom("CaptainZed");
-            ChatPeer bravo = ChatPeer.Connect(bravoId);
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            ChatPeer bravo = new ChatPeer(bravoId);
             FriendsListPanelUI panel = Build();
 
             // The Google friends, as the sign-in hands them over.
@@ -96,7 +99,7 @@ namespace Airside.Tests.Social
             Assert.Equal(new[] { "GOOGLE-BRAVO" }, Rows<AccountFriendListElementUI>(panel));
 
             panel.GetComponentInChildren<AccountFriendListElementUI>().Invite();
-            Assert.True(World.WaitUntil(() => bravo.LastPrivate<FriendInviteStatusMessage>() != null));
+            Assert.True(World.WaitUntil(() => bravo.Private<FriendInviteStatusMessage>().Count > 0));
             Assert.True(World.WaitUntil(() => Rows<AccountFriendListElementUI>(panel).Length == 0));
             Assert.Single(FriendsManager.Instance.PendingList.Keys, bravoId);
         }

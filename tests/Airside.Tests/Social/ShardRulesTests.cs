@@ -69,7 +69,7 @@ namespace Airside.Tests.Social
         [Fact]
         public void WaitThenLoadLoadsItsSceneAfterItsTime()
         {
-            Program.Boot();
+            Game.Boot();
             WaitThenLoad loader = new GameObject("Splash").AddComponent<WaitThenLoad>();
             loader.SceneToLoad = "Empty";
             loader.TimeToWait = 2f;

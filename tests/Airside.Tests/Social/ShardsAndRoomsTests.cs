@@ -24,7 +24,8 @@ namespace Airside.Tests.Social
         [Fact]
         public void GuestPlaysIntoAShardRoomThenTravelsByMapAndDoor()
         {
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             Assert.Equal("Live_Alpha_Workshop", PhotonNetwork.room.name);
             Assert.Equal("Workshop", SceneManager.GetActiveScene().name);
             Assert.Equal(new[] { "Live_Global", "Live_Alpha", "Live_Workshop" }, CommManager.Instance.CurrentPublicChannels);
@@ -49,7 +50,8 @@ namespace Airside.Tests.Social
         [Fact]
         public void ServerPickerMovesThePlayerToAnotherShard()
         {
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             Program.Do("click SmartphoneButtonUI");
             Program.Do("toggle LobbyToggle");
             Assert.True(World.WaitUntil(() => ServerRows().Count == 3));
@@ -66,7 +68,8 @@ namespace Airside.Tests.Social
         [Fact]
         public void FullRoomTakesThePlayerToAnotherRoomOfTheShard()
         {
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             for (int i = 0; i < 20; i++)
             {
                 PhotonServer.AddRemotePlayer("Live_Alpha_Airfield", "Remote" + i, "R" + i, new RoomOptions { maxPlayers = 20 });
@@ -85,7 +88,8 @@ namespace Airside.Tests.Social
         {
             // Another player's hangar is open on Bravo before this player connects.
             PhotonServer.AddRemotePlayer("Live_Bravo_MyHangar@B0B", "Owner", "B0B", new RoomOptions { maxPlayers = 20 });
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
 
             new GameObject("Hangars").AddComponent<MyHangarManager>().GoToPlayerHangar("B0B");
             Assert.True(Arrived("Live_Bravo_MyHangar@B0B", "MyHangar"));
@@ -102,13 +106,13 @@ namespace Airside.Tests.Social
         [Fact]
         public void RoomPopulationRepliesChooseTheShard()
         {
-            Guest.PlayIntoFirstRoom("CaptainZed");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             // The masters of rooms on other shards answer the population request privately.
-            ChatPeer masters = ChatPeer.Connect("MASTERS", "Live_Global");
-            Assert.True(World.WaitUntil(() => masters.IsSubscribed));
+            ChatPeer masters = new ChatPeer("MASTERS", "Global");
 
             ShardManager.Instance.StartCoroutine(ShardManager.Instance.UpdateKnownShardsDataAndConnect(true));
-            Assert.True(World.WaitUntil(() => masters.ChannelMessages.Count == 1));
+            Assert.True(World.WaitUntil(() => masters.Public<RequestPopulationMessage>().Count == 1));
             Answer(masters, SceneConstants.Shard.Charlie, SceneConstants.Scene.Office, 0.3f);
             Answer(masters, SceneConstants.Shard.Bravo, SceneConstants.Scene.Workshop, 0.5f);
             Answer(masters, SceneConstants.Shard.Bravo, SceneConstants.Scene.Airfield, 1f);
@@ -147,7 +151,7 @@ namespace Airside.Tests.Social
         private static void Answer(ChatPeer master, SceneConstants.Shard shard, SceneConstants.Scene scene, float fullness)
         {
             RoomPopulationMessage population = new RoomPopulationMessage { Shard = shard, Scene = scene, PercentageFull = fullness };
-            master.Client.SendPrivateMessage(PlayerDataManager.Instance.PlayFabId, population.Serialize());
+            master.Tell(PlayerDataManager.Instance.PlayFabId, population);
         }
     }
 }

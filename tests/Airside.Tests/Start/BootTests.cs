@@ -6,7 +6,7 @@ using PlayFab.Server;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Airside.Tests.Start.Launch;
+using static Airside.Tests.Game;
 
 namespace Airside.Tests.Start
 {

@@ -1,7 +1,7 @@
 using System;
 using PlayFab.Server;
 using Xunit;
-using static Airside.Tests.Start.Launch;
+using static Airside.Tests.Game;
 
 namespace Airside.Tests.Start
 {
@@ -47,8 +47,7 @@ namespace Airside.Tests.Start
             Assert.False(Screen.GoodieBagButton.interactable);
             Assert.StartsWith("Gift available in", Screen.GoodieBagText.text);
 
-            Do("click LoggedInUI/PlayButton");
-            Until(() => PlayerAPI.Instance != null);
+            PlayIntoRoom();
             Assert.Equal("Workshop", Scene);
             Assert.False(Screen.LoggedInUIIsShowing);
             Assert.True(PhotonNetwork.inRoom);

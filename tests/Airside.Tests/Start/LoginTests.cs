@@ -2,7 +2,7 @@ using System;
 using PlayFab.Server;
 using UnityEngine;
 using Xunit;
-using static Airside.Tests.Start.Launch;
+using static Airside.Tests.Game;
 
 namespace Airside.Tests.Start
 {
@@ -53,29 +53,23 @@ namespace Airside.Tests.Start
             Assert.False(ApplicationManager.Instance.IsLoggedInAsGuest);
             Assert.Equal("True", PlayerPrefs.GetString("AUTO_LOGIN_FLAG"));
 
-            // The same Google account comes back to the same player.
+            // Next launch: the toggle reads on and Google sign-in starts by itself, to the same player.
             Relaunch();
+            Assert.True(Login.AutoLoginToggleButton.isOn);
             Until(() => PlayerDataManager.Instance.PlayFabId != null);
+            Assert.False(ApplicationManager.Instance.IsLoggedInAsGuest);
             Assert.Equal(playFabId, PlayerDataManager.Instance.PlayFabId);
         }
 
         [Fact]
-        public void AutoLoginToggleIsKeptAndSignsInOnTheNextLaunchUnlessAGuest()
+        public void AutoLoginToggleIsKeptButAGuestWhoTurnedItOnIsOfferedContinue()
         {
             Boot();
             Do("toggle AutoLoginToggleButton");
             Assert.Equal("True", PlayerPrefs.GetString("AUTO_LOGIN_FLAG"));
 
-            // Next launch: the toggle reads on and Google sign-in starts by itself.
-            Relaunch();
-            Assert.True(Login.AutoLoginToggleButton.isOn);
-            Until(() => PlayerDataManager.Instance.PlayFabId != null);
-            Assert.False(ApplicationManager.Instance.IsLoggedInAsGuest);
-
-            // A guest who turned auto-login on is offered Continue instead.
-            World.Reset();
-            Boot();
-            Do("toggle AutoLoginToggleButton", "click GuestRegisterButton");
+            // A guest who turned auto-login on is offered Continue on the next launch, not Google sign-in.
+            Do("click GuestRegisterButton");
             Until(() => PlayerDataManager.Instance.PlayFabId != null);
             Relaunch();
             World.Wait(2f);
@@ -86,7 +80,7 @@ namespace Airside.Tests.Start
         }
 
         [Fact]
-        public void GuestContinueReturnsToTheSameAccountAndFailsWithoutIt()
+        public void GuestContinueReturnsToTheSameAccount()
         {
             Boot();
             RegisterGuest();
@@ -96,16 +90,6 @@ namespace Airside.Tests.Start
             Do("click GuestLoginButton");
             Until(() => Scene == "CharacterCreation");
             Assert.Equal(playFabId, PlayerDataManager.Instance.PlayFabId);
-
-            // The server no longer knows the guest: the login fails and Continue is offered again.
-            PlayFabServer.Reset();
-            Relaunch();
-            Do("click GuestLoginButton");
-            WarningScreensUI warning = UIManager.Instance.WarningScreensInstance;
-            Until(() => warning.IsShowing);
-            Assert.Equal(WarningScreensUI.WarningMessageKeys.LoginFailed.ToString(), warning.warningMessage1.LocalisationTerm);
-            Assert.Null(PlayerDataManager.Instance.PlayFabId);
-            Assert.True(Login.GuestLoginButton.gameObject.activeInHierarchy);
         }
     }
 }

@@ -5,7 +5,7 @@ using PlayFab.ClientModels;
 using PlayFab.Server;
 using TORBENIA.Airside.CommonCode;
 using Xunit;
-using static Airside.Tests.Start.Launch;
+using static Airside.Tests.Game;
 
 namespace Airside.Tests.Start
 {

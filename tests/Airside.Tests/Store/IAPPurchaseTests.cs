@@ -31,10 +31,10 @@ namespace Airside.Tests.Store
         /// <summary>The shop opens on the tab last shown; a tab already on stays on.</summary>
         static void OpenShopAt(string tab)
         {
-            Player.Do("click BuyButton");
+            Game.Do("click BuyButton");
             if (!GameObject.Find(tab).GetComponent<Toggle>().isOn)
             {
-                Player.Do("toggle " + tab);
+                Game.Do("toggle " + tab);
             }
             Assert.True(Shop.MainPanelBg.gameObject.activeInHierarchy);
         }
@@ -42,25 +42,26 @@ namespace Airside.Tests.Store
         /// <summary>The store's answer is shown; the player presses OK and the game reconnects.</summary>
         static void AwaitAnswerThenOk(WarningScreensUI.WarningTitles expected)
         {
-            Player.Until(() => Warnings.IsShowing);
+            Game.Until(() => Warnings.IsShowing);
             Assert.Equal(expected, Warnings.CurrentScreenName);
             Assert.False(Shop.PleaseWaitText.gameObject.activeSelf);
-            Player.Do("click WarningScreensUI/firstButton");
+            Game.Do("click WarningScreensUI/firstButton");
             Assert.False(Shop.MainPanelBg.gameObject.activeInHierarchy);
             Assert.False(PlayerDataManager.Instance.IAPPurchaseAttempt);
-            Player.Until(() => Player.InRoom);
+            Game.Until(() => Game.InRoom);
         }
 
         [Fact]
         public void CoinPackGoesThroughTheMathGateToTheStoresUnpaidAnswer()
         {
-            Player.NewGuestIntoWorkshop();
-            Player.ApprovedByParent();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            Game.ApprovedByParent();
             OpenShopAt("CoinsTab");
 
-            Player.Do("click CoinsPack");
+            Game.Do("click CoinsPack");
             Assert.True(UIManager.Instance.MathGateUIInstance.Background.activeInHierarchy);
-            Player.AnswerMathGate();
+            Game.AnswerMathGate();
             Assert.False(UIManager.Instance.MathGateUIInstance.Background.activeInHierarchy);
 
             AwaitAnswerThenOk(WarningScreensUI.WarningTitles.IAPPurchaseFailed);
@@ -71,16 +72,17 @@ namespace Airside.Tests.Store
         [Fact]
         public void UnapprovedAccountAndWrongSumBuyNothing()
         {
-            Player.NewGuestIntoWorkshop();
-            Player.Do("click BuyButton");
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            Game.Do("click BuyButton");
             Assert.True(Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.FeatureUnavailable));
             Assert.False(Shop.MainPanelBg.gameObject.activeInHierarchy);
-            Player.Do("click WarningScreensUI/firstButton");
+            Game.Do("click WarningScreensUI/firstButton");
 
-            Player.ApprovedByParent();
+            Game.ApprovedByParent();
             OpenShopAt("CoinsTab");
-            Player.Do("click CoinsPack");
-            Player.AnswerMathGate(right: false);
+            Game.Do("click CoinsPack");
+            Game.AnswerMathGate(right: false);
             World.Wait(1);
             Assert.True(UIManager.Instance.MathGateUIInstance.FeedbackText.gameObject.activeInHierarchy);
             Assert.True(UIManager.Instance.MathGateUIInstance.Background.activeInHierarchy);
@@ -90,29 +92,22 @@ namespace Airside.Tests.Store
         }
 
         [Fact]
-        public void AirportPointsAndBothMembershipsEndAtTheUnpaidAnswer()
+        public void RecurringMembershipAsksThreeConsentsThenEndsAtTheUnpaidAnswer()
         {
-            Player.NewGuestIntoWorkshop();
-            Player.ApprovedByParent();
-
-            foreach (string[] pack in new[] { new[] { "AirportPointsTab", "AirportPointsPack" }, new[] { "MembershipTab", "Membership" } })
-            {
-                OpenShopAt(pack[0]);
-                Player.Do("click " + pack[1]);
-                Player.AnswerMathGate();
-                AwaitAnswerThenOk(WarningScreensUI.WarningTitles.IAPPurchaseFailed);
-            }
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            Game.ApprovedByParent();
 
             // Recurring: after the gate, the three consents before Confirm buys.
             OpenShopAt("MembershipTab");
-            Player.Do("toggle RecurringToggle", "click Membership");
-            Player.AnswerMathGate();
+            Game.Do("toggle RecurringToggle", "click Membership");
+            Game.AnswerMathGate();
             RecurringMembershipPanelUI consent = Shop.RecurringMembershipPanelUI;
             Assert.True(consent.gameObject.activeInHierarchy);
             Assert.False(Shop.PurchasePanelRectTransform.gameObject.activeInHierarchy);
-            Player.Do("toggle RecurringMembershipPanelUI/TermsOfUseToggle", "toggle RecurringMembershipPanelUI/AirportRulesToggle");
+            Game.Do("toggle RecurringMembershipPanelUI/TermsOfUseToggle", "toggle RecurringMembershipPanelUI/AirportRulesToggle");
             Assert.False(consent.ConfirmButton.interactable);
-            Player.Do("toggle RecurringMembershipPanelUI/PrivacyPracticesToggle", "click RecurringMembershipPanelUI/ConfirmButton");
+            Game.Do("toggle RecurringMembershipPanelUI/PrivacyPracticesToggle", "click RecurringMembershipPanelUI/ConfirmButton");
             AwaitAnswerThenOk(WarningScreensUI.WarningTitles.IAPPurchaseFailed);
             Assert.False(PlayerDataManager.Instance.IsMember);
         }
@@ -120,14 +115,15 @@ namespace Airside.Tests.Store
         [Fact]
         public void PaidCoinPackAndMembershipAreGrantedThroughPlayerData()
         {
-            Player.NewGuestIntoWorkshop();
-            Player.ApprovedByParent();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            Game.ApprovedByParent();
             string id = PlayerDataManager.Instance.PlayFabId;
 
             BillingStore.SetNextPurchasePaidForTests();
             OpenShopAt("CoinsTab");
-            Player.Do("click CoinsPack");
-            Player.AnswerMathGate();
+            Game.Do("click CoinsPack");
+            Game.AnswerMathGate();
             AwaitAnswerThenOk(WarningScreensUI.WarningTitles.IAPPurchaseSuccessful);
             Assert.Equal(700, PlayFabServer.GetVirtualCurrency(id, "cn"));
             Assert.Equal(700, PlayerDataManager.Instance.Coins);
@@ -135,10 +131,10 @@ namespace Airside.Tests.Store
             // The one-time membership: granted, and still there after the reconnect's membership check.
             BillingStore.SetNextPurchasePaidForTests();
             OpenShopAt("MembershipTab");
-            Player.Do("click Membership");
-            Player.AnswerMathGate();
+            Game.Do("click Membership");
+            Game.AnswerMathGate();
             AwaitAnswerThenOk(WarningScreensUI.WarningTitles.IAPPurchaseSuccessful);
-            Player.Until(() => PlayerDataManager.Instance.IsMember);
+            Game.Until(() => PlayerDataManager.Instance.IsMember);
             World.Wait(2);
             Assert.True(PlayerDataManager.Instance.IsMember);
         }

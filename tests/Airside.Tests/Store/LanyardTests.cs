@@ -1,4 +1,3 @@
-using System;
 using PlayFab.Server;
 using UnityEngine;
 using Xunit;
@@ -12,20 +11,13 @@ namespace Airside.Tests.Store
     /// the server.
     /// </summary>
     [Collection("Engine")]
-    public class LanyardTests : IDisposable
+    public class LanyardTests : GameTest
     {
         const string Phone = "Avatar_Props_Phone";
 
         public LanyardTests()
         {
-            World.Reset();
-            Player.NewGuestIntoWorkshop();
-        }
-
-        public void Dispose()
-        {
-            Program.Shutdown();
-            World.Reset();
+            Game.NewGuestIntoRoom();
         }
 
         static LanyardUI Lanyard { get { return UIManager.Instance.LanyardUIInstance; } }
@@ -38,35 +30,35 @@ namespace Airside.Tests.Store
 
         static void OpenLanyardAndWearPhone()
         {
-            Player.Do("click LanyardButtonUI");
-            Player.Until(() => Lanyard.LanyardsUIIsShowing);
+            Game.Do("click LanyardButtonUI");
+            Game.Until(() => Lanyard.LanyardsUIIsShowing);
             LanyardInventoryViewItemUI first = GameObject.Find("ViewItem_0").GetComponent<LanyardInventoryViewItemUI>();
             Assert.Equal(Phone, first.ItemInstance.ItemId);
-            Player.Do("click ViewItem_0");
+            Game.Do("click ViewItem_0");
             Assert.Equal(Phone, Worn(ItemClass.RightHandProp));
         }
 
         static void CloseLanyard()
         {
-            Player.Do("click LanyardUI/CloseButton");
-            Player.Until(() => !Lanyard.LanyardsUIIsShowing && Player.InRoom);
+            Game.Do("click LanyardUI/CloseButton");
+            Game.Until(() => !Lanyard.LanyardsUIIsShowing && Game.InRoom);
         }
 
         [Fact]
         public void EachTabKeepsItsOutfit()
         {
-            Player.BecomeMember();
+            Game.BecomeMember();
             OpenLanyardAndWearPhone();
             Assert.False(Lanyard.TabForMembersImage.gameObject.activeSelf);
 
-            Player.Do("toggle Tab2");
+            Game.Do("toggle Tab2");
             Assert.Equal(string.Empty, Worn(ItemClass.RightHandProp));
             Assert.Equal("Avatar_Torso_1", Worn(ItemClass.Torso));
-            Player.Do("toggle Tab1");
+            Game.Do("toggle Tab1");
             Assert.Equal(Phone, Worn(ItemClass.RightHandProp));
 
             CloseLanyard();
-            Player.Until(() => PlayFabServer.GetUserData(PlayerDataManager.Instance.PlayFabId, "RightHandProp") == Phone);
+            Game.Until(() => PlayFabServer.GetUserData(PlayerDataManager.Instance.PlayFabId, "RightHandProp") == Phone);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using static Airside.Tests.Game;
 
 namespace Airside.Tests.Store
 {
@@ -91,13 +92,6 @@ namespace Airside.Tests.Store
             ui.StorePanel.transform.SetParent(screen.transform, false);
             wire(ui, ui.StorePanel);
             screen.SetActive(true);
-        }
-
-        static T Part<T>(GameObject parent, string name) where T : Component
-        {
-            GameObject part = new GameObject(name, typeof(RectTransform));
-            part.transform.SetParent(parent.transform, false);
-            return part.GetComponent<T>() ?? part.AddComponent<T>();
         }
 
         /// <summary>A clothing item's asset: its id and slot, and its skinned mesh.</summary>

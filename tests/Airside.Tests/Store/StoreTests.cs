@@ -1,4 +1,3 @@
-using System;
 using PlayFab.Server;
 using UnityEngine;
 using Xunit;
@@ -10,18 +9,11 @@ namespace Airside.Tests.Store
     /// pick an item, buy it with coins through PlayerDataManager and the PlayFab stand-in.
     /// </summary>
     [Collection("Engine")]
-    public class StoreTests : IDisposable
+    public class StoreTests : GameTest
     {
         public StoreTests()
         {
-            World.Reset();
-            Player.NewGuestIntoWorkshop();
-        }
-
-        public void Dispose()
-        {
-            Program.Shutdown();
-            World.Reset();
+            Game.NewGuestIntoRoom();
         }
 
         static WarningScreensUI Warnings { get { return UIManager.Instance.WarningScreensInstance; } }
@@ -32,9 +24,9 @@ namespace Airside.Tests.Store
         {
             StoreManager store = StoreRoom.Store(storeId, isVendingMachine, 3);
             UnityRuntime.Step(World.FrameTime);
-            Player.Do("click " + storeId + "/ZoomedOutPanel");
+            Game.Do("click " + storeId + "/ZoomedOutPanel");
             BaseStoreUIManager screen = isVendingMachine ? (BaseStoreUIManager)VendingMachineUIManager.Instance : StoreUIManager.Instance;
-            Player.Until(() => screen.StorePanel.activeInHierarchy);
+            Game.Until(() => screen.StorePanel.activeInHierarchy);
             Assert.Same(store, screen.SelectedStore);
             return store;
         }
@@ -42,15 +34,15 @@ namespace Airside.Tests.Store
         /// <summary>Taps Buy and waits for the store's answer to be shown.</summary>
         static void Buy(string button)
         {
-            Player.Do("click " + button);
-            Player.Until(() => !Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.Store_PleaseWait));
+            Game.Do("click " + button);
+            Game.Until(() => !Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.Store_PleaseWait));
         }
 
         [Fact]
         public void ClothesAreBoughtWithCoinsAndWorn()
         {
             WalkInto("Store_Shirts", false);
-            Player.Do("click Store_Shirts/Avatar_Torso_3");
+            Game.Do("click Store_Shirts/Avatar_Torso_3");
             Assert.Equal("150", StoreUIManager.Instance.PriceText.text);
 
             Buy("StoreUI/BuyButton");
@@ -58,25 +50,25 @@ namespace Airside.Tests.Store
             Assert.Equal(50, PlayerDataManager.Instance.Coins);
             Assert.Equal(50, ServerCoins);
             Assert.Equal("Avatar_Torso_3", PlayerDataManager.Instance.CharacterVisualDataInstance.CustomisationItemIds[InventoryHelpers.InventoryItemClass.Torso]);
-            Player.Until(() => PlayFabServer.GetUserData(PlayerDataManager.Instance.PlayFabId, "Torso") == "Avatar_Torso_3");
+            Game.Until(() => PlayFabServer.GetUserData(PlayerDataManager.Instance.PlayFabId, "Torso") == "Avatar_Torso_3");
         }
 
         [Fact]
         public void OwnedItemAndTooFewCoinsBuyNothing()
         {
             WalkInto("Store_Shirts", false);
-            Player.Do("click Store_Shirts/Avatar_Torso_3");
+            Game.Do("click Store_Shirts/Avatar_Torso_3");
             Buy("StoreUI/BuyButton");
 
             // Owned: shown as owned, Buy takes no tap.
-            Player.Do("click Store_Shirts/Avatar_Torso_3");
+            Game.Do("click Store_Shirts/Avatar_Torso_3");
             Assert.False(StoreUIManager.Instance.BuyButton.interactable);
             Assert.Equal("Owned", StoreUIManager.Instance.PriceText.text);
 
             // 250 coins with 50: the warning's Buy leads an unapproved player to the parent's approval.
-            Player.Do("click Store_Shirts/Avatar_Torso_5", "click StoreUI/BuyButton");
+            Game.Do("click Store_Shirts/Avatar_Torso_5", "click StoreUI/BuyButton");
             Assert.True(Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.Store_NotEnoughCoinsTitle));
-            Player.Do("click WarningScreensUI/secondButton");
+            Game.Do("click WarningScreensUI/secondButton");
             Assert.True(Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.FeatureUnavailable));
             Assert.False(Owns("Avatar_Torso_5"));
             Assert.Equal(50, ServerCoins);
@@ -86,7 +78,7 @@ namespace Airside.Tests.Store
         public void VendingMachineSellsUpToTheMostAPlayerMayHold()
         {
             StoreManager machine = WalkInto("Store_VendingMachine01", true);
-            Player.Do("click Store_VendingMachine01/Consumable_Small");
+            Game.Do("click Store_VendingMachine01/Consumable_Small");
             Assert.Equal("50", VendingMachineUIManager.Instance.PurchaseButtonText.text);
             Buy("VendingMachineUI/BuyButton");
             Assert.False(VendingMachineUIManager.Instance.VendingMachineParentObject.gameObject.activeSelf);
@@ -96,7 +88,7 @@ namespace Airside.Tests.Store
             // Three held, three the most: the shelf ticks it, and Buy says so.
             StoreItemHandler slot = machine.SpawnPoints[0];
             Assert.True(slot.GetComponentInChildren<StoreDisplayHandler>().AlreadyPurchasedTick.gameObject.activeSelf);
-            Player.Do("click Store_VendingMachine01/Consumable_Small", "click VendingMachineUI/BuyButton");
+            Game.Do("click Store_VendingMachine01/Consumable_Small", "click VendingMachineUI/BuyButton");
             Assert.True(Warnings.IsShowingScreen(WarningScreensUI.WarningTitles.Store_MaxPurchasedTitle));
             Assert.Equal(150, ServerCoins);
         }

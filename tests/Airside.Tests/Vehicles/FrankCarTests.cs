@@ -7,20 +7,20 @@ namespace Airside.Tests.Vehicles
 {
     /// <summary>Job 19, Frank the catering truck: its FSM, the catering taps, Andy's help, Tilly's repair.</summary>
     [Collection("Engine")]
-    public class FrankCarTests : VehicleTest
+    public class FrankCarTests : GameTest
     {
         // Frank's flow after a landing: decide whether it breaks, then cater or break, then park.
         static FrankCar Enter(float percentageCarCanBreak)
         {
             FrankCar prefab = Airport.Prefab<FrankCar>("Frank");
             prefab.PercentageCarCanBreak = percentageCarCanBreak;
-            prefab.DoorAnimator = Airport.Part(prefab.gameObject, "Door").AddComponent<Animator>();
+            prefab.DoorAnimator = Game.Child(prefab.gameObject, "Door").AddComponent<Animator>();
             prefab.SmokeParticleSystem = Airport.Smoke(prefab);
             prefab.ShowFoodOHDScene = SceneConstants.Scene.Airfield;
             prefab.ShowBreakingOHDScene = SceneConstants.Scene.Airfield;
             for (int i = 0; i < 4; i++)
             {
-                Airport.Part(prefab.gameObject, "Crate" + i).AddComponent<VisualCatering>().Index = i;
+                Game.Child(prefab.gameObject, "Crate" + i).AddComponent<VisualCatering>().Index = i;
             }
             AirportManager.Instance.FrankCarPrefab = prefab;
 
@@ -51,7 +51,7 @@ namespace Airside.Tests.Vehicles
         public void TwentyTapsRestockTheCatering()
         {
             FrankCar frank = Enter(0f);
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             int coins = Airport.ServerCoins();
             frank.GetComponent<PlayMakerFSM>().SendEvent("LANDED");
             World.Wait(0.2f);
@@ -78,24 +78,24 @@ namespace Airside.Tests.Vehicles
             Assert.Equal(0, CratesShown(frank));
             Assert.True(Door(frank, "CloseDoor"));
             Assert.False(Airport.Showing(Airport.BubbleOf(frank)));
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.FrankFoodInteraction, peer.Heard<MetaInteractionMessage>().Single().MetaInteraction);
-            Assert.True(Airport.Until(() => Airport.ServerCoins() == coins + 100, 5f));
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.FrankFoodInteraction, peer.Public<MetaInteractionMessage>().Single().MetaInteraction);
+            Assert.True(World.WaitUntil(() => Airport.ServerCoins() == coins + 100, 5f));
         }
 
         [Fact]
         public void AndyCatersWhenNobodyTaps()
         {
             FrankCar frank = Enter(0f);
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             int coins = Airport.ServerCoins();
             frank.GetComponent<PlayMakerFSM>().SendEvent("LANDED");
             Airport.Tap(frank);
 
             // Nobody else taps: after the wait Andy takes the job, and his finishing it completes the catering.
-            Assert.True(Airport.Until(() => AndyController.Instance.CurrentJob == AndyController.AndyInteraction.FrankFood, 10f));
+            Assert.True(World.WaitUntil(() => AndyController.Instance.CurrentJob == AndyController.AndyInteraction.FrankFood, 10f));
             AndyController.Instance.FinishCurrentJob();
             World.Wait(0.3f);
-            NPCInteractionMessage andy = peer.Heard<NPCInteractionMessage>().Single();
+            NPCInteractionMessage andy = peer.Public<NPCInteractionMessage>().Single();
             Assert.Equal(MetaInteractionsManager.MetaInteraction.AndyFinishJob, andy.MetaInteraction);
             Assert.Equal((int)AndyController.AndyInteraction.FrankFood, andy.InteractionType);
             Assert.True(AirportManager.Instance.AirportFlowStateInstance.HasFlag(AirportFlowState.FrankReady));
@@ -103,17 +103,17 @@ namespace Airside.Tests.Vehicles
             Assert.Equal(0, CratesShown(frank));
 
             // The one tap made was still paid; a second finish changes nothing.
-            Assert.True(Airport.Until(() => Airport.ServerCoins() == coins + 5, 5f));
+            Assert.True(World.WaitUntil(() => Airport.ServerCoins() == coins + 5, 5f));
             AndyController.Instance.FinishCurrentJob();
             World.Wait(0.3f);
-            Assert.Single(peer.Heard<NPCInteractionMessage>());
+            Assert.Single(peer.Public<NPCInteractionMessage>());
         }
 
         [Fact]
         public void TillyRepairsTheBrokenTruck()
         {
             FrankCar frank = Enter(1f);
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             int coins = Airport.ServerCoins();
             frank.GetComponent<PlayMakerFSM>().SendEvent("LANDED");
             World.Wait(0.2f);
@@ -124,7 +124,7 @@ namespace Airside.Tests.Vehicles
             World.Wait(3.5f);
             TillyController.OnTillyFinishingAction(TillyController.TillyInteraction.FixFrank);
             World.Wait(0.1f);
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.FrankBrokenInteraction, peer.Heard<MetaInteractionMessage>().Single().MetaInteraction);
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.FrankBrokenInteraction, peer.Public<MetaInteractionMessage>().Single().MetaInteraction);
             Assert.True(frank.HasInteractionStarted);
             World.Wait(2.1f);
             Assert.Equal("Garage", frank.GetComponent<PlayMakerFSM>().ActiveStateName);

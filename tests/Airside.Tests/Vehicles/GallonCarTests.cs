@@ -7,7 +7,7 @@ namespace Airside.Tests.Vehicles
 {
     /// <summary>Job 19, Gallon the fuel truck: its FSM, the multi-click fuelling, the break decision, the repair with a spare part.</summary>
     [Collection("Engine")]
-    public class GallonCarTests : VehicleTest
+    public class GallonCarTests : GameTest
     {
         // The flow the Gallon FSM runs when a plane has landed: decide whether it breaks, then fuel or break, then park.
         internal static GallonCar Enter(SceneConstants.Scene room, float percentageCarCanBreak)
@@ -43,7 +43,7 @@ namespace Airside.Tests.Vehicles
         public void TwentyTapsFuelTheTruckAndTheFlowGoesOn()
         {
             GallonCar gallon = Enter(SceneConstants.Scene.Airfield, 0f);
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             PlayMakerFSM fsm = gallon.GetComponent<PlayMakerFSM>();
             int coins = Airport.ServerCoins();
             fsm.SendEvent("LANDED");
@@ -71,18 +71,18 @@ namespace Airside.Tests.Vehicles
             Assert.False(Airport.Showing(bubble));
 
             // The shard heard the truck is fuelled; the 20 taps paid 5 coins each; a late decision request gets the master's answer.
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.GallonFuelingInteraction, peer.Heard<MetaInteractionMessage>().Single().MetaInteraction);
-            Assert.True(Airport.Until(() => Airport.ServerCoins() == coins + 100, 5f));
-            peer.Publish(new RequestDecisionMessage { AirportDecision = AirportDecision.ShouldGallonBreak, SceneToReply = SceneConstants.Scene.Airfield });
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.GallonFuelingInteraction, peer.Public<MetaInteractionMessage>().Single().MetaInteraction);
+            Assert.True(World.WaitUntil(() => Airport.ServerCoins() == coins + 100, 5f));
+            peer.Publish("Alpha", new RequestDecisionMessage { AirportDecision = AirportDecision.ShouldGallonBreak, SceneToReply = SceneConstants.Scene.Airfield });
             World.Wait(0.1f);
-            Assert.Equal(new[] { false, false }, peer.Heard<RequestBoolDecisionReply>().Select(reply => reply.BoolDecisionReply));
+            Assert.Equal(new[] { false, false }, peer.Public<RequestBoolDecisionReply>().Select(reply => reply.BoolDecisionReply));
         }
 
         [Fact]
         public void AwayFromTheAirfieldTheMasterDecidesAndASparePartRepairs()
         {
             GallonCar gallon = Enter(SceneConstants.Scene.Workshop, 0f);
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             PlayMakerFSM fsm = gallon.GetComponent<PlayMakerFSM>();
             MetaInteractionOHD bubble = null;
             int coins = Airport.ServerCoins();
@@ -91,8 +91,8 @@ namespace Airside.Tests.Vehicles
                 // Away from the Airfield the truck asks the Airfield's master whether it breaks (here: yes).
                 fsm.SendEvent("LANDED");
                 World.Wait(0.1f);
-                Assert.Equal(SceneConstants.Scene.Airfield, peer.Heard<RequestDecisionMessage>().Last().SceneToReply);
-                peer.Publish(new RequestBoolDecisionReply { AirportDecision = AirportDecision.ShouldGallonBreak, BoolDecisionReply = true });
+                Assert.Equal(SceneConstants.Scene.Airfield, peer.Public<RequestDecisionMessage>().Last().SceneToReply);
+                peer.Publish("Alpha", new RequestBoolDecisionReply { AirportDecision = AirportDecision.ShouldGallonBreak, BoolDecisionReply = true });
                 World.Wait(0.1f);
                 Assert.Equal(GallonState.GoToBreakingSpot | GallonState.ShowBreakingInteraction, gallon.CurrentGallonState);
                 bubble = Airport.BubbleOf(gallon);
@@ -102,25 +102,25 @@ namespace Airside.Tests.Vehicles
             landAndBreak();
             Assert.True(Airport.Showing(bubble) && !bubble.IsInteractable);
             Airport.Tap(gallon);
-            Assert.Empty(peer.Heard<MetaInteractionMessage>());
+            Assert.Empty(peer.Public<MetaInteractionMessage>());
 
             // The shard resets the flow; next landing the player holds a spare part and the bubble takes the tap.
-            peer.Publish(new ResetLandingFlowMessage());
+            peer.Publish("Alpha", new ResetLandingFlowMessage());
             World.Wait(0.1f);
             Assert.Equal("Parked", fsm.ActiveStateName);
             Airport.GiveSparePart();
             landAndBreak();
             Assert.True(bubble.IsInteractable);
             Airport.Tap(gallon);
-            Assert.True(Airport.Until(() => PlayFab.Server.PlayFabServer.GetRemainingUses(Airport.Me, "Consumable_TillyPart") == null, 0.2f));
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.GallonBrokenInteraction, peer.Heard<MetaInteractionMessage>().Single().MetaInteraction);
+            Assert.True(World.WaitUntil(() => PlayFab.Server.PlayFabServer.GetRemainingUses(Airport.Me, "Consumable_TillyPart") == null, 0.2f));
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.GallonBrokenInteraction, peer.Public<MetaInteractionMessage>().Single().MetaInteraction);
             Assert.False(PlayerDataManager.Instance.HasSparePart());
 
             // Halfway through the repair a joiner asks for the state: the master sends where the repair is.
             World.Wait(1f);
-            peer.Publish(new RequestLandingFlowStateMessage());
+            peer.Publish("Alpha", new RequestLandingFlowStateMessage());
             World.Wait(0.1f);
-            GallonStateMessage state = peer.Told<GallonStateMessage>().Single();
+            GallonStateMessage state = peer.Private<GallonStateMessage>().Single();
             Assert.True(state.HasInteractionStartedData && state.ShowingBrokenInteractionData);
             Assert.Equal("Broken", state.FsmActiveStateNameData);
             Assert.InRange(state.ElapsedInteractionAnimationTimeData, 0.9f, 1.3f);
@@ -128,16 +128,16 @@ namespace Airside.Tests.Vehicles
             // The repair ends on its timer: the truck drives to the garage and the fixer is paid.
             World.Wait(1.2f);
             Assert.Equal("Garage", fsm.ActiveStateName);
-            Assert.True(Airport.Until(() => Airport.ServerCoins() == coins + 25, 5f));
+            Assert.True(World.WaitUntil(() => Airport.ServerCoins() == coins + 25, 5f));
 
             // Next flow nobody answers: after five seconds the truck fuels; a late answer changes nothing.
-            peer.Publish(new ResetLandingFlowMessage());
+            peer.Publish("Alpha", new ResetLandingFlowMessage());
             World.Wait(0.1f);
             fsm.SendEvent("LANDED");
             World.Wait(4.5f);
             Assert.Equal("Decide", fsm.ActiveStateName);
             World.Wait(1f);
-            peer.Publish(new RequestBoolDecisionReply { AirportDecision = AirportDecision.ShouldGallonBreak, BoolDecisionReply = true });
+            peer.Publish("Alpha", new RequestBoolDecisionReply { AirportDecision = AirportDecision.ShouldGallonBreak, BoolDecisionReply = true });
             World.Wait(0.2f);
             Assert.Equal("Fuel", fsm.ActiveStateName);
         }

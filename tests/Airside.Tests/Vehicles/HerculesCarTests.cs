@@ -7,7 +7,7 @@ namespace Airside.Tests.Vehicles
 {
     /// <summary>Job 19, Hercules the tug: a tap tows the plane in, another tows it out for take-off.</summary>
     [Collection("Engine")]
-    public class HerculesCarTests : VehicleTest
+    public class HerculesCarTests : GameTest
     {
         [Fact]
         public void ATapTowsThePlaneInAndAnotherTowsItOut()
@@ -17,7 +17,7 @@ namespace Airside.Tests.Vehicles
             prefab.TowingSpeed = 1.5f;
             prefab.ShowTowInOHDScene = SceneConstants.Scene.Airfield;
             prefab.ShowTowOutOHDScene = SceneConstants.Scene.Airfield;
-            Airport.Part(prefab.gameObject, "Pivot").AddComponent<Pivot>();
+            Game.Child(prefab.gameObject, "Pivot").AddComponent<Pivot>();
             AirportManager.Instance.HerculesCarPrefab = prefab;
             HerculesCar hercules = Airport.Enter(SceneConstants.Scene.Airfield, () => HerculesCar.Instance, (spawned, fsm) =>
             {
@@ -34,7 +34,7 @@ namespace Airside.Tests.Vehicles
                 fsm.AddTransition("TowIn", "FINISHED", "AtStand");
                 fsm.AddTransition("TowOut", "FINISHED", "Taxi");
             });
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             PlayMakerFSM fsm = hercules.GetComponent<PlayMakerFSM>();
             NavMeshAgent agent = hercules.GetComponent<NavMeshAgent>();
             int coins = Airport.ServerCoins();
@@ -45,7 +45,7 @@ namespace Airside.Tests.Vehicles
             World.Wait(0.2f);
             Assert.True(Airport.Showing(Airport.BubbleOf(hercules)));
             Airport.Tap(hercules);
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.HerculesTowInInteraction, peer.Heard<MetaInteractionMessage>().Single().MetaInteraction);
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.HerculesTowInInteraction, peer.Public<MetaInteractionMessage>().Single().MetaInteraction);
             World.Wait(1.5f);
             Assert.Equal("TowIn", fsm.ActiveStateName);
             World.Wait(0.7f);
@@ -58,14 +58,14 @@ namespace Airside.Tests.Vehicles
             fsm.SendEvent("LOADED");
             World.Wait(0.2f);
             Airport.Tap(hercules);
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.HerculesTowOutInteraction, peer.Heard<MetaInteractionMessage>().Last().MetaInteraction);
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.HerculesTowOutInteraction, peer.Public<MetaInteractionMessage>().Last().MetaInteraction);
             World.Wait(2.2f + 16f);
             Assert.Equal("TowOut", fsm.ActiveStateName);
             World.Wait(1.2f);
             Assert.Equal("Taxi", fsm.ActiveStateName);
             Assert.Equal(PlaneState.ReadyForTakeoff, AirportManager.Instance.CurrentActivePlane.CurrentPlaneState);
             Assert.Equal(4f, agent.speed);
-            Assert.True(Airport.Until(() => Airport.ServerCoins() == coins + 50, 5f));
+            Assert.True(World.WaitUntil(() => Airport.ServerCoins() == coins + 50, 5f));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Airside.Tests.Vehicles
     /// the state the other player (the master) sends, through the chat service, and go on from there.
     /// </summary>
     [Collection("Engine")]
-    public class JoinerTests : VehicleTest
+    public class JoinerTests : GameTest
     {
         [Fact]
         public void AJoinerTakesOverTheMastersRepair()
@@ -17,11 +17,11 @@ namespace Airside.Tests.Vehicles
             // Another player already holds the shard: the newcomer asks for the airport's state.
             PhotonServer.AddRemotePlayer("Live_Alpha_Airfield", "Peer", "Peer");
             GallonCar gallon = GallonCarTests.Enter(SceneConstants.Scene.Workshop, 0f);
-            Peer peer = new Peer("Peer");
-            Assert.True(Airport.Until(() => gallon.IsWaitingForAirportFlowReply, 5f));
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
+            Assert.True(World.WaitUntil(() => gallon.IsWaitingForAirportFlowReply, 5f));
 
-            peer.Tell(new AirportStateMessage { AirportFlowStateData = AirportFlowState.Started, CurrentActivePlaneSkin = -1 });
-            peer.Tell(new GallonStateMessage
+            peer.Tell(Airport.Me, new AirportStateMessage { AirportFlowStateData = AirportFlowState.Started, CurrentActivePlaneSkin = -1 });
+            peer.Tell(Airport.Me, new GallonStateMessage
             {
                 PositionData = new Vector3(10f, 0f, 5f),
                 RotationData = Quaternion.identity,
@@ -47,13 +47,13 @@ namespace Airside.Tests.Vehicles
         {
             PhotonServer.AddRemotePlayer("Live_Alpha_Airfield", "Peer", "Peer");
             LiftyShiftySwityCars lifty = LssCarsTests.Enter(SceneConstants.Scene.Workshop, 0f);
-            Peer peer = new Peer("Peer");
-            Assert.True(Airport.Until(() => lifty.IsWaitingForAirportFlowReply, 5f));
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
+            Assert.True(World.WaitUntil(() => lifty.IsWaitingForAirportFlowReply, 5f));
             int coins = Airport.ServerCoins();
 
             // The master's Lifty is parked, nearly out of fuel and due for maintenance.
-            peer.Tell(new AirportStateMessage { AirportFlowStateData = AirportFlowState.Started, CurrentActivePlaneSkin = -1 });
-            peer.Tell(new LssStateMessage { LssStateData = LssState.ParkedInGarage, FsmActiveStateNameData = "Parked", FuelStateData = 0.05f, MaintenanceStateData = 0.3f, NavMeshAgentEnabled = true });
+            peer.Tell(Airport.Me, new AirportStateMessage { AirportFlowStateData = AirportFlowState.Started, CurrentActivePlaneSkin = -1 });
+            peer.Tell(Airport.Me, new LssStateMessage { LssStateData = LssState.ParkedInGarage, FsmActiveStateNameData = "Parked", FuelStateData = 0.05f, MaintenanceStateData = 0.3f, NavMeshAgentEnabled = true });
             World.Wait(0.2f);
             Assert.False(lifty.IsWaitingForAirportFlowReply);
             Assert.Equal(0.05f, lifty.FuelState, 3);
@@ -69,9 +69,9 @@ namespace Airside.Tests.Vehicles
             }
             World.Wait(0.2f);
             Assert.Equal("Garage", lifty.GetComponent<PlayMakerFSM>().ActiveStateName);
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.LssRefuellingInteraction, peer.Heard<MetaInteractionMessage>().Single().MetaInteraction);
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.LssRefuellingInteraction, peer.Public<MetaInteractionMessage>().Single().MetaInteraction);
             Assert.False(lifty.RequireFuel);
-            Assert.True(Airport.Until(() => Airport.ServerCoins() == coins + 100, 5f));
+            Assert.True(World.WaitUntil(() => Airport.ServerCoins() == coins + 100, 5f));
         }
     }
 }

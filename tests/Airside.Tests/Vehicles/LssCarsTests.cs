@@ -7,7 +7,7 @@ namespace Airside.Tests.Vehicles
 {
     /// <summary>Job 19, Lifty with Shifty and Swifty: the drive to the plane, the baggage game's progress, Tilly's repair.</summary>
     [Collection("Engine")]
-    public class LssCarsTests : VehicleTest
+    public class LssCarsTests : GameTest
     {
         /// <summary>The LSS prefab with its two carts (Swifty shows four bags), standing 30 m from the plane.</summary>
         public static LiftyShiftySwityCars Prefab(float percentageCarCanBreak)
@@ -19,9 +19,9 @@ namespace Airside.Tests.Vehicles
             lifty.PercentageCarCanBreak = percentageCarCanBreak;
             lifty.AnimatorInstance = lifty.gameObject.AddComponent<Animator>();
             lifty.SmokeParticleSystem = Airport.Smoke(lifty);
-            Airport.Part(lifty.gameObject, "Pivot").AddComponent<Pivot>();
-            lifty.ShiftyPrefab = Airport.Part(lifty.gameObject, "Shifty").AddComponent<ShiftyCar>();
-            lifty.SwiftyPrefab = Airport.Part(lifty.gameObject, "Swifty").AddComponent<SwiftyCar>();
+            Game.Child(lifty.gameObject, "Pivot").AddComponent<Pivot>();
+            lifty.ShiftyPrefab = Game.Child(lifty.gameObject, "Shifty").AddComponent<ShiftyCar>();
+            lifty.SwiftyPrefab = Game.Child(lifty.gameObject, "Swifty").AddComponent<SwiftyCar>();
             foreach (GameObject cart in new[] { lifty.ShiftyPrefab.gameObject, lifty.SwiftyPrefab.gameObject })
             {
                 cart.transform.SetParent(lifty.transform.parent, false);
@@ -29,12 +29,12 @@ namespace Airside.Tests.Vehicles
                 cart.AddComponent<NavMeshAgent>();
                 cart.AddComponent<ClampAndFollow>();
             }
-            Airport.Part(lifty.ShiftyPrefab.gameObject, "Pivot").AddComponent<Pivot>();
-            lifty.SwiftyPrefab.LiftyPivotPoint = Airport.Part(lifty.SwiftyPrefab.gameObject, "LiftyPivot").AddComponent<Pivot>();
-            lifty.SwiftyPrefab.ShiftyPivotPoint = Airport.Part(lifty.SwiftyPrefab.gameObject, "ShiftyPivot").AddComponent<Pivot>();
+            Game.Child(lifty.ShiftyPrefab.gameObject, "Pivot").AddComponent<Pivot>();
+            lifty.SwiftyPrefab.LiftyPivotPoint = Game.Child(lifty.SwiftyPrefab.gameObject, "LiftyPivot").AddComponent<Pivot>();
+            lifty.SwiftyPrefab.ShiftyPivotPoint = Game.Child(lifty.SwiftyPrefab.gameObject, "ShiftyPivot").AddComponent<Pivot>();
             for (int i = 0; i < 4; i++)
             {
-                GameObject bag = Airport.Part(lifty.SwiftyPrefab.gameObject, "Bag" + i);
+                GameObject bag = Game.Child(lifty.SwiftyPrefab.gameObject, "Bag" + i);
                 bag.AddComponent<MeshRenderer>();
                 bag.AddComponent<VisualLuggage>().Index = i;
             }
@@ -91,12 +91,12 @@ namespace Airside.Tests.Vehicles
         public void LiftyDrivesToThePlaneAndTheBaggageGameUnloadsAndLoadsIt()
         {
             LiftyShiftySwityCars lifty = Enter(SceneConstants.Scene.Airfield, 0f);
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             PlayMakerFSM fsm = lifty.GetComponent<PlayMakerFSM>();
             fsm.SendEvent("LANDED");
 
             // The agent brakes inside its stopping distance, so Lifty gets to the plane's anchor.
-            Assert.True(Airport.Until(() => fsm.ActiveStateName == "Unload", 5f));
+            Assert.True(World.WaitUntil(() => fsm.ActiveStateName == "Unload", 5f));
             Vector3 anchor = AirportManager.Instance.CurrentActivePlane.LssAnchorPoint.position;
             Assert.InRange(Vector3.Distance(lifty.transform.position, anchor), 0f, 0.75f);
             Assert.Equal(0, BagsOnSwifty());
@@ -104,7 +104,7 @@ namespace Airside.Tests.Vehicles
             // The baggage game's players each send a quarter of the unloading (Swifty fills up), then of the loading (it empties).
             for (int game = 1; game <= 8; game++)
             {
-                peer.Publish(new BaggageGameMessage());
+                peer.Publish("Alpha", new BaggageGameMessage());
                 World.Wait(0.2f);
                 Assert.Equal(game <= 4 ? game : 8 - game, BagsOnSwifty());
                 Assert.Equal(game < 4 ? "Unload" : game < 8 ? "Load" : "Garage", fsm.ActiveStateName);
@@ -117,7 +117,7 @@ namespace Airside.Tests.Vehicles
         public void TillyRepairsTheBrokenLifty()
         {
             LiftyShiftySwityCars lifty = Enter(SceneConstants.Scene.Airfield, 1f);
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             PlayMakerFSM fsm = lifty.GetComponent<PlayMakerFSM>();
             fsm.SendEvent("LANDED");
             World.Wait(0.2f);
@@ -128,9 +128,9 @@ namespace Airside.Tests.Vehicles
             World.Wait(3.5f);
             TillyController.OnTillyFinishingAction(TillyController.TillyInteraction.FixLss);
             World.Wait(0.1f);
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.LssBrokenInteraction, peer.Heard<MetaInteractionMessage>().Single().MetaInteraction);
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.LssBrokenInteraction, peer.Public<MetaInteractionMessage>().Single().MetaInteraction);
             Assert.True(lifty.HasInteractionStarted);
-            Assert.True(Airport.Until(() => fsm.ActiveStateName != "Broken", 2.5f));
+            Assert.True(World.WaitUntil(() => fsm.ActiveStateName != "Broken", 2.5f));
             Assert.Equal(LssState.GoToGarage, lifty.CurrentLssState & LssState.GoToGarage);
         }
     }

@@ -6,7 +6,7 @@ namespace Airside.Tests.Vehicles
 {
     /// <summary>Job 19, Stella the passenger stairs: disembarking and embarking, the break decision, a repair another player starts.</summary>
     [Collection("Engine")]
-    public class StellaCarTests : VehicleTest
+    public class StellaCarTests : GameTest
     {
         // Stella's flow: passengers off, passengers on, then the break decision, a repair if it broke, and park.
         static StellaCar Enter(SceneConstants.Scene room, float percentageCarCanBreak)
@@ -47,7 +47,7 @@ namespace Airside.Tests.Vehicles
         public void OneTapLetsThePassengersOffAndOneLetsThemOn()
         {
             StellaCar stella = Enter(SceneConstants.Scene.Workshop, 0f);
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             PlayMakerFSM fsm = stella.GetComponent<PlayMakerFSM>();
             int coins = Airport.ServerCoins();
             fsm.SendEvent("LANDED");
@@ -56,7 +56,7 @@ namespace Airside.Tests.Vehicles
 
             // The tap starts the timer for the shard; when it runs out the door opens for the passengers' half minute.
             Airport.Tap(stella);
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.StellaDisembarkInteraction, peer.Heard<MetaInteractionMessage>().Single().MetaInteraction);
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.StellaDisembarkInteraction, peer.Public<MetaInteractionMessage>().Single().MetaInteraction);
             Assert.False(Airport.BubbleOf(stella).IsInteractable);
             World.Wait(2.2f);
             Assert.Equal(StellaState.DisembarkingPassengers, stella.CurrentStellaState);
@@ -66,30 +66,30 @@ namespace Airside.Tests.Vehicles
             Assert.Equal("Embark", fsm.ActiveStateName);
 
             Airport.Tap(stella);
-            Assert.Equal(MetaInteractionsManager.MetaInteraction.StellaEmbarkInteraction, peer.Heard<MetaInteractionMessage>().Last().MetaInteraction);
+            Assert.Equal(MetaInteractionsManager.MetaInteraction.StellaEmbarkInteraction, peer.Public<MetaInteractionMessage>().Last().MetaInteraction);
             World.Wait(2.2f);
             Assert.Equal(StellaState.EmbarkingPassengers, stella.CurrentStellaState);
             Assert.InRange(stella.PassengersDuration, 29f, 30f);
 
             // Each tap paid 25 coins.
-            Assert.True(Airport.Until(() => Airport.ServerCoins() == coins + 50, 5f));
+            Assert.True(World.WaitUntil(() => Airport.ServerCoins() == coins + 50, 5f));
         }
 
         [Fact]
         public void AnotherPlayersRepairFixesStellaHere()
         {
             StellaCar stella = Enter(SceneConstants.Scene.Airfield, 1f);
-            Peer peer = new Peer("Peer");
+            ChatPeer peer = new ChatPeer("Peer", "Alpha");
             PlayMakerFSM fsm = stella.GetComponent<PlayMakerFSM>();
             int coins = Airport.ServerCoins();
             fsm.SendEvent("TAKEOFF");
             World.Wait(0.2f);
             Assert.Equal("Broken", fsm.ActiveStateName);
-            Assert.True(peer.Heard<RequestBoolDecisionReply>().Single().BoolDecisionReply);
+            Assert.True(peer.Public<RequestBoolDecisionReply>().Single().BoolDecisionReply);
             Assert.False(Airport.BubbleOf(stella).IsInteractable);
 
             // Another player holds a part and taps: the repair runs here too, and Stella drives off when it ends.
-            peer.Publish(new MetaInteractionMessage { MetaInteraction = MetaInteractionsManager.MetaInteraction.StellaBrokenInteraction });
+            peer.Publish("Alpha", new MetaInteractionMessage { MetaInteraction = MetaInteractionsManager.MetaInteraction.StellaBrokenInteraction });
             World.Wait(0.2f);
             Assert.True(stella.HasInteractionStarted);
             World.Wait(2f);

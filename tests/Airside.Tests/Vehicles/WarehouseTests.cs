@@ -7,7 +7,7 @@ namespace Airside.Tests.Vehicles
 {
     /// <summary>Job 20, the warehouse screens: the hose unloads Swifty, the conveyors load it, each ending Lifty's step.</summary>
     [Collection("Engine")]
-    public class WarehouseTests : VehicleTest
+    public class WarehouseTests : GameTest
     {
         static int Shown(Component screen, string bagName)
         {
@@ -59,8 +59,8 @@ namespace Airside.Tests.Vehicles
             Assert.Equal(LssState.LssLoading, lifty.CurrentLssState);
             World.Wait(2f);
             Assert.InRange(Shown(conveyors, "ConveyorBag"), 1, 4);
-            Assert.True(Airport.Until(() => Shown(conveyors, "MachineBag") > 0, 5f));
-            Assert.True(Airport.Until(() => fsm.ActiveStateName == "Garage", 10f));
+            Assert.True(World.WaitUntil(() => Shown(conveyors, "MachineBag") > 0, 5f));
+            Assert.True(World.WaitUntil(() => fsm.ActiveStateName == "Garage", 10f));
             Assert.Equal(4, LssCarsTests.BagsOnSwifty());
             Assert.Equal(0, Shown(conveyors, "ConveyorBag") + Shown(conveyors, "MachineBag"));
         }

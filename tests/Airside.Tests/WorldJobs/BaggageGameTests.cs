@@ -5,7 +5,6 @@ using PlayFab.Server;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Player = Airside.Tests.Store.Player;
 
 namespace Airside.Tests.WorldJobs
 {
@@ -32,22 +31,23 @@ namespace Airside.Tests.WorldJobs
         {
             PlayerPrefs.SetInt("BGMinigameUnloading", unloading ? 1 : 0);
             ShardManager.Instance.SwitchRoom(SceneConstants.Scene.BGMinigame);
-            Player.Until(() => SceneManager.GetActiveScene().name == "BGMinigame" && BGGameManager.Instance != null);
+            Game.Until(() => SceneManager.GetActiveScene().name == "BGMinigame" && BGGameManager.Instance != null);
         }
 
         static bool Over => BGUIManager.Instance.EndOfGamePanel.activeSelf;
 
         [Fact]
-        public void UnloadingGamePaysItsCoinsAndReturnsToTheAirfield()
+        public void UnloadingGamePaysItsCoinsReturnsToTheAirfieldAndTheNextStartsFurther()
         {
-            Player.NewGuestIntoWorkshop();
-            BaggageScene.Register("0|1|Medium|0|1|Medium|", 0, 100);
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            BaggageScene.Register("0|1|Medium|0|1|Medium|", 0, 20);
             string id = PlayerDataManager.Instance.PlayFabId;
             int coins = PlayFabServer.GetVirtualCurrency(id, "cn");
             int airportPoints = PlayFabServer.GetVirtualCurrency(id, "AP");
 
             PlayMinigame(true);
-            Player.Until(() => Over);
+            Game.Until(() => Over);
 
             // Both bags fell from the unloading hub onto the belt; the bonus level rose after a second.
             Assert.True(BGGameManager.Instance.IsCurrentState(BGGameMode.RightToLeft));
@@ -63,21 +63,29 @@ namespace Airside.Tests.WorldJobs
                 new[] { "luggagesCatch", "luggagesDrop", "powerCatch", "totalCoins", "totalAP" }.Select(line));
             Assert.Equal(25, UnityEngine.Analytics.Analytics.Sent.Last(e => e.Key == AnalyticsConstants.FinishedBgGame).Value[AnalyticsConstants.BGGamePoints]);
 
-            Player.Do("click EndOfGame/QuitButton");
-            Player.Until(() => SceneManager.GetActiveScene().name == "Airfield" && PhotonNetwork.inRoom);
-            Player.Until(() => PlayFabServer.GetVirtualCurrency(id, "cn") == coins + 25);
+            Game.Do("click EndOfGame/QuitButton");
+            Game.Until(() => SceneManager.GetActiveScene().name == "Airfield" && PhotonNetwork.inRoom);
+            Game.Until(() => PlayFabServer.GetVirtualCurrency(id, "cn") == coins + 25);
             Assert.Equal(airportPoints + 2, PlayFabServer.GetVirtualCurrency(id, "AP"));
+
+            // The one past score, 25, is past every threshold (0, 20): the next game starts at the last wave.
+            PlayMinigame(true);
+            List<int> waves = new List<int>();
+            BGGameManager.Instance.OnWaveStart += waves.Add;
+            Game.Until(() => waves.Count > 0);
+            Assert.Equal(1, waves[0]);
         }
 
         [Fact]
         public void LoadingGameBagOnTheFloorCostsItsTimeAndTheBonus()
         {
-            Player.NewGuestIntoWorkshop();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             BaggageScene.Register("0|1|Medium|", 0, 100);
             PlayMinigame(false);
             float start = 0;
             BGGameManager.Instance.OnGameStarting += () => start = Time.time;
-            Player.Until(() => Over);
+            Game.Until(() => Over);
 
             // The bag fell from the loading hub onto the floor: no coins, two seconds of the five
             // lost, and the bonus level back to 0 (so level 1 and its five gold came twice).
@@ -89,41 +97,23 @@ namespace Airside.Tests.WorldJobs
         }
 
         [Fact]
-        public void NextGameStartsAtTheWaveThePastScoresReach()
-        {
-            Player.NewGuestIntoWorkshop();
-            BaggageScene.Register("0|1|Medium|0|1|Medium|", 0, 20);
-            PlayMinigame(true);
-            Player.Until(() => Over);
-            Assert.Equal(25, BGGameManager.Instance.GamePoints);
-            Player.Do("click EndOfGame/QuitButton");
-            Player.Until(() => SceneManager.GetActiveScene().name == "Airfield" && PhotonNetwork.inRoom);
-
-            // The one past score, 25, is past every threshold (0, 20): the next game starts at the last wave.
-            PlayMinigame(true);
-            List<int> waves = new List<int>();
-            BGGameManager.Instance.OnWaveStart += waves.Add;
-            Player.Until(() => waves.Count > 0);
-            Assert.Equal(1, waves[0]);
-        }
-
-        [Fact]
         public void TwoFingersSteerLiftyAndShiftyWithinTheApron()
         {
-            Player.NewGuestIntoWorkshop();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             BaggageScene.Register("0|1|Medium|", 0, 100);
             PlayMinigame(true);
             BGGameManager game = BGGameManager.Instance;
-            Player.Until(() => game.IsCurrentState(BGGameMode.RightToLeft));
+            Game.Until(() => game.IsCurrentState(BGGameMode.RightToLeft));
 
             // Both fingers land nearest Lifty: the second one takes Shifty. Dragged to the screen's
             // edges, Lifty stops at the apron's right border, Shifty goes left.
-            Room.Touch(TouchPhase.Began, new Vector2(960, 500), new Vector2(960, 500));
-            Room.Touch(TouchPhase.Moved, new Vector2(1919, 500), new Vector2(480, 500));
+            Game.Touch(TouchPhase.Began, new Vector2(960, 500), new Vector2(960, 500));
+            Game.Touch(TouchPhase.Moved, new Vector2(1919, 500), new Vector2(480, 500));
             World.Wait(1.5f);
             Assert.Equal(8f, game.Lifty.transform.position.x, 2);
             Assert.InRange(game.Shifty.transform.position.x, -4.6f, -4.3f);
-            Room.Touch(TouchPhase.Ended, new Vector2(1919, 500), new Vector2(480, 500));
+            Game.Touch(TouchPhase.Ended, new Vector2(1919, 500), new Vector2(480, 500));
             Assert.False(game.Lifty.NavMeshAgentInstance.hasPath);
             Assert.False(game.Shifty.NavMeshAgentInstance.hasPath);
         }
@@ -131,11 +121,12 @@ namespace Airside.Tests.WorldJobs
         [Fact]
         public void PowerUpCaughtByLiftyRaisesItForFiveSeconds()
         {
-            Player.NewGuestIntoWorkshop();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             BaggageScene.Register("0|1|Medium|", 0, 100);
             PlayMinigame(true);
             BGLifty lifty = BGGameManager.Instance.Lifty;
-            Player.Until(() => lifty.IsPowerupActive());
+            Game.Until(() => lifty.IsPowerupActive());
 
             Assert.Equal(1, BGPowerManager.Instance.PowerCatch);
             World.Wait(0.1f);

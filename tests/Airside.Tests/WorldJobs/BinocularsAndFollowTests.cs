@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Player = Airside.Tests.Store.Player;
 
 namespace Airside.Tests.WorldJobs
 {
@@ -28,7 +27,8 @@ namespace Airside.Tests.WorldJobs
         [Fact]
         public void BinocularsAtTheLookoutTurnWithinTheirLimitsAndGiveBackTheCamera()
         {
-            Player.NewGuestIntoWorkshop();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             BinocularManager binoculars = null;
             Room.Register(SceneConstants.Scene.Office, () =>
             {
@@ -48,18 +48,18 @@ namespace Airside.Tests.WorldJobs
                 close.transform.SetParent(binoculars.BinocularsCanvas.transform);
                 close.onClick.AddListener(() => show.SetVisibility(false));
             });
-            Room.Enter(SceneConstants.Scene.Office);
+            Game.TravelTo(SceneConstants.Scene.Office);
             Camera lens = binoculars.GetComponent<Camera>();
             Assert.False(lens.enabled);
             CameraTests.Pinch(100);
             Vector3 zoomed = Camera.main.transform.position;
 
-            Player.Do("click LookoutSign");
-            Player.Until(() => lens.enabled);
+            Game.Do("click LookoutSign");
+            Game.Until(() => lens.enabled);
             Assert.InRange(Vector3.Distance(new Vector3(4, 0, 2), PlayerAPI.Instance.transform.position), 0f, 0.3f);
             Assert.True(binoculars.BinocularsCanvas.gameObject.activeSelf);
             Assert.Equal(1f, lens.depth);
-            Assert.False(Player.Tappable(UIManager.Instance.GetComponentInChildren<BuyButtonUI>(true).Button));
+            Assert.False(Game.Tappable(UIManager.Instance.GetComponentInChildren<BuyButtonUI>(true).Button));
             Assert.False(PlayerAPI.Instance.PlayerMovement.SetTargetPosition(Vector3.zero));
 
             // A tenth of the screen turns them 10 degrees; they turn from 330 round through 0 to 30, not past.
@@ -70,11 +70,11 @@ namespace Airside.Tests.WorldJobs
             CameraTests.DragRight(-288, 4);
             Assert.Equal(335f, binoculars.transform.eulerAngles.y, 1);
 
-            Player.Do("click BinocularsCanvas/CloseButton");
+            Game.Do("click BinocularsCanvas/CloseButton");
             World.Wait(2);
             Assert.False(lens.enabled);
             Assert.False(binoculars.BinocularsCanvas.gameObject.activeSelf);
-            Assert.True(Player.Tappable(UIManager.Instance.GetComponentInChildren<BuyButtonUI>(true).Button));
+            Assert.True(Game.Tappable(UIManager.Instance.GetComponentInChildren<BuyButtonUI>(true).Button));
             Assert.True(PlayerAPI.Instance.PlayerMovement.SetTargetPosition(new Vector3(4, 0, 3)));
             // The drags also panned the room camera behind the lens; its zoom and pan are back as they were.
             Assert.InRange(Vector3.Distance(zoomed, Camera.main.transform.position), 0f, 0.01f);

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Xunit;
-using Player = Airside.Tests.Store.Player;
 
 namespace Airside.Tests.WorldJobs
 {
@@ -25,9 +24,10 @@ namespace Airside.Tests.WorldJobs
 
         static Transform InRoomCamera()
         {
-            Player.NewGuestIntoWorkshop();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             Room.Register(SceneConstants.Scene.Office, () => { });
-            Room.Enter(SceneConstants.Scene.Office);
+            Game.TravelTo(SceneConstants.Scene.Office);
             World.Wait(1);
             return Camera.main.transform;
         }
@@ -35,7 +35,7 @@ namespace Airside.Tests.WorldJobs
         static void Walk(Vector3 destination)
         {
             PlayerAPI.Instance.PlayerMovement.SetTargetPosition(destination);
-            Player.Until(() => Vector3.Distance(PlayerAPI.Instance.transform.position, destination) < 0.2f);
+            Game.Until(() => Vector3.Distance(PlayerAPI.Instance.transform.position, destination) < 0.2f);
         }
 
         // Two fingers moving apart (or together) by the given pixels each, one frame.
@@ -52,15 +52,15 @@ namespace Airside.Tests.WorldJobs
         public static void DragRight(float step, int steps)
         {
             Vector2 finger = new Vector2(960, 540);
-            Room.Touch(TouchPhase.Began, finger);
+            Game.Touch(TouchPhase.Began, finger);
             Input.SetTouches(new Touch { position = finger, phase = TouchPhase.Stationary });
             World.Wait(0.3f);
             for (int i = 0; i < steps; i++)
             {
                 finger.x += step;
-                Room.Touch(TouchPhase.Moved, finger);
+                Game.Touch(TouchPhase.Moved, finger);
             }
-            Room.Touch(TouchPhase.Ended, finger);
+            Game.Touch(TouchPhase.Ended, finger);
         }
 
         [Fact]
@@ -115,7 +115,7 @@ namespace Airside.Tests.WorldJobs
             Assert.InRange(Vector3.Distance(camera.position, view.position), 0f, 0.05f);
 
             rig.SwitchToFollowPlayerMode();
-            Player.Until(() => rig.Mode == CameraManager.CameraMode.FollowPlayer, 10);
+            Game.Until(() => rig.Mode == CameraManager.CameraMode.FollowPlayer, 10);
             World.Wait(1);
             Assert.InRange(Vector3.Distance(camera.position, Room.CameraPosition), 0f, 0.1f);
             Assert.InRange(Quaternion.Angle(camera.rotation, restRotation), 0f, 0.1f);
@@ -124,7 +124,7 @@ namespace Airside.Tests.WorldJobs
         [Fact]
         public void EscapeAsksWhetherToQuitAndCancelKeepsPlaying()
         {
-            Player.Boot();
+            Game.Boot();
             WarningScreensUI warnings = UIManager.Instance.WarningScreensInstance;
             Input.SetKey(KeyCode.Escape, true);
             Input.SetKey(KeyCode.Escape, false);
@@ -132,7 +132,7 @@ namespace Airside.Tests.WorldJobs
             Assert.True(warnings.IsShowingScreen(WarningScreensUI.WarningTitles.DoYouWantToQuit));
 
             // Cancel hides it; Escape shows it again.
-            Player.Do("click WarningScreensUI/secondButton");
+            Game.Do("click WarningScreensUI/secondButton");
             World.Wait(1.5f);
             Assert.False(warnings.IsShowing);
             Input.SetKey(KeyCode.Escape, true);

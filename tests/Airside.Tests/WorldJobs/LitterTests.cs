@@ -4,7 +4,6 @@ using DarkTonic.MasterAudio;
 using PlayFab.Server;
 using UnityEngine;
 using Xunit;
-using Player = Airside.Tests.Store.Player;
 
 namespace Airside.Tests.WorldJobs
 {
@@ -37,7 +36,8 @@ namespace Airside.Tests.WorldJobs
         [Fact]
         public void TappedLitterIsWalkedToPickedUpAndPaid()
         {
-            Player.NewGuestIntoWorkshop();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             LitterEveryRoom();
             LitterObject spot = null;
             Room.Register(SceneConstants.Scene.Office, () =>
@@ -49,7 +49,7 @@ namespace Airside.Tests.WorldJobs
                 spot.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
                 spot.transform.position = new Vector3(3, 0.25f, 3);
             });
-            Room.Enter(SceneConstants.Scene.Office);
+            Game.TravelTo(SceneConstants.Scene.Office);
             Assert.True(spot.gameObject.activeInHierarchy);
             Assert.Single(spot.transform.Cast<Transform>());
             string id = PlayerDataManager.Instance.PlayFabId;
@@ -57,20 +57,21 @@ namespace Airside.Tests.WorldJobs
             int airportPoints = PlayFabServer.GetVirtualCurrency(id, "AP");
 
             Room.Tap(spot.transform.position);
-            Player.Until(() => !spot.gameObject.activeSelf);
+            Game.Until(() => !spot.gameObject.activeSelf);
             Assert.InRange(Vector3.Distance(PlayerAPI.Instance.transform.position, spot.transform.position), 0f, 1.5f);
             Assert.Contains(MasterAudio.History, e => e.Name == SoundNames.AA_Generic_Litter_Pickup_3.ToString());
-            Player.Until(() => PlayFabServer.GetVirtualCurrency(id, "cn") == coins + 5);
+            Game.Until(() => PlayFabServer.GetVirtualCurrency(id, "cn") == coins + 5);
             Assert.Equal(airportPoints + 1, PlayFabServer.GetVirtualCurrency(id, "AP"));
         }
 
         [Fact]
         public void RoomWithoutLitterSpotsStillActivates()
         {
-            Player.NewGuestIntoWorkshop();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             LitterEveryRoom();
             Room.Register(SceneConstants.Scene.Office, () => { });
-            Room.Enter(SceneConstants.Scene.Office);
+            Game.TravelTo(SceneConstants.Scene.Office);
             Assert.Equal(GameConstants.ConnectionState.ConnectedToChannels, ApplicationManager.Instance.ConnectionState);
         }
     }

@@ -1,14 +1,12 @@
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using Player = Airside.Tests.Store.Player;
 
 namespace Airside.Tests.WorldJobs
 {
     /// <summary>
     /// A room of the shard as the host builds it, its camera posed as a room's scene holds it (above
-    /// and behind the spawn point, looking down on it), with a test's own objects on top; the trip
-    /// there as the map makes it; where the room's camera shows a point, for a finger to tap it.
+    /// and behind the spawn point, looking down on it), with a test's own objects on top; where the
+    /// room's camera shows a point, for a finger to tap it.
     /// </summary>
     static class Room
     {
@@ -16,9 +14,8 @@ namespace Airside.Tests.WorldJobs
 
         public static void Register(SceneConstants.Scene scene, Action build)
         {
-            UnityRuntime.RegisterScene(SceneConstants.GetSceneName(scene), () =>
+            Game.AddToRoom(scene, () =>
             {
-                Program.BuildRoomScene(scene);
                 Transform camera = GameObject.Find("Main Camera").transform;
                 camera.position = CameraPosition;
                 camera.rotation = Quaternion.LookRotation(Vector3.zero - CameraPosition);
@@ -26,12 +23,6 @@ namespace Airside.Tests.WorldJobs
                 camera.GetComponent<CameraManager>().targetPlayer.position = Vector3.zero;
                 build();
             });
-        }
-
-        public static void Enter(SceneConstants.Scene scene)
-        {
-            ShardManager.Instance.SwitchRoom(scene);
-            Player.Until(() => SceneManager.GetActiveScene().name == SceneConstants.GetSceneName(scene) && Player.InRoom);
         }
 
         /// <summary>The screen point where the main camera (60° high view, the screen's aspect) shows a world point.</summary>
@@ -47,20 +38,10 @@ namespace Airside.Tests.WorldJobs
             return new Vector2((x + 1) / 2 * Screen.width, (y + 1) / 2 * Screen.height);
         }
 
-        /// <summary>One finger (or two) in a phase, then a frame.</summary>
-        public static void Touch(TouchPhase phase, params Vector2[] fingers)
-        {
-            Touch[] touches = Array.ConvertAll(fingers, p => new Touch { position = p, phase = phase });
-            Input.SetTouches(touches);
-            UnityRuntime.Step(World.FrameTime);
-        }
-
         /// <summary>A short tap where the camera shows the point.</summary>
         public static void Tap(Vector3 world)
         {
-            Vector2 point = ScreenPoint(world);
-            Touch(TouchPhase.Began, point);
-            Touch(TouchPhase.Ended, point);
+            Game.Tap(ScreenPoint(world));
         }
     }
 }

@@ -4,7 +4,6 @@ using PlayFab.Server;
 using TORBENIA.Airside.CommonCode;
 using UnityEngine;
 using Xunit;
-using Player = Airside.Tests.Store.Player;
 
 namespace Airside.Tests.WorldJobs
 {
@@ -41,7 +40,8 @@ namespace Airside.Tests.WorldJobs
         [Fact]
         public void RoomShowsTheBuildingsTheServerHasBuilt()
         {
-            Player.NewGuestIntoWorkshop();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             WorldStateSceneItem tower = null, waitingArea = null, kiosk = null;
             Room.Register(SceneConstants.Scene.Office, () =>
             {
@@ -49,7 +49,7 @@ namespace Airside.Tests.WorldJobs
                 waitingArea = Building("WaitingArea", true);
                 kiosk = Building("Kiosk", true);
             });
-            Room.Enter(SceneConstants.Scene.Office);
+            Game.TravelTo(SceneConstants.Scene.Office);
 
             // The title's world state: the tower is built; the waiting area is an expansion nobody voted for yet.
             Assert.True(tower.objectToEnableInScene.activeSelf);
@@ -62,7 +62,8 @@ namespace Airside.Tests.WorldJobs
         [Fact]
         public void BuildingUnderConstructionGrowsToFullSizeByItsFinishTime()
         {
-            Player.NewGuestIntoWorkshop();
+            Game.Boot();
+            Game.NewGuestIntoRoom();
             string id = PlayerDataManager.Instance.PlayFabId;
             PlayFabServer.AddVirtualCurrency(id, "AP", 350);
             // The player's airport points complete two expansion votes: the waiting area's a day ago,
@@ -81,7 +82,7 @@ namespace Airside.Tests.WorldJobs
                 waitingArea = Building("WaitingArea", false);
                 emergency = Building("EmergencyBuilding01", false);
             });
-            Room.Enter(SceneConstants.Scene.Office);
+            Game.TravelTo(SceneConstants.Scene.Office);
 
             Assert.Equal(BuildingStateItem.BuildingStates.InProgress, waitingArea.currentItemState);
             Assert.True(waitingArea.objectToEnableInScene.activeSelf);
@@ -97,7 +98,7 @@ namespace Airside.Tests.WorldJobs
             PlayerDataManager.Instance.RunCloudScript(CloudScriptRequestType.AddContributionToAirportExpansion,
                 new List<object> { AirportExpansionVotingManager.AIRPORT_EXPANSION_VOTING_ID, option, airportPoints },
                 result => answered = !result.ResultsEncoded.Contains("ErrorCode01"), error => { });
-            Player.Until(() => answered, 5);
+            Game.Until(() => answered, 5);
         }
     }
 }
