@@ -92,11 +92,20 @@ namespace Airside.Tests.Store
         }
 
         [Fact]
-        public void RecurringMembershipAsksThreeConsentsThenEndsAtTheUnpaidAnswer()
+        public void AirportPointsAndBothMembershipsEndAtTheUnpaidAnswer()
         {
             Game.Boot();
             Game.NewGuestIntoRoom();
             Game.ApprovedByParent();
+
+            // Each button is its own class (AirportPointsIAPUIButton, MembershipIAPButton).
+            foreach (string[] pack in new[] { new[] { "AirportPointsTab", "AirportPointsPack" }, new[] { "MembershipTab", "Membership" } })
+            {
+                OpenShopAt(pack[0]);
+                Game.Do("click " + pack[1]);
+                Game.AnswerMathGate();
+                AwaitAnswerThenOk(WarningScreensUI.WarningTitles.IAPPurchaseFailed);
+            }
 
             // Recurring: after the gate, the three consents before Confirm buys.
             OpenShopAt("MembershipTab");
