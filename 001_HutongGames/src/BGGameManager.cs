@@ -131,7 +131,7 @@ public class BGGameManager : TORBENIASingleton<BGGameManager> {
 	
 	public void Restart() {
 		_startedGame = false;
-		UnityEngine.SceneManagement.SceneManager.LoadScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		ShardManager.Instance.SwitchRoom(ShardManager.Instance.DestinationScene);
 	}
 	
 	public void QuitGame() {

@@ -77,6 +77,24 @@ namespace Airside.Tests.WorldJobs
         }
 
         [Fact]
+        public void RestartReloadsTheRoomThroughTheLoadingScreenAndTheNextRoundScores()
+        {
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            BaggageScene.Register("0|1|Medium|0|1|Medium|", 0, 100);
+            PlayMinigame(true);
+            Game.Until(() => Over);
+            BGGameManager first = BGGameManager.Instance;
+
+            Game.Do("click EndOfGame/RestartButton");
+            Game.Until(() => BGGameManager.Instance != null && BGGameManager.Instance != first);
+            Game.Until(() => Over);
+            Assert.Equal("BGMinigame", SceneManager.GetActiveScene().name);
+            Assert.Equal(2, BGLuggageManager.Instance.LuggagesCatch);
+            Assert.Equal(25, BGGameManager.Instance.GamePoints);
+        }
+
+        [Fact]
         public void LoadingGameBagOnTheFloorCostsItsTimeAndTheBonus()
         {
             Game.Boot();
