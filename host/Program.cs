@@ -4,10 +4,11 @@
 // fills inspector references left empty with blank placeholders of the declared type (as a scene
 // would hold them), registers a builder per scene name, runs frames, and reads the player's taps
 // as typed lines:
-//   click <object path>   type <object path> <text>   toggle <object path>
-//   wait <seconds>        show                        quit        (end of input also quits)
+//   click <object path>   type <object path> <text or a slider's number>   toggle <object path>
+//   key <KeyCode>         wait <seconds>        show        quit        (end of input also quits)
 // An object path is the names from the root down ("UIManager/LoggedInUI/PlayButton"); its tail is
-// enough when that is unique ("LoggedInUI/PlayButton"). The Debug log goes to the console.
+// enough when that is unique ("LoggedInUI/PlayButton"), and "#n" after a name picks the n-th of
+// several ("ServerInstanceUIPrefab(Clone)#2/JoinServerButton"). The Debug log goes to the console.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -95,6 +96,18 @@ public static class Program
     };
     // The hair styles of character creation: a boy's and a girl's hair item each, the first the default.
     static readonly string[][] HAIR_STYLES = { new[] { "Avatar_Crown_1", "Avatar_Crown_2" }, new[] { "Avatar_Crown_3", "Avatar_Crown_4" } };
+    // The colour each skin and hair colour item of the catalog gives the avatar.
+    static readonly Dictionary<string, Color> BODY_COLORS = new Dictionary<string, Color>()
+    {
+        { "Avatar_SkinColor_1", new Color(1f, 0.87f, 0.77f) },
+        { "Avatar_SkinColor_2", new Color(0.87f, 0.69f, 0.53f) },
+        { "Avatar_SkinColor_3", new Color(0.63f, 0.44f, 0.3f) },
+        { "Avatar_SkinColor_4", new Color(0.4f, 0.26f, 0.18f) },
+        { "Avatar_HairColor_Black", new Color(0.1f, 0.1f, 0.1f) },
+        { "Avatar_HairColor_Brown", new Color(0.4f, 0.25f, 0.13f) },
+        { "Avatar_HairColor_Blonde", new Color(0.95f, 0.85f, 0.5f) },
+        { "Avatar_HairColor_Red", new Color(0.7f, 0.25f, 0.1f) },
+    };
     // The container made for each object, so a second panel on the object nests inside it.
     static readonly Dictionary<GameObject, GameObject> _containers = new Dictionary<GameObject, GameObject>();
 
@@ -170,11 +183,12 @@ public static class Program
                     return true;
                 }
             case "toggle": Toggle(rest); return true;
+            case "key": PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); return true;
             case "wait": Wait(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); return true;
             case "show": Show(); return true;
             case "quit": return false;
             default:
-                Console.WriteLine("? commands: click <path>, type <path> <text>, toggle <path>, wait <seconds>, show, quit");
+                Console.WriteLine("? commands: click <path>, type <path> <text>, toggle <path>, key <KeyCode>, wait <seconds>, show, quit");
                 return true;
         }
     }
@@ -204,9 +218,19 @@ public static class Program
         target.GetComponents<IPointerClickHandler>().ToList().ForEach(handler => handler.OnPointerClick(pointer));
     }
 
-    // Setting the text raises onValueChanged, as the player's keystrokes would.
+    // Setting the text (or a slider's value) raises onValueChanged, as the player's keystrokes would.
     static void TypeText(string path, string text)
     {
+        GameObject target = Reachable(path);
+        if (target != null && target.GetComponent<Slider>() != null)
+        {
+            Slider slider = Control<Slider>(path);
+            if (slider != null)
+            {
+                slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            return;
+        }
         InputField field = Control<InputField>(path);
         if (field != null)
         {
@@ -221,6 +245,14 @@ public static class Program
         {
             toggle.isOn = !toggle.isOn;
         }
+    }
+
+    // A key held for one frame.
+    static void PressKey(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        UnityRuntime.Step(FRAME_TIME);
+        Input.SetKey(key, false);
     }
 
     // The control at the path, if the player can use it now (else null, and why).
@@ -277,6 +309,10 @@ public static class Program
         {
             Console.WriteLine("[avatar] " + PathOf(PlayerAPI.Instance.transform) + " at " + PlayerAPI.Instance.transform.position);
         }
+        foreach (string label in GUI.Drawn)
+        {
+            Console.WriteLine("[overlay] " + label);
+        }
         Console.WriteLine("--");
     }
 
@@ -302,6 +338,11 @@ public static class Program
         if (toggle != null)
         {
             lines.Add("  [toggle " + (toggle.isOn ? "on" : "off") + "] " + path + (Interactable(toggle) ? "" : " (not interactable)"));
+        }
+        Slider slider = go.GetComponent<Slider>();
+        if (slider != null)
+        {
+            lines.Add("  [slider " + slider.minValue + ".." + slider.maxValue + "] " + path + " = " + slider.value);
         }
         InputField field = go.GetComponent<InputField>();
         if (field != null)
@@ -359,8 +400,9 @@ public static class Program
     static GameObject Reachable(string path)
     {
         string[] wanted = path.Split('/');
-        GameObject found = Roots().SelectMany(r => Tree(r.transform))
-            .Where(t => t.gameObject.activeInHierarchy && t.name == wanted[wanted.Length - 1] && HasParents(t.parent, wanted, wanted.Length - 2))
+        List<Transform> active = Roots().SelectMany(r => Tree(r.transform)).Where(t => t.gameObject.activeInHierarchy).ToList();
+        GameObject found = active
+            .Where(t => Named(t, wanted[wanted.Length - 1], active) && HasParents(t.parent, wanted, wanted.Length - 2, active))
             .Select(t => t.gameObject).FirstOrDefault();
         if (found == null)
         {
@@ -369,7 +411,7 @@ public static class Program
         return found;
     }
 
-    static bool HasParents(Transform t, string[] wanted, int index)
+    static bool HasParents(Transform t, string[] wanted, int index, List<Transform> active)
     {
         if (index < 0)
         {
@@ -379,7 +421,14 @@ public static class Program
         {
             return false;
         }
-        return HasParents(t.parent, wanted, t.name == wanted[index] ? index - 1 : index);
+        return HasParents(t.parent, wanted, Named(t, wanted[index], active) ? index - 1 : index, active);
+    }
+
+    // A path part names the object; "#n" after the name picks the n-th active object of that name.
+    static bool Named(Transform t, string part, List<Transform> active)
+    {
+        string[] name = part.Split('#');
+        return t.name == name[0] && (name.Length == 1 || active.Where(a => a.name == name[0]).ElementAtOrDefault(int.Parse(name[1]) - 1) == t);
     }
 
     // ---------------------------------------------------------------- scenes
@@ -419,11 +468,15 @@ public static class Program
             SetItem(resource, item.Key, item.Value);
             BodyMesh(resource.gameObject);
         }
-
+        foreach (KeyValuePair<string, Color> color in BODY_COLORS)
+        {
+            Resources.Load<BodyColorItem>(InventoryHelpers.GetCustomisationResourcePath(color.Key)).bodyColor = color.Value;
+        }
 
         SetIapItem("iap_coins_1", 500, 0);
         SetIapItem("iap_airportpoints_1", 0, 50);
-        SetIapItem("iap_membership", 1000, 100);
+        // The membership shows what the server grants a member each month.
+        SetIapItem("iap_membership", (uint)Title()["TitleInternalData"]["MemberMonthlyCoins"]["Amount"], 0);
         LoadItemAssets();
     }
 
@@ -480,7 +533,8 @@ public static class Program
         emote.Icon = new Sprite();
     }
 
-    // A character: the skeleton props hang on, and one body item per slot, each with its mesh
+    // A character: the skeleton props hang on, and one body item for each slot the catalog sells
+    // (an empty one where the character wears none, as bare hands), each with its mesh
     // (SkinnedMeshCombiner merges them).
     static void Body(GameObject character, IDictionary<InventoryHelpers.InventoryItemClass, string> items)
     {
@@ -490,10 +544,12 @@ public static class Program
             Child(hips, "mixamorig:" + joint);
         }
         character.GetComponent<SkinnedMeshCombiner>().rootBone = hips.transform;
-        foreach (KeyValuePair<InventoryHelpers.InventoryItemClass, string> item in items)
+        foreach (InventoryHelpers.InventoryItemClass slot in InventoryHelpers.SlotItemValues)
         {
-            BodyItem part = Part<BodyItem>(character, item.Value);
-            SetItem(part, item.Key, item.Value);
+            string itemId;
+            items.TryGetValue(slot, out itemId);
+            BodyItem part = Part<BodyItem>(character, itemId ?? slot.ToString());
+            SetItem(part, slot, itemId ?? string.Empty);
             BodyMesh(part.gameObject);
         }
     }
@@ -509,14 +565,24 @@ public static class Program
         renderer.sharedMaterial.SetTexture("_MaskTex", new Texture2D(64, 64));
     }
 
-    // The scene's list of every inventory item (CachedDataManager): the game's items as they were
-    // exported to the title's catalog (Data/PlayFabTitle.json), each shown in the inventory.
+    // The PlayFab title the server stand-in serves (Data/PlayFabTitle.json): its catalog holds the
+    // game's items as they were exported to it.
+    static Newtonsoft.Json.Linq.JObject Title()
+    {
+        return Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "PlayFabTitle.json")));
+    }
+
+    // The scene's list of every inventory item (CachedDataManager), each shown in the inventory.
     static InventoryItemProxy[] ItemProxies()
     {
-        string catalog = System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "PlayFabTitle.json"));
-        return Newtonsoft.Json.Linq.JObject.Parse(catalog)["Catalog"]
+        return Title()["Catalog"]
             .Select(item => new InventoryItemProxy((string)item["ItemId"], (InventoryHelpers.InventoryItemClass)int.Parse((string)item["ItemClass"]), true))
             .ToArray();
+    }
+
+    static IEnumerable<string> CatalogItems(InventoryHelpers.InventoryItemClass itemClass)
+    {
+        return ItemProxies().Where(item => item.ItemClass == itemClass).Select(item => item.ItemId);
     }
 
     static void SetIapItem(string sku, uint coins, uint airportPoints)
@@ -582,17 +648,23 @@ public static class Program
         BuildEmoteMenu(ui.GetComponentInChildren<EmoteUI>(true));
         BuildPhoneTabs(phone.GetComponent<SmartphoneUI>());
         // The lanyard's tab strip, one tab per outfit, and its close button (wired as the scene wires it).
+        // The tabs are one toggle group, saved with the first tab on.
         LanyardUI lanyard = ui.GetComponentInChildren<LanyardUI>(true);
+        ToggleGroup lanyardTabs = lanyard.TabPanelGridLayoutGroup.gameObject.AddComponent<ToggleGroup>();
         foreach (LanyardConfigurationTabName tab in Enum.GetValues(typeof(LanyardConfigurationTabName)))
         {
-            Part<LanyardConfigTabUIElement>(lanyard.TabPanelGridLayoutGroup.gameObject, tab.ToString()).TabName = tab;
+            LanyardConfigTabUIElement element = Part<LanyardConfigTabUIElement>(lanyard.TabPanelGridLayoutGroup.gameObject, tab.ToString());
+            element.TabName = tab;
+            element.GetComponent<UnityEngine.UI.Toggle>().group = lanyardTabs;
+            element.GetComponent<UnityEngine.UI.Toggle>().isOn = tab == LanyardConfigurationTabName.Tab1;
         }
         Part<Button>(lanyard.FullScreenBackground.gameObject, "CloseButton").onClick.AddListener(lanyard.ToggleLanyardUI);
         // The chat menu's background is saved hidden: ChatUI reads it as "showing".
         ui.GetComponentInChildren<ChatUI>(true).FullScreenBackground.gameObject.SetActive(false);
-        // The server list lays its rows out in a grid on its panel.
+        // The server list lays its rows out in a grid on its panel, under the server the player is on.
         ShardMenuUI shardMenu = phone.GetComponent<SmartphoneUI>().ShardMenuUIInstance;
         shardMenu.ServerButtonsGridParent = Part<GridLayoutGroup>(shardMenu.ParenRectTransform.gameObject, "ServerButtonsGrid");
+        shardMenu.CurrentShard.transform.SetParent(shardMenu.ParenRectTransform, false);
         // The logged-in screen: its avatar shows what the preview camera draws; its buttons and field
         // call its handlers, as the scene wires them; the date the player joined sits on it.
         LoggedInUI loggedIn = ui.GetComponentInChildren<LoggedInUI>(true);
@@ -602,6 +674,7 @@ public static class Program
         loggedIn.DoneButton.onClick.AddListener(loggedIn.DoneButtonPressed);
         loggedIn.CancelButton.onClick.AddListener(loggedIn.CancelButtonPressed);
         loggedIn.NewEmailInputField.onValueChanged.AddListener(loggedIn.UpdatedParentEmailField);
+        Buttons(loggedIn.BackgroundCanvasGroup.gameObject, loggedIn.ShowPrivacyPracticesMathGate, loggedIn.ShowParentViewMathGate);
         Part<PlayerSinceElementUI>(loggedIn.BackgroundCanvasGroup.gameObject, "PlayerSince");
         // The options' language buttons and credits, and the buttons the scene wires to the
         // options and to the name change.
@@ -615,6 +688,21 @@ public static class Program
         Part<CreditsText>(options.CreditsPanel, "CreditsText").CreditNames = new[] { "the Airside team" };
         Part<Button>(options.OptionsRectTransform.gameObject, "CreditsButton").onClick.AddListener(options.ShowCredits);
         options.LinkGooglePlayAccountButton.onClick.AddListener(options.LinkToGooglePlayAccount);
+        // The volume sliders run over the mixer's decibels, their minimum silence; the sliders, the
+        // notification toggle, the mute and the legal buttons call the options' handlers. The
+        // page is saved hidden, as the phone's other tab panels are.
+        foreach (Slider slider in new[] { options.MusicSlider, options.SoundEffectSlider, options.VoiceOverSlider })
+        {
+            slider.minValue = -40f;
+            slider.maxValue = 0f;
+        }
+        options.MusicSlider.onValueChanged.AddListener(value => options.UpdateMusicValues());
+        options.SoundEffectSlider.onValueChanged.AddListener(value => options.UpdateSFXValues());
+        options.VoiceOverSlider.onValueChanged.AddListener(value => options.UpdateVoiceOverValues());
+        options.NotificationToggle.onValueChanged.AddListener(options.ToggleNotifications);
+        Buttons(options.OptionsRectTransform.gameObject, options.MuteMusic, options.MuteSoundEffects, options.MuteVoiceOver,
+            options.ShowPrivacyPracticesMathGate, options.ShowParentViewMathGate, options.ShowCoppaMathGate, options.ShowTermsOfUseMathGate);
+        options.OptionsRectTransform.gameObject.SetActive(false);
         ChangeNameUI changeName = ui.GetComponentInChildren<ChangeNameUI>(true);
         changeName.UsernameInputField.onValueChanged.AddListener(changeName.UpdatedUserNameField);
         changeName.DoneButton.onClick.AddListener(changeName.DoneButtonPressed);
@@ -631,6 +719,15 @@ public static class Program
         loginUI.GooglePlusLoginButton.onClick.AddListener(loginComponent.ConnectToGooglePlay);
         // Continue is for a returning guest; LoginUI.Start shows it then.
         loginUI.GuestLoginButton.gameObject.SetActive(false);
+    }
+
+    // A button per handler, named after it ("MuteMusicButton"), as the scene wires them.
+    static void Buttons(GameObject parent, params UnityEngine.Events.UnityAction[] handlers)
+    {
+        foreach (UnityEngine.Events.UnityAction handler in handlers)
+        {
+            Part<Button>(parent, handler.Method.Name + "Button").onClick.AddListener(handler);
+        }
     }
 
     // The emote menu's rows: a view four buttons wide, and the button each row copies per item
@@ -726,6 +823,15 @@ public static class Program
         membership.RecurringPurchaseSkuString = "iap_membership_monthly";
         iap.MembershipPanel.IsOneTimeMembershipToggle = Part<UnityEngine.UI.Toggle>(iap.MembershipPanel.gameObject, "RecurringToggle");
         membership.IsRecurringMembershipToggle = iap.MembershipPanel.IsOneTimeMembershipToggle;
+        // The tabs are one toggle group, saved with the coins tab on and its panel shown.
+        ToggleGroup tabs = purchase.AddComponent<ToggleGroup>();
+        foreach (UnityEngine.UI.Toggle tab in new[] { iap.CoinsTabToggle, iap.APsTabToggle, iap.MembershipTabToggle })
+        {
+            tab.group = tabs;
+        }
+        iap.CoinsTabToggle.isOn = true;
+        iap.AirportPointsPanel.gameObject.SetActive(false);
+        iap.MembershipPanel.gameObject.SetActive(false);
 
         iap.PurchaseFlowPanel = Child(background, "PurchaseFlowPanel").GetComponent<RectTransform>();
         iap.RecurringMembershipPanelUI = Part<RecurringMembershipPanelUI>(background, "RecurringMembershipPanelUI");
@@ -753,8 +859,8 @@ public static class Program
         flow.hairTypeSelections = HAIR_STYLES.Select(style => HairStyle(flow.hairStyleParentGo.gameObject, style)).ToArray();
         SetItem(flow.defaultSkinColorItem, InventoryHelpers.InventoryItemClass.SkinColor, "Avatar_SkinColor_1");
         SetItem(flow.defaultHairColorItem, InventoryHelpers.InventoryItemClass.HairColor, "Avatar_HairColor_Black");
-        WireColorToggle(flow.defaultSkinColorItem, flow.ClickedSkinColor);
-        WireColorToggle(flow.defaultHairColorItem, flow.ClickedHairColor);
+        ColorToggles(flow.defaultSkinColorItem, flow.ClickedSkinColor);
+        ColorToggles(flow.defaultHairColorItem, flow.ClickedHairColor);
 
         // The scene's buttons and fields call the flow's public handlers.
         Part<Button>(flow.BoyRectTransform.gameObject, "BoyButton").onClick.AddListener(flow.ClickBoy);
@@ -787,15 +893,27 @@ public static class Program
         item.itemId = itemId;
     }
 
-    static void WireColorToggle(BodyColorItem item, Action<BodyColorItem> onPicked)
+    // A toggle for each colour of the default item's class in the catalog, the default's first,
+    // in one group beside it; turned on, it picks its colour.
+    static void ColorToggles(BodyColorItem defaultItem, Action<BodyColorItem> onPicked)
     {
-        Part<UnityEngine.UI.Toggle>(item.gameObject, "Toggle").onValueChanged.AddListener(state =>
+        GameObject parent = defaultItem.transform.parent.gameObject;
+        ToggleGroup group = parent.AddComponent<ToggleGroup>();
+        foreach (string itemId in CatalogItems(defaultItem.itemClass))
         {
-            if (state)
+            BodyColorItem item = itemId == defaultItem.itemId ? defaultItem : Part<BodyColorItem>(parent, itemId);
+            SetItem(item, defaultItem.itemClass, itemId);
+            item.bodyColor = BODY_COLORS[itemId];
+            UnityEngine.UI.Toggle toggle = Part<UnityEngine.UI.Toggle>(item.gameObject, "Toggle");
+            toggle.group = group;
+            toggle.onValueChanged.AddListener(state =>
             {
-                onPicked(item);
-            }
-        });
+                if (state)
+                {
+                    onPicked(item);
+                }
+            });
+        }
     }
 
     // Empty, the rooms, the hangars and the minigame: where the avatar spawns and the camera that

@@ -119,16 +119,26 @@ namespace Airside.Tests
             Until(() => Scene == "CharacterCreation" && CharacterCreationFlow.Instance != null);
         }
 
-        /// <summary>Through character creation to the name step (a boy, default skin and hair).</summary>
-        public static void ToNameStep()
+        /// <summary>Through character creation to the name step: a boy, the skin and hair colours given, else the defaults.</summary>
+        public static void ToNameStep(string skinColor = null, string hairColor = null)
         {
-            Do("click BoyButton", "click nextScreenButton", "click nextScreenButton");
+            Do("click BoyButton");
+            if (skinColor != null)
+            {
+                Do("toggle " + skinColor + "/Toggle");
+            }
+            Do("click nextScreenButton");
+            if (hairColor != null)
+            {
+                Do("toggle " + hairColor + "/Toggle");
+            }
+            Do("click nextScreenButton");
         }
 
         /// <summary>Name, parent e-mail, the three agreements, welcome, Play: the logged-in screen.</summary>
-        public static void CreateCharacter()
+        public static void CreateCharacter(string skinColor = null, string hairColor = null)
         {
-            ToNameStep();
+            ToNameStep(skinColor, hairColor);
             Do("type NameInputField " + Name, "type ParentEmailInputField " + ParentEmail,
                "toggle termsOfUseToggle", "toggle privacyPracticesToggle", "toggle airsideRulesToggle",
                "click nextScreenButton", "click WelcomeScreenStartPlayButton");

@@ -125,16 +125,26 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
+        public class SliderEvent : UnityEvent<float> { }
+
         float valueField;
 
+        public SliderEvent onValueChanged { get; } = new SliderEvent();
         public RectTransform fillRect { get; set; }
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
 
+        // A new value (after clamping) raises onValueChanged.
         public float value
         {
             get => valueField;
-            set => valueField = Mathf.Clamp(value, minValue, maxValue);
+            set
+            {
+                value = Mathf.Clamp(value, minValue, maxValue);
+                if (valueField == value) return;
+                valueField = value;
+                onValueChanged.Invoke(value);
+            }
         }
     }
 

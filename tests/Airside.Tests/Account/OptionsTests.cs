@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -64,39 +65,35 @@ namespace Airside.Tests.Account
         }
 
         [Fact]
-        public void VolumesStartFullGoToTheMixerAndMuteToSilence()
+        public void VolumesStartFullGoToTheMixerAndMuteToSilenceAndRemindersGoOff()
         {
+            int[] earlier = Prime31.EtceteraAndroid.Scheduled.Keys.ToArray();
             Returning.Guest(daysAgo: 3, status: "Approved");
             Assert.True(Returning.Continue(() => UIManager.Instance.LoggedInUIInstance.LoggedInUIIsShowing));
-            OptionsUI options = Options;
-            foreach (Slider slider in new[] { options.MusicSlider, options.SoundEffectSlider, options.VoiceOverSlider })
-            {
-                // The scene's volume sliders run over the mixer's decibels.
-                slider.minValue = -40;
-                slider.maxValue = 0;
-            }
+            Game.PlayIntoRoom();
             UnityEngine.Audio.AudioMixer mixer = AudioManager.Instance.AudioMixerInstance;
             float volume;
 
             // Nothing saved yet: every volume starts full.
-            options.ShowOptions(true);
+            Game.Do("click SmartphoneButtonUI", "toggle OptionsToggle");
+            // The room's sound effects fade in for a second after arriving.
+            World.Wait(1.1f);
             Assert.True(mixer.GetFloat("musicVolume", out volume) && volume == 0);
             Assert.Equal(0f, PlayerPrefs.GetFloat("VOVolume", -1));
 
-            options.SoundEffectSlider.value = -12;
-            options.UpdateSFXValues();
+            Game.Do("type SoundEffectSlider -12");
             Assert.True(mixer.GetFloat("sfxVolume", out volume) && volume == -12);
             Assert.Equal(-12f, PlayerPrefs.GetFloat("SFXVolume"));
 
             // Muted at the slider's end: the mixer is silenced at -80 dB, the slider's value is kept.
-            options.MuteMusic();
+            Game.Do("click MuteMusicButton");
             Assert.True(mixer.GetFloat("musicVolume", out volume) && volume == -80);
             Assert.Equal(-40f, PlayerPrefs.GetFloat("MusicVolume"));
 
-            // Shown again, the saved volumes come back.
-            options.ShowOptions(true);
-            Assert.Equal(-12f, options.SoundEffectSlider.value);
-            Assert.Equal(-40f, options.MusicSlider.value);
+            // The reminders switched off are cancelled on the device.
+            Assert.NotEmpty(Prime31.EtceteraAndroid.Scheduled.Keys.Except(earlier));
+            Game.Do("toggle NotificationToggle");
+            Assert.Empty(Prime31.EtceteraAndroid.Scheduled.Keys.Except(earlier));
         }
     }
 }

@@ -106,10 +106,11 @@ namespace Airside.Tests.Account
         [Fact]
         public void MathGateOpensThePageOnlyForTheRightAnswer()
         {
-            Game.Boot();
+            Returning.Guest(daysAgo: 3, status: "Approved");
+            Assert.True(Returning.Continue(() => UIManager.Instance.LoggedInUIInstance.LoggedInUIIsShowing));
             MathGateUI gate = UIManager.Instance.MathGateUIInstance;
 
-            UIManager.Instance.LoggedInUIInstance.ShowParentViewMathGate();
+            Program.Do("click LoggedInUI/ShowParentViewMathGateButton");
             Assert.True(gate.Background.activeInHierarchy);
             Assert.False(gate.SubmitButton.interactable);
 

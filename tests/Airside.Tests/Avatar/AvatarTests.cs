@@ -25,11 +25,14 @@ namespace Airside.Tests.Avatar
         [Fact]
         public void NewGuestAppearsInTheRoomDressedAndWalksWhereTapped()
         {
-            Color skin = new Color(0.8f, 0.6f, 0.4f), hair = new Color(0.9f, 0.8f, 0.1f);
+            Func<string, Color> colour = itemId => Resources.Load<BodyColorItem>(InventoryHelpers.GetCustomisationResourcePath(itemId)).bodyColor;
             Game.Boot();
-            Resources.Load<BodyColorItem>(InventoryHelpers.GetCustomisationResourcePath("Avatar_SkinColor_1")).bodyColor = skin;
-            Resources.Load<BodyColorItem>(InventoryHelpers.GetCustomisationResourcePath("Avatar_HairColor_Black")).bodyColor = hair;
-            PlayerAPI avatar = Game.NewGuestIntoRoom();
+            // A second skin colour and red hair, picked in character creation.
+            Game.RegisterGuest();
+            Game.CreateCharacter("Avatar_SkinColor_2", "Avatar_HairColor_Red");
+            Game.PlayIntoRoom();
+            PlayerAPI avatar = PlayerAPI.Instance;
+            Assert.NotEqual(colour("Avatar_SkinColor_1"), colour("Avatar_SkinColor_2"));
 
             Assert.Equal("Player_" + PhotonNetwork.player.ID, avatar.name);
             Assert.True(avatar.PhotonViewInstance.isMine);
@@ -39,8 +42,8 @@ namespace Airside.Tests.Avatar
 
             // Dressed in the items and colours of the character the player made, on the local player's layer.
             Material body = avatar.GetComponent<SkinnedMeshRenderer>().sharedMaterial;
-            Assert.Equal(skin, body.GetColor("_RColor"));
-            Assert.Equal(hair, body.GetColor("_BColor"));
+            Assert.Equal(colour("Avatar_SkinColor_2"), body.GetColor("_RColor"));
+            Assert.Equal(colour("Avatar_HairColor_Red"), body.GetColor("_BColor"));
             foreach (var item in PlayerDataManager.Instance.CharacterVisualDataInstance.CustomisationItemIds)
             {
                 Assert.Equal(item.Value, avatar.SkinnedMeshCombiner.equippedBodyItems[item.Key]);

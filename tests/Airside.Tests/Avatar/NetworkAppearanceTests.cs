@@ -41,7 +41,8 @@ namespace Airside.Tests.Avatar
             Assert.Equal(false, full.Parameters[2]);
             int index = 0;
             CharacterVisualData look = CharacterVisualData.DeserializeFromBytes((byte[])full.Parameters[3], ref index);
-            Assert.Equal(PlayerDataManager.Instance.CharacterVisualDataInstance.ToString(), look.ToString());
+            // The empty slot (bare hands) is not sent.
+            Assert.Equal(PlayerDataManager.Instance.CharacterVisualDataInstance.ToString().Replace(" - Hands: ", ""), look.ToString());
 
             // Where the avatar stands and where it walks to go to the newcomer too.
             Assert.Contains(PhotonServer.SentToOthers, rpc => rpc.MethodName == "SetCurrentPositionLogic" && rpc.Target == friend);

@@ -19,14 +19,6 @@ namespace Airside.Tests.Services
             Program.Shutdown();
         }
 
-        private static void PressF12()
-        {
-            Input.SetKey(KeyCode.F12, true);
-            World.Wait(0.03f);
-            Input.SetKey(KeyCode.F12, false);
-            World.Wait(0.03f);
-        }
-
         private static void Hold(params Vector2[] fingers)
         {
             Input.SetTouches(fingers.Select(p => new Touch { position = p, phase = TouchPhase.Stationary }).ToArray());
@@ -39,14 +31,14 @@ namespace Airside.Tests.Services
             Game.NewGuestIntoRoom();
             Assert.Empty(GUI.Drawn);
 
-            PressF12();
+            Program.Do("key F12");
             Assert.Contains(string.Format("Room: {0} 1/{1}", PhotonNetwork.room.name, PhotonNetwork.room.maxPlayers), GUI.Drawn);
             Assert.Contains("Master Client", GUI.Drawn);
             Assert.Contains("Application ConnectionState: ConnectedToChannels", GUI.Drawn);
             Assert.Contains("CaptainZed", GUI.Drawn);
             Assert.Contains("Comm Channels: [3] Live_Global, Live_Alpha, Live_Workshop", GUI.Drawn);
 
-            PressF12();
+            Program.Do("key F12");
             Assert.Empty(GUI.Drawn);
         }
 

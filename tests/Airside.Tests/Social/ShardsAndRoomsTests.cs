@@ -59,7 +59,7 @@ namespace Airside.Tests.Social
             Assert.False(ServerRows()["Alpha"].JoinServerButton.interactable);
 
             Assert.True(ServerRows()["Bravo"].JoinServerButton.interactable);
-            ServerRows()["Bravo"].JoinServerButton.onClick.Invoke();
+            Program.Do("click ServerInstanceUIPrefab(Clone)#2/JoinServerButton");
             Assert.True(Arrived("Live_Bravo_Workshop", "Workshop"));
             Assert.Equal(new[] { "Live_Global", "Live_Bravo", "Live_Workshop" }, CommManager.Instance.CurrentPublicChannels);
             Assert.Equal(SceneConstants.Shard.Alpha, ShardManager.Instance.PreviousShardName);

@@ -41,16 +41,17 @@ namespace Airside.Tests.Store
         [Fact]
         public void ClothesAreBoughtWithCoinsAndWorn()
         {
-            WalkInto("Store_Shirts", false);
-            Game.Do("click Store_Shirts/Avatar_Torso_3");
-            Assert.Equal("150", StoreUIManager.Instance.PriceText.text);
+            WalkInto("Store_Gloves", false);
+            Game.Do("click Store_Gloves/Avatar_Hands_1");
+            Assert.Equal("80", StoreUIManager.Instance.PriceText.text);
 
             Buy("StoreUI/BuyButton");
-            Assert.True(Owns("Avatar_Torso_3"));
-            Assert.Equal(50, PlayerDataManager.Instance.Coins);
-            Assert.Equal(50, ServerCoins);
-            Assert.Equal("Avatar_Torso_3", PlayerDataManager.Instance.CharacterVisualDataInstance.CustomisationItemIds[InventoryHelpers.InventoryItemClass.Torso]);
-            Game.Until(() => PlayFabServer.GetUserData(PlayerDataManager.Instance.PlayFabId, "Torso") == "Avatar_Torso_3");
+            Assert.True(Owns("Avatar_Hands_1"));
+            Assert.Equal(120, PlayerDataManager.Instance.Coins);
+            Assert.Equal(120, ServerCoins);
+            Assert.Equal("Avatar_Hands_1", PlayerDataManager.Instance.CharacterVisualDataInstance.CustomisationItemIds[InventoryHelpers.InventoryItemClass.Hands]);
+            Game.Until(() => PlayerAPI.Instance.SkinnedMeshCombiner.equippedBodyItems[InventoryHelpers.InventoryItemClass.Hands] == "Avatar_Hands_1");
+            Game.Until(() => PlayFabServer.GetUserData(PlayerDataManager.Instance.PlayFabId, "Hands") == "Avatar_Hands_1");
         }
 
         [Fact]
