@@ -468,6 +468,7 @@ public static class Program
             SetItem(resource, item.Key, item.Value);
             BodyMesh(resource.gameObject);
         }
+
         foreach (KeyValuePair<string, Color> color in BODY_COLORS)
         {
             Resources.Load<BodyColorItem>(InventoryHelpers.GetCustomisationResourcePath(color.Key)).bodyColor = color.Value;
@@ -580,11 +581,6 @@ public static class Program
             .ToArray();
     }
 
-    static IEnumerable<string> CatalogItems(InventoryHelpers.InventoryItemClass itemClass)
-    {
-        return ItemProxies().Where(item => item.ItemClass == itemClass).Select(item => item.ItemId);
-    }
-
     static void SetIapItem(string sku, uint coins, uint airportPoints)
     {
         IAPItem item = Resources.Load<IAPItem>(InventoryHelpers.GetIapResourcePath(sku));
@@ -647,16 +643,17 @@ public static class Program
         Fill(ui);
         BuildEmoteMenu(ui.GetComponentInChildren<EmoteUI>(true));
         BuildPhoneTabs(phone.GetComponent<SmartphoneUI>());
-        // The lanyard's tab strip, one tab per outfit, and its close button (wired as the scene wires it).
-        // The tabs are one toggle group, saved with the first tab on.
+        // The lanyard's tab strip, one tab per outfit in one toggle group saved with the first tab on,
+        // and its close button (wired as the scene wires it).
         LanyardUI lanyard = ui.GetComponentInChildren<LanyardUI>(true);
         ToggleGroup lanyardTabs = lanyard.TabPanelGridLayoutGroup.gameObject.AddComponent<ToggleGroup>();
         foreach (LanyardConfigurationTabName tab in Enum.GetValues(typeof(LanyardConfigurationTabName)))
         {
             LanyardConfigTabUIElement element = Part<LanyardConfigTabUIElement>(lanyard.TabPanelGridLayoutGroup.gameObject, tab.ToString());
             element.TabName = tab;
-            element.GetComponent<UnityEngine.UI.Toggle>().group = lanyardTabs;
-            element.GetComponent<UnityEngine.UI.Toggle>().isOn = tab == LanyardConfigurationTabName.Tab1;
+            UnityEngine.UI.Toggle toggle = element.GetComponent<UnityEngine.UI.Toggle>();
+            toggle.group = lanyardTabs;
+            toggle.isOn = tab == LanyardConfigurationTabName.Tab1;
         }
         Part<Button>(lanyard.FullScreenBackground.gameObject, "CloseButton").onClick.AddListener(lanyard.ToggleLanyardUI);
         // The chat menu's background is saved hidden: ChatUI reads it as "showing".
@@ -893,13 +890,13 @@ public static class Program
         item.itemId = itemId;
     }
 
-    // A toggle for each colour of the default item's class in the catalog, the default's first,
-    // in one group beside it; turned on, it picks its colour.
+    // A toggle for each colour of the default item's class among the scene's inventory items (the
+    // catalog's), in one group beside the default; turned on, it picks its colour.
     static void ColorToggles(BodyColorItem defaultItem, Action<BodyColorItem> onPicked)
     {
         GameObject parent = defaultItem.transform.parent.gameObject;
         ToggleGroup group = parent.AddComponent<ToggleGroup>();
-        foreach (string itemId in CatalogItems(defaultItem.itemClass))
+        foreach (string itemId in CachedDataManager.Instance.InventoryItemProxies.Where(proxy => proxy.ItemClass == defaultItem.itemClass).Select(proxy => proxy.ItemId))
         {
             BodyColorItem item = itemId == defaultItem.itemId ? defaultItem : Part<BodyColorItem>(parent, itemId);
             SetItem(item, defaultItem.itemClass, itemId);

@@ -90,6 +90,11 @@ namespace Airside.Tests.Account
             Assert.True(mixer.GetFloat("musicVolume", out volume) && volume == -80);
             Assert.Equal(-40f, PlayerPrefs.GetFloat("MusicVolume"));
 
+            // Shown again, the saved volumes come back.
+            Game.Do("toggle FriendsToggle", "toggle OptionsToggle");
+            Assert.Equal(-12f, Options.SoundEffectSlider.value);
+            Assert.Equal(-40f, Options.MusicSlider.value);
+
             // The reminders switched off are cancelled on the device.
             Assert.NotEmpty(Prime31.EtceteraAndroid.Scheduled.Keys.Except(earlier));
             Game.Do("toggle NotificationToggle");
