@@ -372,10 +372,12 @@ public class AirportExpansionVotingUI : MonoBehaviour
         // from a bounded value.
         _uiElementsFadeOverTimer = Mathf.Clamp(_uiElementsFadeOverTimer, 0, fadeOverAnimationTime);
 
-        // Fades run only while the timer is positive, so a 0.05 alpha floor can leave a panel that
-        // is faded out but never deactivated if the last frame stops just above it.
+        // Fades run only while the timer is positive; the last step lands on zero, so panels end at
+        // full alpha or are deactivated.
         if (_uiElementsFadeOverTimer > 0)
         {
+            _uiElementsFadeOverTimer = Mathf.Max(0, _uiElementsFadeOverTimer - Time.deltaTime);
+
             switch (_uiState)
             {
                 case VotingUIState.Loading:
@@ -405,8 +407,6 @@ public class AirportExpansionVotingUI : MonoBehaviour
                 default: TORBENIADebug.LogError("AirportExpansionVotingUI.AnimateStateChange: Unhandled state, please handle."); break;
             }
         }
-
-        _uiElementsFadeOverTimer = _uiElementsFadeOverTimer - Time.deltaTime;
     }
 
     void UpdateExitButton()
@@ -415,10 +415,9 @@ public class AirportExpansionVotingUI : MonoBehaviour
 
         if (_exitButtonFadeOverTimer > 0)
         {
+            _exitButtonFadeOverTimer = Mathf.Max(0, _exitButtonFadeOverTimer - Time.deltaTime);
             FadeExitButton(_exitButtonState);
         }
-
-        _exitButtonFadeOverTimer = _exitButtonFadeOverTimer - Time.deltaTime;
     }   
 
     #endregion
