@@ -20,11 +20,11 @@ public class AutoScroller : MonoBehaviour
 
 	private IEnumerator ScrollTowards()
 	{
-		// Lowers the value by ChangePerSecond each frame, so the speed depends on the frame rate.
+		// Lowers the value by ChangePerSecond each second, scaled by the frame time.
 		// A lerp factor of 1 returns the clamped target, and the loop stops at 0.
 		while (_scrollbar.value > 0)
 		{
-			_scrollbar.value = Mathf.Lerp(_scrollbar.value, Mathf.Clamp01(_scrollbar.value - ChangePerSecond), 1);
+			_scrollbar.value = Mathf.Lerp(_scrollbar.value, Mathf.Clamp01(_scrollbar.value - ChangePerSecond * Time.deltaTime), 1);
 
 			yield return new WaitForEndOfFrame();
 		}
