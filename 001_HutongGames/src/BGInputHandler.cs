@@ -7,10 +7,10 @@ using UnityEngine;
 public class BGInputHandler : MonoBehaviour
 {
     /// <summary>
-    /// Read once when the class first loads. All touches are projected onto this fixed screen row,
+    /// Read from the current screen height on each use. All touches are projected onto this screen row,
     /// so only horizontal finger position steers.
     /// </summary>
-    private static readonly float REDIRECT_Y_POSITION = Screen.height * 0.25f;
+    private static float REDIRECT_Y_POSITION { get { return Screen.height * 0.25f; } }
 
     private BGVehicleControlable[] _touchIndexForVehicle = new BGVehicleControlable[2];
 
@@ -60,11 +60,13 @@ public class BGInputHandler : MonoBehaviour
             Vector2 firstTouchPostion = firstTouch.position;
             firstTouchPostion.y = REDIRECT_Y_POSITION;
             // This is null if the press ray hit nothing.
-            _touchIndexForVehicle[0].MoveCar(firstTouchPostion);
+            if (_touchIndexForVehicle[0] != null)
+                _touchIndexForVehicle[0].MoveCar(firstTouchPostion);
         }
         if (firstTouch.phase == TouchPhase.Ended)
         {
-            _touchIndexForVehicle[0].StopMoving();
+            if (_touchIndexForVehicle[0] != null)
+                _touchIndexForVehicle[0].StopMoving();
             _touchIndexForVehicle[0] = null;
         }
 
@@ -99,11 +101,13 @@ public class BGInputHandler : MonoBehaviour
             {
                 Vector2 secondTouchPosition = secondTouch.position;
                 secondTouchPosition.y = REDIRECT_Y_POSITION;
-                _touchIndexForVehicle[1].MoveCar(secondTouchPosition);
+                if (_touchIndexForVehicle[1] != null)
+                    _touchIndexForVehicle[1].MoveCar(secondTouchPosition);
             }
             if (secondTouch.phase == TouchPhase.Ended)
             {
-                _touchIndexForVehicle[1].StopMoving();
+                if (_touchIndexForVehicle[1] != null)
+                    _touchIndexForVehicle[1].StopMoving();
                 _touchIndexForVehicle[1] = null;
             }
         }
