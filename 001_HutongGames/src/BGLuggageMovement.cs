@@ -36,16 +36,16 @@ public class BGLuggageMovement : MonoBehaviour {
 
 		_rigidbody.ResetVelocities();
 
-		// These fields are not reset in OnEnable, so each re-enable of a pooled bag stacks
-		// AdditiveForce, the bonus force and the wave multipliers on top of the previous values.
-		_bounceForce = _bounceForce + AdditiveForce;
+		// These fields are rebuilt from their base values in OnEnable, so a re-enabled pooled bag
+		// applies AdditiveForce, the bonus force and the wave multipliers only once.
+		_bounceForce = new Vector3(20, 20, 0) + AdditiveForce;
 		_bounceForce.x += TORBENIASingleton<BGGameManager>.Instance.BonusForce;
 		Vector2 wave = TORBENIASingleton<BGLuggageManager>.Instance.GetWaveVariance();
 
 		_bounceForce.x *= wave.x;
 		_bounceForce.y *= wave.y;
 
-		_initialForce = _initialForce + AdditiveForce;
+		_initialForce = new Vector3(90, 75, 0) + AdditiveForce;
 		_initialForce.x *= wave.x;
 		_initialForce.y *= wave.y;
 		
