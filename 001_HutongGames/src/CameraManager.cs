@@ -144,9 +144,8 @@ public class CameraManager : MonoBehaviour
         _panNormalizedOffset = Vector2.zero;
         _panPositionOffset = Vector2.zero;
 
-        // Needs a target in OnEnable; with targetPlayer still null after AssignTargetPlayer this
-        // throws.
-        _verticalOffset = _cameraInitialTransform.position.y - targetPlayer.position.y; 
+        // With no target yet, the offset is marked unset and computed once a target is found.
+        _verticalOffset = (targetPlayer != null) ? _cameraInitialTransform.position.y - targetPlayer.position.y : float.NaN;
     }
 
     private void Start()
@@ -313,6 +312,11 @@ public class CameraManager : MonoBehaviour
             return;
         }
 
+        if (float.IsNaN(_verticalOffset))
+        {
+            _verticalOffset = _cameraInitialTransform.position.y - targetPlayer.position.y;
+        }
+
         //-----Reset pan translation----
         //remove the current pan translation to get the desired "root" position of the camera
         transform.position -= _panPositionOffset; 
@@ -380,13 +384,13 @@ public class CameraManager : MonoBehaviour
         }
         else
         {
-            float newYRotation = desiredRotation.eulerAngles.y;
+            float newYRotation = Mathf.DeltaAngle(_cameraInitialTransform.rotation.eulerAngles.y, desiredRotation.eulerAngles.y);
             // Angles above 180 become negative so clamping works across 0; 350 becomes -10.
             ClampAngle(ref newYRotation);
 
             float zoneOvershootDirection = ZoneOvershootDirection(strafingLeftBound, strafingRightBound, targetPosition);
-            float minClampAngle = _cameraInitialTransform.rotation.eulerAngles.y;
-            float maxClampAngle = _cameraInitialTransform.rotation.eulerAngles.y;
+            float minClampAngle = 0;
+            float maxClampAngle = 0;
 
             // Only the side the target passes gets extra room; the other limit stays at the rest
             // yaw.
@@ -403,7 +407,7 @@ public class CameraManager : MonoBehaviour
             ClampAngle(ref maxClampAngle);
             newYRotation = Mathf.Clamp(newYRotation, minClampAngle, maxClampAngle);
 
-            desiredRotation = Quaternion.Euler(_cameraInitialTransform.rotation.eulerAngles.x, newYRotation, _cameraInitialTransform.rotation.eulerAngles.z);
+            desiredRotation = Quaternion.Euler(_cameraInitialTransform.rotation.eulerAngles.x, _cameraInitialTransform.rotation.eulerAngles.y + newYRotation, _cameraInitialTransform.rotation.eulerAngles.z);
         }
 
         //Calculate Rotation Damping
