@@ -57,7 +57,7 @@ public class ConsumablePanelUI : ButtonControlledScrollablePanel
             var consumable = Resources.Load<ConsumableItem>(resourcePath);
 
             // Assets flagged ShowInUI false get no button, but they still count in Catalog.
-            if (consumable.ShowInUI == false)
+            if (consumable == null || consumable.ShowInUI == false)
                 continue;
 
             //instantiate
