@@ -4,9 +4,10 @@ public class DestroyProjectileItemAction : FsmStateAction
 {
     public override void OnEnter()
     {
-        // Cleanup is called on a freshly added ProjectileItem, not on one the owner already has.
-        var projectileItem = Owner.AddComponent<ProjectileItem>();
-        projectileItem.Cleanup();
+        // Cleanup is called on the ProjectileItem the owner already has.
+        var projectileItem = Owner.GetComponent<ProjectileItem>();
+        if (projectileItem != null)
+            projectileItem.Cleanup();
 
         Finish();
     }
