@@ -692,6 +692,7 @@ public class FrankCar : MetaInteractionObject
 		// Each click adds 1/20 of the fill, so twenty clicks from any mix of local taps and remote
 		// RPCs complete the catering. Progress is not clamped and can pass 1 if clicks arrive
 		// after completion.
+		bool wasAlreadyFull = foodInteractionProgress >= 1;
 		foodInteractionProgress += (1f / TOTAL_INTERACTIONS_REQUIRED_TO_FILL_FOOD);
 
 		TORBENIADebug.LogWarningFormat("[Frank:c] - Current catering progress is: {0} ", foodInteractionProgress);
@@ -699,7 +700,7 @@ public class FrankCar : MetaInteractionObject
 		UpdateFrankVisuals();
 		UpdateInteractionFill(foodInteractionProgress);
 
-		if (foodInteractionProgress >= 1)
+		if (!wasAlreadyFull && foodInteractionProgress >= 1)
 		{
 			StopInteraction(false);
 
