@@ -25,6 +25,7 @@ namespace HutongGames.PlayMaker.Actions
 		public override void OnEnter()
 		{
 			base.OnEnter();
+			_elapsedTime = 0f;
 			_startPosition = Owner.transform.position;
 			_startRotation = Owner.transform.rotation;
 		}
