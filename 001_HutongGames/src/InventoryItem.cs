@@ -62,9 +62,9 @@ public class InventoryItem : MonoBehaviour
         // the built text is serialised again.
         writer.WriteRawValue(StringifyVersion());
         writer.WritePropertyName("VCAmount");
-        // Written straight, not through ExportDictionary, so a null here becomes null rather than
+        // A null here is written as null rather than
         // {}.
-        writer.WriteValue(VCAmount);
+        if (VCAmount == null) writer.WriteNull(); else ExportDictionary<uint>(writer, VCAmount);
         writer.WritePropertyName("IsStackable");
         writer.WriteValue(IsStackable);
         writer.WritePropertyName("Consumable");

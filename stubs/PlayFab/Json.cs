@@ -78,6 +78,7 @@ namespace PlayFab.Json
         public void WriteValue(float value) { _inner.WriteValue(value); }
         public void WriteValue(bool value) { _inner.WriteValue(value); }
         public void WriteValue(object value) { _inner.WriteValue(value); }
+        public void WriteNull() { _inner.WriteNull(); }
 
         public void Dispose()
         {
