@@ -1528,7 +1528,7 @@ public class LiftyShiftySwityCars : MetaInteractionObject {
 		}
 
 		ShowInteractionBubble(PlaneLoadingOHDLocalPosition, 
-			ShowPlaneUnloadingOHDScene,
+			ShowPlaneLoadingOHDScene,
 			MetaInteractionOHD.OHDType.MiniGame,
 			PlaneLoadingInteractionImage, reset);
 
