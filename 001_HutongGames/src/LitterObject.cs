@@ -33,6 +33,7 @@ public class LitterObject : MonoBehaviour
             // create a duplicate.
             if (_visual != null)
             {
+                this.gameObject.SetActive(true);
                 return;
             }
 
