@@ -27,6 +27,7 @@ public class MaintenanceLiftManager : TORBENIASingleton<MaintenanceLiftManager>
 	#region Private Member Variables
 
 	private Vector3 _myPosition;
+	private Coroutine _animation;
 
 	#endregion // Private Member Variables
 
@@ -48,9 +49,10 @@ public class MaintenanceLiftManager : TORBENIASingleton<MaintenanceLiftManager>
 	/// </summary>
 	public void AnimateUp()
 	{
-		// Nothing stops an up and down coroutine from running together; both write the same cached
+		// Any running up or down coroutine is stopped first; both write the same cached
 		// position.
-		StartCoroutine(AnimatingUp());
+		if(_animation != null) StopCoroutine(_animation);
+		_animation = StartCoroutine(AnimatingUp());
 	}
 
 	/// <summary>
@@ -58,7 +60,8 @@ public class MaintenanceLiftManager : TORBENIASingleton<MaintenanceLiftManager>
 	/// </summary>
 	public void AnimateDown()
 	{
-		StartCoroutine(AnimatingDown());
+		if(_animation != null) StopCoroutine(_animation);
+		_animation = StartCoroutine(AnimatingDown());
 	}
 
 	/// <summary>
