@@ -150,10 +150,6 @@ public class MetaInteractionObject : Photon.PunBehaviour
         // while the object is disabled.
         CommManager.Instance.OnPublicMessageReceived += OnPublicMessageReceived;
         CommManager.Instance.OnPrivateMessageReceived += OnPrivateMessageReceived;
-        // These two handlers are removed in OnDisable but only added in Start, so they stay
-        // detached after a disable and re-enable.
-        AirportManager.Instance.OnPlaneLanding += ResetDataBetweenPlaneLandings;
-        AirportManager.Instance.OnRequestLandingFlowStateMessageStateChange += HandleOnRequestLandingFlowStateMessageStarted;
     }
 
     protected virtual void OnEnable()
@@ -161,6 +157,8 @@ public class MetaInteractionObject : Photon.PunBehaviour
         // Paired with OnDisable; these re-subscribe on every enable.
         ShardManager.OnRoomActivated += OnRoomActivated;
         AirportManager.Instance.OnAirportFlowMessageReceived += CheckIfStateReceived;
+        AirportManager.Instance.OnPlaneLanding += ResetDataBetweenPlaneLandings;
+        AirportManager.Instance.OnRequestLandingFlowStateMessageStateChange += HandleOnRequestLandingFlowStateMessageStarted;
     }
 
     // Update is called once per frame
