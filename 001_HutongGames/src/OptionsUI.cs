@@ -45,9 +45,6 @@ public class OptionsUI : MonoBehaviour
     // Use this for initialization
     void Start ()
     {
-		//Try to reset to correct language
-		LocalisationManager.Instance.CurrentLanguage = SystemLanguage.English.ToString();
-
 		// Get notified when the language is changed.
 		LocalisationManager.Instance.OnLanguageChanged += OnLanguageChanged;
 		RefreshData();
