@@ -571,9 +571,9 @@ public class Plane : Photon.PunBehaviour
             // Only replies for this plane are kept, and only while a request is pending.
             if (_isWaitingForAirportFlowReply && planeStateMessage.PlanePhotonId == PlanePhotonId)
             {
-                // Dictionary.Add throws if the same channel replies twice before the buffer is
+                // A later reply from the same channel replaces the earlier one until the buffer is
                 // cleared.
-                _receivedStates.Add(channel, bytes);
+                _receivedStates[channel] = bytes;
                 CheckIfStateReceived();
             }
         }
