@@ -63,6 +63,7 @@ public class PlayerMovement : Photon.MonoBehaviour
     private Vector3 _pendingMovePosition = Vector3.zero;
     private Action _pendingOnDestinationCallback;
     private Action _pendingOnCloseToDestinationCallback;
+    private bool _pendingLockMovement;
 
     public bool CanMove
     {
@@ -297,6 +298,7 @@ public class PlayerMovement : Photon.MonoBehaviour
                 _pendingMovePosition = newPosition;
                 _pendingOnDestinationCallback = onDestination;
                 _pendingOnCloseToDestinationCallback = onCloseToDestination;
+                _pendingLockMovement = lockMovement;
             }
             else
             {
@@ -340,8 +342,14 @@ public class PlayerMovement : Photon.MonoBehaviour
         // replayed.
         if (_pendingMovePosition != Vector3.zero)
         {
-            SetTargetPosition(_pendingMovePosition, _pendingOnDestinationCallback, _pendingOnCloseToDestinationCallback);
+            if (_pendingLockMovement)
+            {
+                // The stored move set this lock itself, so it is lifted for the replay and set again by it.
+                _movementEnabled = true;
+            }
+            SetTargetPosition(_pendingMovePosition, _pendingOnDestinationCallback, _pendingLockMovement, _pendingOnCloseToDestinationCallback);
             _pendingMovePosition = Vector3.zero;
+            _pendingLockMovement = false;
             _pendingOnDestinationCallback = null;
             _pendingOnCloseToDestinationCallback = null;
         }
