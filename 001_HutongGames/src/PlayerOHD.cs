@@ -39,7 +39,7 @@ public class PlayerOHD : MonoBehaviour
     {
 
         // Camera.main may be null at this point; SetCamera fills it in later.
-        _cameraTransform = Camera.main.transform;
+        _cameraTransform = Camera.main != null ? Camera.main.transform : null;
         this.CheckReferenceSet(PlayerOHDCanvasPrefab);
 
         _view = this.CheckComponentExists<PhotonView>();
