@@ -118,6 +118,7 @@ public class SetSWSNavDestination : FsmStateAction
 	{
 		base.OnExit();
 		_isInit = false;
+		_elapsedTime = 0f;
 		// The mover is cleared and rewound so the next state starts from a clean path.
 		BezierMoveInstance.pathContainer = null;
 		BezierMoveInstance.ResetToStart();
