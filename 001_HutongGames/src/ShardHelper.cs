@@ -18,10 +18,10 @@ public class ShardHelper
 	/// </summary>
 	public static void CreateNewServerIfRequired(ref List<Shard> knownShards)
 	{
-		// Negative when more shards are known than the minimum, so no shards are created for the
-		// minimum; e.g. 5 known gives -2, and one extra for "all full" then nets -1, creating
-		// none.
-		int shardsToCreate = MIN_SERVER_COUNT - knownShards.Count;
+		// Zero when at least the minimum number of shards is known, so no shards are created for the
+		// minimum; e.g. 5 known gives 0, and one extra for "all full" then makes 1, creating
+		// one.
+		int shardsToCreate = System.Math.Max(0, MIN_SERVER_COUNT - knownShards.Count);
 		
 		if (shardsToCreate > 0)
 		{
