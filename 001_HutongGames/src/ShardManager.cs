@@ -412,7 +412,7 @@ public class ShardManager : Photon.PunBehaviour
         
         foreach (TorbeniaRoom torbeniaRoom in TorbeniaRooms.Values.Where(torbeniaRoom => torbeniaRoom.ShardName == targetShardName))
         {
-            targetRooms.Add(torbeniaRoom.RoomName,torbeniaRoom);
+            targetRooms[torbeniaRoom.RoomName] = torbeniaRoom;
         }
 
         SceneConstants.Scene[] preferredScenes = {SceneConstants.Scene.Workshop, SceneConstants.Scene.ControlRoom, SceneConstants.Scene.Airfield,SceneConstants.Scene.Warehouse,SceneConstants.Scene.Store, SceneConstants.Scene.Office};
