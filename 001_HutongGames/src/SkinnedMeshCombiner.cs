@@ -301,11 +301,11 @@ public class SkinnedMeshCombiner : MonoBehaviour
             {
                 var currentTexture = currentSharedMaterial.mainTexture as Texture2D;
                 materialTextures.Add(currentTexture);
-            }
 
-            if (currentSharedMaterial.HasProperty(MASK_TEXTURE_SHADER_PROPERTY_NAME))
-            {
-                materialMaskTextures.Add(currentSharedMaterial.GetTexture(MASK_TEXTURE_SHADER_PROPERTY_NAME) as Texture2D);
+                if (currentSharedMaterial.HasProperty(MASK_TEXTURE_SHADER_PROPERTY_NAME))
+                {
+                    materialMaskTextures.Add(currentSharedMaterial.GetTexture(MASK_TEXTURE_SHADER_PROPERTY_NAME) as Texture2D);
+                }
             }
 
             // Store information about this verticie.
@@ -322,8 +322,7 @@ public class SkinnedMeshCombiner : MonoBehaviour
         // Create a texture.
         var packedTexture = new Texture2D(1024, 512);
         // Pack rects come back in the order of materialTextures, one per renderer with a texture;
-        // the UV loop below indexes them by renderer, so a renderer without a main texture shifts
-        // every later part onto the wrong rect.
+        // the UV loop below advances through them only for renderers that have a main texture.
         var packedUVs = packedTexture.PackTextures(materialTextures.ToArray(), 0);
 
         // The previous packed textures are destroyed before replacement, so repeated merges do not
@@ -355,6 +354,12 @@ public class SkinnedMeshCombiner : MonoBehaviour
         foreach (var currentSkinnedMeshRenderer in skinnedMeshRenderers.Values)
         {
             var currentUV = currentSkinnedMeshRenderer.sharedMesh.uv;
+
+            if (currentSkinnedMeshRenderer.sharedMaterial.mainTexture == null)
+            {
+                uvIndex += currentUV.Length;
+                continue;
+            }
 
             for (var j = 0; j < currentUV.Length; j++)
             {
