@@ -94,7 +94,6 @@ public class SmartphoneUI : MonoBehaviour
     private void FriendsToggleCallback(bool state)
     {
         ShowFriendLanyard(false);
-        if (!state) FriendsRectTransform.gameObject.SetActive(false);
         if (state)
         {
             // Friends opens only for approved accounts; otherwise the parental approval notice is
@@ -107,6 +106,10 @@ public class SmartphoneUI : MonoBehaviour
             {
                 ShowFeatureUnavailable(true);
             }
+        }
+        else
+        {
+            FriendsRectTransform.gameObject.SetActive(false);
         }
     }
 
