@@ -7,10 +7,15 @@ using HutongGames.PlayMaker;
 public class StellaResetAngleAction : FsmStateAction
 {
     /// <summary>
-    /// Counts down from 0.5 seconds and is never reset, so reusing the action finishes on the first
-    /// update.
+    /// Counts down from 0.5 seconds and is reset each time the state is entered.
     /// </summary>
     float _timeToWait = 0.5f;
+
+    public override void OnEnter()
+    {
+        base.OnEnter();
+        _timeToWait = 0.5f;
+    }
 
     public override void OnUpdate()
     {
