@@ -24,7 +24,13 @@ public class TORBENIAWaitAction : FsmStateAction
 
         _timer.OnTick += OnTickEvent;
 
-        _timer.OnCompletion = OnCompletionEvent;
+        var timer = _timer;
+
+        _timer.OnCompletion = () =>
+        {
+            if (timer == _timer) OnCompletionEvent();
+            else Object.Destroy(timer.gameObject);
+        };
 
         _timer.Init();
     }
