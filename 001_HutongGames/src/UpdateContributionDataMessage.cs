@@ -36,9 +36,11 @@ public class UpdateContributionDataMessage : CommMessageBase
         var serializedCountedArray = new byte[serializedCountedArrayLen];
         Array.Copy(bytes, currStartIndex, serializedCountedArray, 0, serializedCountedArrayLen);
 
-        // The index passed in is the offset into the whole message, while the buffer starts at
-        // zero. The returned value is whatever the deserializer leaves in currStartIndex.
-        airportExpansionVotingOptions = (AirportExpansionVotingType[])AirportExpansionVotingType.DeserializeAirportExpansion(serializedCountedArray, ref currStartIndex);
+        // The index passed in is an offset into the zero-based copy; the bytes it advances by are
+        // added to currStartIndex, which is then returned.
+        var arrayIndex = 0;
+        airportExpansionVotingOptions = (AirportExpansionVotingType[])AirportExpansionVotingType.DeserializeAirportExpansion(serializedCountedArray, ref arrayIndex);
+        currStartIndex += arrayIndex;
 
 
         return currStartIndex;
