@@ -42,7 +42,7 @@ public class VendingMachineUIManager : BaseStoreUIManager
 			{
 				_instance = value;
 			}
-			else
+			else if (_instance != value)
 			{
 				// A second instance has its GameObject destroyed immediately; the first one stays.
 				DestroyImmediate(value.gameObject);
