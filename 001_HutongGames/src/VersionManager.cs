@@ -371,7 +371,7 @@ public class VersionManager : MonoBehaviour
             {
                 string line = string.Empty;
                 // Version has to be in the custom data to be saved.
-                Dictionary<string, string> itemCustomData = JsonConvert.DeserializeObject<Dictionary<string, string>>(item.CustomData);
+                Dictionary<string, string> itemCustomData = string.IsNullOrEmpty(item.CustomData) ? null : JsonConvert.DeserializeObject<Dictionary<string, string>>(item.CustomData);
                 if (itemCustomData != null && itemCustomData.ContainsKey(VERSION_CATALOG_CUSTOM_DATA_STRING))
                 {
                     // One line per item, pipe-separated; e.g. item "Hat01", class "Crowns", name
@@ -402,6 +402,7 @@ public class VersionManager : MonoBehaviour
     private void GetStoreData()
     {
         _state = VersionManagerState.GettingStoreData;
+        _cachedStores.Clear();
 
         // All store requests go out at once and may return in any order; completion is counted in
         // the success handler.
