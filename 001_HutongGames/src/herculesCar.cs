@@ -788,7 +788,7 @@ public class HerculesCar : MetaInteractionObject
     {
         TORBENIADebug.Log("[Hercules:y] - Finished tow out");
 
-        // Plane starts following again.
+        // Plane stops following (root motion off) and stays where the tow left it for takeoff.
         AirportManager.Instance.CurrentActivePlane.StartFollowing(false);
         AirportManager.Instance.UpdateActivePlaneState(PlaneState.ReadyForTakeoff);
 
