@@ -153,13 +153,13 @@ namespace TORBENIA.Airside.UnityCommonCode.Managers
         {
             if (isSuccessful)
             {
-                // The log text is used as a format string, so braces in a URL or message can make
-                // the call throw.
-                Debug.LogFormat(log);
+                // The log text is written as-is, so braces in a URL or message are logged
+                // literally.
+                Debug.Log(log);
             }
             else
             {
-                Debug.LogErrorFormat(log);
+                Debug.LogError(log);
             }
         }
 
