@@ -53,7 +53,7 @@ public class StoreUIManager : BaseStoreUIManager
 			{
 				_instance = value;
 			}
-			else
+			else if (_instance != value)
 			{
 				DestroyImmediate(value.gameObject);
 			}
