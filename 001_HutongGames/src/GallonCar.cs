@@ -653,6 +653,7 @@ public class GallonCar : MetaInteractionObject
 
     private void IncrementFuellingClick(bool shouldSendRPC)
     {
+        if (_fuellingInteractionProgress >= 1f) return;
         // Each tap, local or received by RPC, adds one twentieth, so twenty taps reach 1. Float
         // addition may land slightly off 1 after twenty steps, which is why completion tests use
         // >= 1 and the stop sets progress to exactly 1.

@@ -1012,6 +1012,7 @@ public class LiftyShiftySwityCars : MetaInteractionObject {
 	
 	void IncrementMaintenanceClick(bool shouldSendRPC)
 	{		
+		if(_maintenanceInteractionProgress >= 1.0f) return;
 		_maintenanceInteractionProgress += 0.05f;
 		TORBENIADebug.LogWarningFormat ("[LSS:o] - Current lss maintenance progress is: {0} ", 
 			_maintenanceInteractionProgress);
@@ -1032,6 +1033,7 @@ public class LiftyShiftySwityCars : MetaInteractionObject {
 
 	void IncrementRefuellingClick(bool shouldSendRPC)
 	{		
+		if(_refuellingInteractionProgress >= 1.0f) return;
 		_refuellingInteractionProgress += 0.05f;
 		TORBENIADebug.LogWarningFormat ("[LSS:o] - Current re-fuelling progress is: {0} ", 
 			_refuellingInteractionProgress); 
