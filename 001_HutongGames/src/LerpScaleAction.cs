@@ -57,6 +57,16 @@ public class LerpScaleAction : FsmStateAction
         _timer.Init();
     }
 
+    public override void OnExit()
+    {
+        // A state left before its lerp is over takes its timer along, so the old timer cannot
+        // scale the object or end the next visit.
+        if (_timer != null)
+        {
+            UnityEngine.Object.Destroy(_timer);
+        }
+    }
+
     /// <summary>
     /// On Tick, interpolate till we reach target.
     /// </summary>
