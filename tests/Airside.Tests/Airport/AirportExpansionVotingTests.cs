@@ -59,6 +59,8 @@ namespace Airside.Tests.Airport
             // Joining the room fetches the vote: the first three open options, in the board's order.
             Assert.True(World.WaitUntil(() => _board.State == AirportExpansionVotingUI.VotingUIState.InProgress, 2f));
             Assert.Equal(new[] { "EmergencyBuilding01", "EntranceLobby", "Hangar01" }, CardNames);
+            World.Wait(1.1f);
+            Assert.Equal(1f, _board.votingInProgressUIElement.alpha);
             int points = PlayerDataManager.Instance.AirportPoints;
             Assert.True(points > 0);
             Assert.True(_cards[0].contributeButton.gameObject.activeSelf);

@@ -42,6 +42,11 @@ namespace Airside.Tests.Social
             Assert.Equal(SceneConstants.Shard.Delta, shards.Last().ShardName);
             Assert.Equal(SceneConstants.Shard.Delta, ShardHelper.GetPreferredShard(shards).ShardName);
 
+            // More than three known, all full: still one more.
+            List<Shard> many = Shards(SceneConstants.Shard.Alpha, 0.8f, SceneConstants.Shard.Bravo, 0.9f, SceneConstants.Shard.Charlie, 1f, SceneConstants.Shard.Delta, 1f);
+            ShardHelper.CreateNewServerIfRequired(ref many);
+            Assert.Equal(SceneConstants.Shard.Echo, ShardHelper.GetPreferredShard(many).ShardName);
+
             // Friends come first: the shard with the most of them.
             shards[0].FriendsOnShard = 1;
             shards[2].FriendsOnShard = 2;

@@ -86,10 +86,12 @@ namespace Airside.Tests.Social
         [Fact]
         public void PlayerHangarIsJoinedOnTheShardThatHostsItThenTheMinigame()
         {
-            // Another player's hangar is open on Bravo before this player connects.
+            // Two other players' hangars are open on Bravo before this player connects.
             PhotonServer.AddRemotePlayer("Live_Bravo_MyHangar@B0B", "Owner", "B0B", new RoomOptions { maxPlayers = 20 });
+            PhotonServer.AddRemotePlayer("Live_Bravo_MyHangar@C0C", "Other", "C0C", new RoomOptions { maxPlayers = 20 });
             Game.Boot();
             Game.NewGuestIntoRoom();
+            Assert.Equal(SceneConstants.Scene.Workshop, ShardManager.Instance.GetPreferredRoom(SceneConstants.Shard.Bravo));
 
             new GameObject("Hangars").AddComponent<MyHangarManager>().GoToPlayerHangar("B0B");
             Assert.True(Arrived("Live_Bravo_MyHangar@B0B", "MyHangar"));

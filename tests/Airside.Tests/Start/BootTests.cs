@@ -77,7 +77,7 @@ namespace Airside.Tests.Start
             RegisterGuest();
 
             var answers = new Dictionary<string, string>();
-            foreach (string remote in new[] { "1.0.10", "1.1.0", "2.0.0", "1.0", "v1.0.0" })
+            foreach (string remote in new[] { "0.9.12", "1.0.10", "1.1.0", "2.0.0", "1.0", "v1.0.0" })
             {
                 string answer = null;
                 PlayFabServer.SetTitleData("ApplicationVersion", remote);
@@ -86,6 +86,8 @@ namespace Airside.Tests.Start
                 answers[remote] = answer;
             }
 
+            // A second run through the stores answers too.
+            Assert.Equal("ok", answers["0.9.12"]);
             Assert.Equal("WrongApplicationVersion", answers["1.0.10"]);
             Assert.Equal("WrongApplicationVersion", answers["1.1.0"]);
             Assert.Equal("WrongApplicationVersion", answers["2.0.0"]);

@@ -80,6 +80,12 @@ namespace Airside.Tests.Vehicles
             Assert.False(Airport.Showing(Airport.BubbleOf(frank)));
             Assert.Equal(MetaInteractionsManager.MetaInteraction.FrankFoodInteraction, peer.Public<MetaInteractionMessage>().Single().MetaInteraction);
             Assert.True(World.WaitUntil(() => Airport.ServerCoins() == coins + 100, 5f));
+
+            // Another player's tap that arrives after the catering is full completes nothing again.
+            PhotonPlayer friend = PhotonServer.AddRemotePlayer(PhotonNetwork.room.name, "Friend", "F1");
+            PhotonServer.RpcFromRemotePlayer(friend, frank.GetComponent<PhotonView>(), "FrankFoodInteractionRPC");
+            World.Wait(0.3f);
+            Assert.Single(peer.Public<MetaInteractionMessage>());
         }
 
         [Fact]
