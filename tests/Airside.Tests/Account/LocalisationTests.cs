@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Account
 {
-    /// <summary>Job 8: localisation (LocalisationManager over the terms sheet, Localise labels).</summary>
+    /// <summary>Localisation (LocalisationManager over the terms sheet, Localise labels).</summary>
     [Collection("Engine")]
     public class LocalisationTests : IDisposable
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Airside.Tests.Account
 {
-    /// <summary>Job 7: the options in the phone: language, credits, Google account linking, volumes.</summary>
+    /// <summary>The options in the phone: language, credits, Google account linking, volumes.</summary>
     [Collection("Engine")]
     public class OptionsTests : IDisposable
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Airside.Tests.Account
 {
-    /// <summary>Job 5: parental approval (time-up deletion, reminders, feature warnings, math gate).</summary>
+    /// <summary>Parental approval (time-up deletion, reminders, feature warnings, math gate).</summary>
     [Collection("Engine")]
     public class ParentalApprovalTests : IDisposable
     {

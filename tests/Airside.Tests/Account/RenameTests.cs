@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Account
 {
-    /// <summary>Job 6: the rename a parent's answer asks for (ChangeNameUI, PlayerDataManager.RenameUser).</summary>
+    /// <summary>The rename a parent's answer asks for (ChangeNameUI, PlayerDataManager.RenameUser).</summary>
     [Collection("Engine")]
     public class RenameTests : IDisposable
     {

@@ -6,7 +6,7 @@ using States = AirportExpansionVotingManager.VotingOptionStates;
 
 namespace Airside.Tests.Airport
 {
-    /// <summary>Job 22: the airport expansion voting board in a room.</summary>
+    /// <summary>The airport expansion voting board in a room.</summary>
     [Collection("Engine")]
     public class AirportExpansionVotingTests : GameTest
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Airside.Tests.Airport
 {
-    /// <summary>Job 18: the landing flow of the airport, from the program's start.</summary>
+    /// <summary>The landing flow of the airport, from the program's start.</summary>
     [Collection("Engine")]
     public class LandingFlowTests : GameTest
     {

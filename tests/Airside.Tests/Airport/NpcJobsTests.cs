@@ -9,7 +9,7 @@ using Tilly = TillyController.TillyInteraction;
 
 namespace Airside.Tests.Airport
 {
-    /// <summary>Job 18: Andy's and Tilly's job queues, their FSM actions, and Roger's lines about them.</summary>
+    /// <summary>Andy's and Tilly's job queues, their FSM actions, and Roger's lines about them.</summary>
     [Collection("Engine")]
     public class NpcJobsTests : GameTest
     {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Airside.Tests.Airport
 {
-    /// <summary>Job 18: the airfield gates a vehicle's FSM opens on its way.</summary>
+    /// <summary>The airfield gates a vehicle's FSM opens on its way.</summary>
     [Collection("Engine")]
     public class OpenGateTests : GameTest
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Airport
 {
-    /// <summary>Job 18: passengers leave and board the plane on the airfield while Stella's door is open.</summary>
+    /// <summary>Passengers leave and board the plane on the airfield while Stella's door is open.</summary>
     [Collection("Engine")]
     public class PassengersTests : GameTest
     {

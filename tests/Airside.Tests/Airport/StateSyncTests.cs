@@ -6,7 +6,7 @@ using Andy = AndyController.AndyInteraction;
 
 namespace Airside.Tests.Airport
 {
-    /// <summary>Job 18: a joining player gets the landing flow from the shard's master client.</summary>
+    /// <summary>A joining player gets the landing flow from the shard's master client.</summary>
     [Collection("Engine")]
     public class StateSyncTests : GameTest
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Airside.Tests.Airport
 {
-    /// <summary>Job 21: a player takes a spare part from Tilly's shelf in the warehouse.</summary>
+    /// <summary>A player takes a spare part from Tilly's shelf in the warehouse.</summary>
     [Collection("Engine")]
     public class TillySparePartTests : GameTest
     {

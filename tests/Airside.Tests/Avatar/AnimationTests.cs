@@ -6,7 +6,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 12, animations: gestures reach every copy of an avatar by RPC, as triggers or bools of its
+    /// Animations: gestures reach every copy of an avatar by RPC, as triggers or bools of its
     /// animator, and another player's avatar moves and gestures as its player tells it.
     /// </summary>
     [Collection("Engine")]

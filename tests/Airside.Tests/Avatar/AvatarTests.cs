@@ -6,7 +6,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 12, from the program's start: the avatar appears in the room the player joins, dressed as
+    /// From the program's start: the avatar appears in the room the player joins, dressed as
     /// the player made it, and walks where the player taps.
     /// </summary>
     [Collection("Engine")]

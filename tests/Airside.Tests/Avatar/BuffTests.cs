@@ -6,7 +6,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 13, buffs: a power-up running when the player changes room goes on, for the time it had
+    /// Buffs: a power-up running when the player changes room goes on, for the time it had
     /// left, on the avatar in the next room; one still waiting for its avatar when the connection
     /// drops is saved, and loaded back on the next start.
     /// </summary>

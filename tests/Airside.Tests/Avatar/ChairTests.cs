@@ -8,7 +8,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 12, chairs: the master client hands a chair to one player at a time; a seated player who
+    /// Chairs: the master client hands a chair to one player at a time; a seated player who
     /// taps the floor stands up first, then walks there.
     /// </summary>
     [Collection("Engine")]

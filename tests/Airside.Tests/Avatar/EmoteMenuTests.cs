@@ -8,7 +8,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 13, from the HUD: the emote menu lists the emotes (unlocked by their costume set) and the
+    /// From the HUD: the emote menu lists the emotes (unlocked by their costume set) and the
     /// player's consumables with the uses left; a tap uses one, puts its effect on the avatar and
     /// starts its power-up; a locked one, or one whose slot is busy, says why instead.
     /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 12, footsteps: each step the walk animation marks plays a clip for the floor under the
+    /// Footsteps: each step the walk animation marks plays a clip for the floor under the
     /// avatar and the player's gender, or the clip of a size or zombie power-up while it runs; the
     /// player's own steps are louder than other avatars'.
     /// </summary>

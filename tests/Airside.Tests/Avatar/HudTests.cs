@@ -11,7 +11,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 17, the HUD in the room: the coin and airport point counters (counting up what the
+    /// The HUD in the room: the coin and airport point counters (counting up what the
     /// player earns), the bar's buttons unlocked once the player's data is in, the spare-part
     /// indicator, and the phone menu.
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 12, the movement rules the game's scripts rely on: a locked avatar ignores moves, a walk
+    /// The movement rules the game's scripts rely on: a locked avatar ignores moves, a walk
     /// reports when close and when there, a lock stops the walk, and a forced turn reports its end.
     /// </summary>
     [Collection("Engine")]

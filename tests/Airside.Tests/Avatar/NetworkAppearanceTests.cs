@@ -8,7 +8,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 12, network appearance and name tags: what the player's avatar tells a newcomer, and how
+    /// Network appearance and name tags: what the player's avatar tells a newcomer, and how
     /// another player's avatar (a proxy) takes the look and name its player sends.
     /// </summary>
     [Collection("Engine")]

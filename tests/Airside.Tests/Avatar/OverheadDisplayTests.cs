@@ -5,7 +5,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 12, the display over an avatar: a chat bubble that shows what its player says, holds,
+    /// The display over an avatar: a chat bubble that shows what its player says, holds,
     /// then fades; the store bubble of the item a player looks at; all turned to the camera.
     /// </summary>
     [Collection("Engine")]

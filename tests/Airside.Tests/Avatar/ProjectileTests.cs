@@ -5,7 +5,7 @@ using Xunit;
 namespace Airside.Tests.Avatar
 {
     /// <summary>
-    /// Job 13, projectiles: an emote that launches something holds the avatar and shows a crosshair;
+    /// Projectiles: an emote that launches something holds the avatar and shows a crosshair;
     /// the player's tap aims it (no walk), and the projectile flies there for everyone, then goes.
     /// </summary>
     [Collection("Engine")]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 28: the game's analytics events, sent through AnalyticsManager as the program runs.
+    // The game's analytics events, sent through AnalyticsManager as the program runs.
     [Collection("Engine")]
     public class AnalyticsTests : IDisposable
     {

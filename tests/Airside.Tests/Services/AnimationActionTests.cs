@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 33, the game's animation PlayMaker actions under the FSM stand-in: PlayAnimationStateAction,
+    // The game's animation PlayMaker actions under the FSM stand-in: PlayAnimationStateAction,
     // StopAnimationStateAction (through the character's AnimationHandler) and SetTriggerAnimatorAction.
     [Collection("Engine")]
     public class AnimationActionTests

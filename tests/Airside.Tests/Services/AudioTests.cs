@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 27: sounds the game plays through Master Audio, the mixer fade around room changes
+    // Sounds the game plays through Master Audio, the mixer fade around room changes
     // (AudioManager) and the DJ scratch on the music pitch (ScratchMusicOnDrag).
     [Collection("Engine")]
     public class AudioTests : IDisposable

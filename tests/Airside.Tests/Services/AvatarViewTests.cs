@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 31: the avatar previews: the offscreen preview avatar and its camera (TemporaryAvatarViewManager,
+    // The avatar previews: the offscreen preview avatar and its camera (TemporaryAvatarViewManager,
     // the logged-in view), and the player's own face and lanyard cameras (FaceAvatarView, LanyardAvatarView).
     [Collection("Engine")]
     public class AvatarViewTests : IDisposable

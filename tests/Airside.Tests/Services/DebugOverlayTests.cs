@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 32: the debug overlay (DebugUIManager), drawn by the OnGUI pass.
+    // The debug overlay (DebugUIManager), drawn by the OnGUI pass.
     [Collection("Engine")]
     public class DebugOverlayTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 29: the "come back" reminders LocalNotificationManager keeps on the device.
+    // The "come back" reminders LocalNotificationManager keeps on the device.
     [Collection("Engine")]
     public class LocalNotificationTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 33, the game's navigation PlayMaker actions under the FSM stand-in: NavAgentWarp and
+    // The game's navigation PlayMaker actions under the FSM stand-in: NavAgentWarp and
     // SetAgentDestination, driving a vehicle between the airport's nav targets (NavHelper) across a
     // room change.
     [Collection("Engine")]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 33, the game's chat and network PlayMaker actions on the player's own avatar in a room:
+    // The game's chat and network PlayMaker actions on the player's own avatar in a room:
     // ChatAction, PhotonNetworkInstantiateAction and DestroyProjectileItemAction.
     [Collection("Engine")]
     public class NetworkActionTests : GameTest

@@ -5,7 +5,7 @@ using ItemClass = InventoryHelpers.InventoryItemClass;
 
 namespace Airside.Tests.Services
 {
-    // Job 33, the game's PlayMaker actions on the player's own avatar in a room, as its emote and
+    // The game's PlayMaker actions on the player's own avatar in a room, as its emote and
     // costume objects run them: movement (SetSpeed, SetMovementState, SetRotation, LookAtTarget,
     // SetDestination) and appearance (EquipItem, UnequipItem, OnEquipItemCleanup, SetInvisibility,
     // SetPropVisibility, SetHairColor, SetSkinColor).

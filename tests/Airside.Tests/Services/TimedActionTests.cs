@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 33, the game's timed PlayMaker actions under the FSM stand-in: TORBENIAWaitAction,
+    // The game's timed PlayMaker actions under the FSM stand-in: TORBENIAWaitAction,
     // LerpScaleAction (both on TORBENIAWait timers), StartVFXAction and StopVFXAction.
     [Collection("Engine")]
     public class TimedActionTests

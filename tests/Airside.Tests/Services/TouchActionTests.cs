@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Services
 {
-    // Job 33, the game's touch PlayMaker action under the FSM stand-in: TORBENIAClickAction.
+    // The game's touch PlayMaker action under the FSM stand-in: TORBENIAClickAction.
     [Collection("Engine")]
     public class TouchActionTests : IDisposable
     {

@@ -6,7 +6,7 @@ using W = WarningScreensUI;
 
 namespace Airside.Tests.Services
 {
-    // Job 30: the warning dialog (WarningScreensUI) and the localised error panel (ErrorMessagePanelUI).
+    // The warning dialog (WarningScreensUI) and the localised error panel (ErrorMessagePanelUI).
     [Collection("Engine")]
     public class WarningDialogTests : IDisposable
     {

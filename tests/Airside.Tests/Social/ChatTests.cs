@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Social
 {
-    /// <summary>Job 10: the chat service (channels, typed messages, online status) and chat bubbles.</summary>
+    /// <summary>The chat service (channels, typed messages, online status) and chat bubbles.</summary>
     [Collection("Engine")]
     public class ChatTests : IDisposable
     {

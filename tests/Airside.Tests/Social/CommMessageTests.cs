@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Airside.Tests.Social
 {
-    /// <summary>Job 10: every typed network message and status (the vehicles' state messages of job 19 too) survives the trip through CommUtil.</summary>
+    /// <summary>Every typed network message and status (the vehicles' state messages too) survives the trip through CommUtil.</summary>
     public class CommMessageTests
     {
         [Fact]

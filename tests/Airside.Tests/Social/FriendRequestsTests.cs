@@ -7,7 +7,7 @@ using static Airside.Tests.Social.FriendsPage;
 
 namespace Airside.Tests.Social
 {
-    /// <summary>Job 11: answering friend requests, seeing a friend's profile and joining them, removing a friend.</summary>
+    /// <summary>Answering friend requests, seeing a friend's profile and joining them, removing a friend.</summary>
     [Collection("Engine")]
     public class FriendRequestsTests : IDisposable
     {

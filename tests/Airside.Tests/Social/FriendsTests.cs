@@ -10,7 +10,7 @@ using static Airside.Tests.Social.FriendsPage;
 
 namespace Airside.Tests.Social
 {
-    /// <summary>Job 11: friends (invite by name and its refusals, the lists, account-friend suggestions).</summary>
+    /// <summary>Friends (invite by name and its refusals, the lists, account-friend suggestions).</summary>
     [Collection("Engine")]
     public class FriendsTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Airside.Tests.Social
 {
-    /// <summary>Job 9: the rules shard choice and room names rest on, and the timed scene load.</summary>
+    /// <summary>The rules shard choice and room names rest on, and the timed scene load.</summary>
     [Collection("Engine")]
     public class ShardRulesTests : IDisposable
     {

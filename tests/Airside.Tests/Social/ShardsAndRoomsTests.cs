@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Airside.Tests.Social
 {
-    /// <summary>Job 9: shards and rooms (Photon connect, shard choice, room joins and scene loads, travel).</summary>
+    /// <summary>Shards and rooms (Photon connect, shard choice, room joins and scene loads, travel).</summary>
     [Collection("Engine")]
     public class ShardsAndRoomsTests : IDisposable
     {

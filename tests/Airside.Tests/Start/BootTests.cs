@@ -10,7 +10,7 @@ using static Airside.Tests.Game;
 
 namespace Airside.Tests.Start
 {
-    /// <summary>Job 1: boot, game data and the application version gate.</summary>
+    /// <summary>Boot, game data and the application version gate.</summary>
     [Collection("Engine")]
     public class BootTests : IDisposable
     {

@@ -5,7 +5,7 @@ using static Airside.Tests.Game;
 
 namespace Airside.Tests.Start
 {
-    /// <summary>Job 4: the logged-in screen: parent e-mail, goodie bag, Play.</summary>
+    /// <summary>The logged-in screen: parent e-mail, goodie bag, Play.</summary>
     [Collection("Engine")]
     public class LoggedInTests : IDisposable
     {

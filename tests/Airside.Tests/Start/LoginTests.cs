@@ -6,7 +6,7 @@ using static Airside.Tests.Game;
 
 namespace Airside.Tests.Start
 {
-    /// <summary>Job 2: guest and Google logins, the auto-login toggle, and the chain after a login.</summary>
+    /// <summary>Guest and Google logins, the auto-login toggle, and the chain after a login.</summary>
     [Collection("Engine")]
     public class LoginTests : IDisposable
     {

@@ -9,7 +9,7 @@ using static Airside.Tests.Game;
 
 namespace Airside.Tests.Start
 {
-    /// <summary>Job 3: the character creation wizard, the name check, parental consent, first items.</summary>
+    /// <summary>The character creation wizard, the name check, parental consent, first items.</summary>
     [Collection("Engine")]
     public class NewPlayerTests : IDisposable
     {

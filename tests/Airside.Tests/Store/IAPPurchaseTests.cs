@@ -8,7 +8,7 @@ using Xunit;
 namespace Airside.Tests.Store
 {
     /// <summary>
-    /// Job 15 and issue 9: real-money purchases from the shop's buttons, through the parental math
+    /// Real-money purchases from the shop's buttons, through the parental math
     /// gate, to IAPManager and the app store, which answers unpaid unless the test says otherwise.
     /// </summary>
     [Collection("Engine")]

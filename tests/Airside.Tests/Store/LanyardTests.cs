@@ -6,7 +6,7 @@ using ItemClass = InventoryHelpers.InventoryItemClass;
 namespace Airside.Tests.Store
 {
     /// <summary>
-    /// Job 16: the lanyard's outfit loadouts. Each tab keeps an outfit; switching tabs dresses the
+    /// The lanyard's outfit loadouts. Each tab keeps an outfit; switching tabs dresses the
     /// avatar in the tab's outfit; closing saves the loadouts on the device and the worn outfit on
     /// the server.
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Airside.Tests.Store
 {
     /// <summary>
-    /// Job 14: the coin store and the vending machine, in the room the player stands in: walk up,
+    /// The coin store and the vending machine, in the room the player stands in: walk up,
     /// pick an item, buy it with coins through PlayerDataManager and the PlayFab stand-in.
     /// </summary>
     [Collection("Engine")]

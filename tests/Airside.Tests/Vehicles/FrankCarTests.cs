@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Vehicles
 {
-    /// <summary>Job 19, Frank the catering truck: its FSM, the catering taps, Andy's help, Tilly's repair.</summary>
+    /// <summary>Frank the catering truck: its FSM, the catering taps, Andy's help, Tilly's repair.</summary>
     [Collection("Engine")]
     public class FrankCarTests : GameTest
     {

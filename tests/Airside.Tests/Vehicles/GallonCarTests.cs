@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Vehicles
 {
-    /// <summary>Job 19, Gallon the fuel truck: its FSM, the multi-click fuelling, the break decision, the repair with a spare part.</summary>
+    /// <summary>Gallon the fuel truck: its FSM, the multi-click fuelling, the break decision, the repair with a spare part.</summary>
     [Collection("Engine")]
     public class GallonCarTests : GameTest
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Vehicles
 {
-    /// <summary>Job 19, Hercules the tug: a tap tows the plane in, another tows it out for take-off.</summary>
+    /// <summary>Hercules the tug: a tap tows the plane in, another tows it out for take-off.</summary>
     [Collection("Engine")]
     public class HerculesCarTests : GameTest
     {

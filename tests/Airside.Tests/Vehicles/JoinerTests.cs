@@ -5,7 +5,7 @@ using Xunit;
 namespace Airside.Tests.Vehicles
 {
     /// <summary>
-    /// Job 19, a player joining a shard where another player already runs the airport: the vehicles take
+    /// A player joining a shard where another player already runs the airport: the vehicles take
     /// the state the other player (the master) sends, through the chat service, and go on from there.
     /// </summary>
     [Collection("Engine")]

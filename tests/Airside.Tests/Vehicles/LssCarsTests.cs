@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Vehicles
 {
-    /// <summary>Job 19, Lifty with Shifty and Swifty: the drive to the plane, the baggage game's progress, Tilly's repair.</summary>
+    /// <summary>Lifty with Shifty and Swifty: the drive to the plane, the baggage game's progress, Tilly's repair.</summary>
     [Collection("Engine")]
     public class LssCarsTests : GameTest
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Airside.Tests.Vehicles
 {
-    /// <summary>Job 19, Stella the passenger stairs: disembarking and embarking, the break decision, a repair another player starts.</summary>
+    /// <summary>Stella the passenger stairs: disembarking and embarking, the break decision, a repair another player starts.</summary>
     [Collection("Engine")]
     public class StellaCarTests : GameTest
     {

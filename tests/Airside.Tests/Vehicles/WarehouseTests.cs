@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Airside.Tests.Vehicles
 {
-    /// <summary>Job 20, the warehouse screens: the hose unloads Swifty, the conveyors load it, each ending Lifty's step.</summary>
+    /// <summary>The warehouse screens: the hose unloads Swifty, the conveyors load it, each ending Lifty's step.</summary>
     [Collection("Engine")]
     public class WarehouseTests : GameTest
     {

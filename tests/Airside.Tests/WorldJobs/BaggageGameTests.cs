@@ -9,7 +9,7 @@ using Xunit;
 namespace Airside.Tests.WorldJobs
 {
     /// <summary>
-    /// Job 23, the baggage minigame: a new guest in the Workshop is sent to the minigame room as
+    /// The baggage minigame: a new guest in the Workshop is sent to the minigame room as
     /// Lifty's bubble sends them, plays it, and quits back to the airfield with the coins.
     /// </summary>
     [Collection("Engine")]

@@ -6,7 +6,7 @@ using Xunit;
 namespace Airside.Tests.WorldJobs
 {
     /// <summary>
-    /// Job 26, binoculars and follow: at a lookout the avatar raises its binoculars, turned by the
+    /// Binoculars and follow: at a lookout the avatar raises its binoculars, turned by the
     /// finger within their limits, over the room camera's kept zoom; one object follows another's
     /// pivot (Swifty on Lifty, the plane on Hercules) and is brought to its stand when let go.
     /// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Airside.Tests.WorldJobs
 {
     /// <summary>
-    /// Job 26, the room camera: it follows the avatar inside its strafing bounds, zooms and pans
+    /// The room camera: it follows the avatar inside its strafing bounds, zooms and pans
     /// under the fingers (InputManager), glides to a view and back; Escape asks whether to quit.
     /// </summary>
     [Collection("Engine")]

@@ -8,7 +8,7 @@ using Xunit;
 namespace Airside.Tests.WorldJobs
 {
     /// <summary>
-    /// Job 24, litter: the persistent LitterManager strews litter over a room as it activates; a tap
+    /// Litter: the persistent LitterManager strews litter over a room as it activates; a tap
     /// on a piece walks the avatar to it, picks it up and pays a reward.
     /// </summary>
     [Collection("Engine")]

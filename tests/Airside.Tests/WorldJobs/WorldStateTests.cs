@@ -8,7 +8,7 @@ using Xunit;
 namespace Airside.Tests.WorldJobs
 {
     /// <summary>
-    /// Job 25, the world state of buildings: fetched from the title's cloud script after login, it
+    /// The world state of buildings: fetched from the title's cloud script after login, it
     /// is applied to each room's buildings as the room activates (built, not built, under
     /// construction growing toward its finish time).
     /// </summary>
