@@ -56,7 +56,7 @@ public class BGPowerManager : TORBENIASingleton<BGPowerManager>
 
         for (int i = 0; i < _pooledAmount; i++)
         {
-            GameObject obj = (GameObject)Instantiate(_power);
+            GameObject obj = Instantiate(_power);
             // MapBorders.x and MapBorders.y are used as the two ends of the random horizontal
             // spawn range.
             obj.transform.position = new Vector3(Random.Range(TORBENIASingleton<BGGameManager>.Instance.MapBorders.x, TORBENIASingleton<BGGameManager>.Instance.MapBorders.y), 10, transform.position.z);

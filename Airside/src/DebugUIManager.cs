@@ -292,7 +292,7 @@ public class DebugUIManager : MonoBehaviour
     {
         if (_testCameraInstance == null)
         {
-            _testCameraInstance = Instantiate(TestCameraPrefab) as GameObject;
+            _testCameraInstance = Instantiate(TestCameraPrefab);
         }
         else
         {

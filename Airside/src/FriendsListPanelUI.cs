@@ -227,7 +227,7 @@ public class FriendsListPanelUI : MonoBehaviour
             int offset = size - current;
             for (int i = 0; i < offset; i++)
             {
-                GameObject element = Instantiate(friendsListElementPrefab) as GameObject;
+                GameObject element = Instantiate(friendsListElementPrefab);
                 FriendListBaseElementUI elementUI = element.GetComponent<FriendListBaseElementUI>();
                 elements.Add(elementUI);
                 // The false argument keeps the prefab's local layout values instead of world

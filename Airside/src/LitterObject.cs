@@ -39,7 +39,7 @@ public class LitterObject : MonoBehaviour
 
             GameObject asset = Resources.Load<GameObject>(LITTER_FOLDER + "/" + LitterNames[Random.Range(0, LitterNames.Length)]);
 
-            _visual = GameObject.Instantiate(asset) as GameObject;
+            _visual = GameObject.Instantiate(asset);
             _visual.transform.SetParent(this.transform,false);
             this.gameObject.SetActive(true);
         }

@@ -350,7 +350,7 @@ public class MetaInteractionObject : Photon.PunBehaviour
     /// </summary>
     protected void CreateOHD()
     {
-        MetaInteractionOHDInstance = (MetaInteractionOHD)Instantiate(MetaInteractionOHDPrefab);
+        MetaInteractionOHDInstance = Instantiate(MetaInteractionOHDPrefab);
         MetaInteractionOHDInstance.transform.SetParent(this.transform);
         MetaInteractionOHDInstance.transform.localPosition = _currentOHDLocalPosition;
 

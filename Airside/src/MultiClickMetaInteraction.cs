@@ -77,14 +77,13 @@ public class MultiClickMetaInteraction : Photon.PunBehaviour
             {
                 if (resultsDecoded.ContainsKey(interactionType.ToString()))
                 {
-                    var multiClickType = (MultiClickInteraction) interactionType;
                     // float.Parse uses the current culture, so a decimal comma locale can read
                     // "0.5" differently or throw.
                     var percentage = float.Parse(resultsDecoded[interactionType.ToString()].ToString());
                     var msg = new MultiClickInteractionPercentageMessage()
                     {
                         Percentage = percentage,
-                        MultiClickMetaInteraction = multiClickType
+                        MultiClickMetaInteraction = interactionType
                     };
                     TORBENIADebug.Log($"MultiClickMessage is: {_multiClickInteraction} - {(percentage * 100):F1}%");
                     return msg;

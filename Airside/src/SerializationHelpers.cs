@@ -250,7 +250,7 @@ public static class SerializationHelpers
         for ( int i = 0; i < list.Count; ++i )
         {
             int intValue = list[i].GetHashCode();
-            retVal.AddRange(BitConverter.GetBytes((int)intValue));
+            retVal.AddRange(BitConverter.GetBytes(intValue));
         }
         return retVal.ToArray();
     }

@@ -57,7 +57,7 @@ public class TemporaryAvatarViewManager : MonoBehaviour
             return;
         }
 
-        _temporaryAvatarInstance = (GameObject)Instantiate(temporaryAvatarPrefab);
+        _temporaryAvatarInstance = Instantiate(temporaryAvatarPrefab);
         _temporaryAvatarInstance.name = "AvatarViewTemporaryAvatar";
         _temporaryAvatarInstance.layer = LayerMask.NameToLayer(LayerName.TemporaryAvatarUI.ToString());
         // The avatar is placed far from the playable area so it stays out of the normal scene.
