@@ -150,9 +150,8 @@ public class BGGameManager : TORBENIASingleton<BGGameManager> {
 	}
 
 	public void IncrementGamePoints(int points) {
-		int pointsToAdd = points;
-		_gamePoints += pointsToAdd;
-		TORBENIASingleton<BGUIManager>.Instance.CreatePointsUI(pointsToAdd);
+		_gamePoints += points;
+		TORBENIASingleton<BGUIManager>.Instance.CreatePointsUI(points);
 		DarkTonic.MasterAudio.MasterAudio.PlaySound3DAndForget(SoundNames.AA_Coin_Get_Mario_Style.ToString(),transform) ;
 
 		if(OnPointsChange != null){

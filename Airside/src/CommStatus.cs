@@ -25,8 +25,7 @@ public class CommStatusBase
 
     public virtual byte[] Serialize()
     {
-        var bytes = BitConverter.GetBytes((int)Type);
-        return bytes;
+        return BitConverter.GetBytes((int)Type);
     }
 
     protected virtual int Deserialize(byte[] bytes)

@@ -253,9 +253,8 @@ public class PassengersController : MonoBehaviour
         }
 
         _enabledPassengers.Add(nextIndex, _allPassengers[nextIndex]);
-        var randomPassenger = _allPassengers[nextIndex];
 
-        return randomPassenger;
+        return _allPassengers[nextIndex];
     }
 
     private void AnimateNextPassenger()

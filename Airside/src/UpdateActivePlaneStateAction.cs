@@ -19,8 +19,7 @@ public class UpdateActivePlaneStateAction : FsmStateAction
     public override void OnEnter()
     {
         // Sets the state on whichever plane is active at entry, then finishes in the same frame.
-        Plane CurrentPlane = AirportManager.Instance.CurrentActivePlane;
-        CurrentPlane.CurrentPlaneState = StateToUpdate;
+        AirportManager.Instance.CurrentActivePlane.CurrentPlaneState = StateToUpdate;
         Finish();
     }
 }

@@ -22,9 +22,7 @@ public class UpdateContributionDataMessage : CommMessageBase
 
         var data = AirportExpansionVotingType.SerializeAirportExpansion(airportExpansionVotingOptions);
 
-        baseData = baseData.Concat(data).ToArray();
-
-        return baseData;
+        return baseData.Concat(data).ToArray();
     }
 
     protected override int Deserialize(byte[] bytes)
