@@ -80,12 +80,12 @@ public class AirportExpansionVotingUI : MonoBehaviour
         
         // The layout code assumes exactly three option cards. The message reports the child count,
         // which can differ from the number of cards found.
-        if (_votingInProgressOptions.Count != 3)
+        if (_votingInProgressOptions.Count != AirportExpansionVotingManager.AIRPORT_EXPANSION_VOTING_IN_PROGRESS_NUMBER_OPTION)
         {
             throw new System.Exception(
                 string.Format(
                     "AirportExpansionVotingUI.Start: Error in voting setup - expected {0} option(s), found {1} option(s)",
-                    3,
+                    AirportExpansionVotingManager.AIRPORT_EXPANSION_VOTING_IN_PROGRESS_NUMBER_OPTION,
                     votingInProgressUIElement.transform.childCount
                 )
             );
@@ -170,7 +170,7 @@ public class AirportExpansionVotingUI : MonoBehaviour
     {
 		int optionIndex = 0;
 		// Anything beyond three options is ignored. Cards past the count are hidden.
-		int numberOfOptionToShow = Mathf.Min(3, activeVotingOptions.Count);
+		int numberOfOptionToShow = Mathf.Min(AirportExpansionVotingManager.AIRPORT_EXPANSION_VOTING_IN_PROGRESS_NUMBER_OPTION, activeVotingOptions.Count);
 		foreach (var optionUI in _votingInProgressOptions)
         {
 			if (optionIndex < numberOfOptionToShow)

@@ -338,7 +338,7 @@ public class AndyController : NPCController
                 }
                 TORBENIADebug.Log($"[Andy-c] InJob: {InJob} -> {CurrentJob} - Job list: {_joblist.Count}");
             }
-            yield return new WaitForSeconds(5f);
+            yield return new WaitForSeconds(TIME_TO_ITERATE_JOB_QUEUE);
         }
     }
 

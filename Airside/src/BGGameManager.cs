@@ -180,7 +180,7 @@ public class BGGameManager : TORBENIASingleton<BGGameManager> {
 
 	int GetTotalAPEarnt() {
 		// One AP for every 10 coins, rounded down. Example 57 coins gives 5 AP.
-		return (int)(GamePoints * 0.1f);
+		return (int)(GamePoints * BGConstants.POINT_TO_AP_MULTIPLIER);
 	}
 
 	private void UpdatePoints() {

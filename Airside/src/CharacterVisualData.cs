@@ -105,7 +105,7 @@ public class CharacterVisualData
         }
         else
         {
-            characterGender = CharacterGender.Male;
+            characterGender = DEFAULT_GENDER;
             TORBENIADebug.LogWarning("CharacterVisualData.UpdateGenderData() - No gender data found - set Default.");
         }
     }

@@ -166,7 +166,7 @@ public class FrankCar : MetaInteractionObject
 		{
 			// When the animation time runs out, the interaction ends and grants
 			// COINS_TO_ADD_PER_CLICK only if this player clicked.
-			StopInteraction(InteractionWasClicked, 0, COINS_TO_ADD_PER_CLICK);
+			StopInteraction(InteractionWasClicked, AIRPORT_POINTS_TO_ADD_PER_CLICK, COINS_TO_ADD_PER_CLICK);
 		}
 
 		UpdateInteractionFill(Mathf.Lerp(0f, 1f, ElapsedInteractionAnimationTime / TimeToAllowInteraction));

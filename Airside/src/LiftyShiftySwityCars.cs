@@ -1013,7 +1013,7 @@ public class LiftyShiftySwityCars : MetaInteractionObject {
 	void IncrementMaintenanceClick(bool shouldSendRPC)
 	{		
 		if(_maintenanceInteractionProgress >= 1.0f) return;
-		_maintenanceInteractionProgress += 0.05f;
+		_maintenanceInteractionProgress += 1f / TOTAL_INTERACTIONS_REQUIRED_FOR_MAINTENANCE;
 		TORBENIADebug.LogWarningFormat ("[LSS:o] - Current lss maintenance progress is: {0} ", 
 			_maintenanceInteractionProgress);
 
@@ -1034,7 +1034,7 @@ public class LiftyShiftySwityCars : MetaInteractionObject {
 	void IncrementRefuellingClick(bool shouldSendRPC)
 	{		
 		if(_refuellingInteractionProgress >= 1.0f) return;
-		_refuellingInteractionProgress += 0.05f;
+		_refuellingInteractionProgress += 1f / TOTAL_INTERACTIONS_REQUIRED_TO_REFUEL;
 		TORBENIADebug.LogWarningFormat ("[LSS:o] - Current re-fuelling progress is: {0} ", 
 			_refuellingInteractionProgress); 
 

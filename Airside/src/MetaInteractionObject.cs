@@ -452,7 +452,7 @@ public class MetaInteractionObject : Photon.PunBehaviour
     {
         if (CurrentScene == ShardManager.Instance.DestinationScene)
         {
-            TORBENIADebug.Log(string.Format("Updating sound levels on {0} to {1}.", this.name, 1f));
+            TORBENIADebug.Log(string.Format("Updating sound levels on {0} to {1}.", this.name, VolumeOnSameScene));
             for (int i = 0; i < _playlistControllers.Length; i++)
             {
                 if (_playlistControllers[i].ControllerIsReady)

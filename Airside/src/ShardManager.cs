@@ -254,7 +254,7 @@ public class ShardManager : Photon.PunBehaviour
         }
 
         // Wait for shards populations to come in then connect to least populated room found
-        yield return new WaitForSeconds(3f);
+        yield return new WaitForSeconds(ShardHelper.TIME_TO_WAIT_SERVERS_RESPONSE);
 
         ShardHelper.UpdateFriendsStatusOnShard(KnownShards);
         ShardHelper.CreateNewServerIfRequired(ref KnownShards);

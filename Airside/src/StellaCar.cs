@@ -125,7 +125,7 @@ public class StellaCar : MetaInteractionObject
         // without a reward.
         if (ElapsedInteractionAnimationTime > TimeToAllowInteraction)
         {
-            StopInteraction(InteractionWasClicked, 0, CoinsToAddPerClick);
+            StopInteraction(InteractionWasClicked, AirportPointsToAddPerClick, CoinsToAddPerClick);
         }
 
         // Lerp clamps its factor, so the fill stays between 0 and 1 even on the frame that
