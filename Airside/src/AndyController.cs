@@ -49,9 +49,9 @@ public class AndyController : NPCController
         public NavHelper.WayPointsPath TrunkPathTo;
         public NavHelper.WayPointsPath TrunkPathBack;
 
-        public AndyJobDestinations(Transform andyPath, NavHelper.WayPointsPath trunkPathTo, NavHelper.WayPointsPath trunkPathBack)
+        public AndyJobDestinations(Transform andyAnchorPoint, NavHelper.WayPointsPath trunkPathTo, NavHelper.WayPointsPath trunkPathBack)
         {
-            AndyAnchorPoint = andyPath;
+            AndyAnchorPoint = andyAnchorPoint;
             TrunkPathTo = trunkPathTo;
             TrunkPathBack = trunkPathBack;
         }

@@ -96,8 +96,8 @@ public class AnimationHandler : MonoBehaviour
         {
             ResetTriggers();
 
-            bool inverseState = AnimatorInstance.GetBool(AnimationHelper.SittingBoolHashId);
-            AnimatorInstance.SetBool(AnimationHelper.SittingBoolHashId, !inverseState);
+            bool isSitting = AnimatorInstance.GetBool(AnimationHelper.SittingBoolHashId);
+            AnimatorInstance.SetBool(AnimationHelper.SittingBoolHashId, !isSitting);
         }
         
         if(_triggerParams.ContainsKey(animationType))

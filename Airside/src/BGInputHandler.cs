@@ -126,10 +126,10 @@ public class BGInputHandler : MonoBehaviour
         ray = Camera.main.ScreenPointToRay(screenCoords);
         if (Physics.Raycast(ray, out hit))
         {
-            // Despite the names, these are full 3D distances to each vehicle.
-            var horizontalDistance = Vector3.Distance(BGGameManager.Instance.Lifty.transform.position, hit.point);
-            var verticalDistance = Vector3.Distance(BGGameManager.Instance.Shifty.transform.position, hit.point);
-            if (horizontalDistance < verticalDistance)
+            // Full 3D distances to each vehicle.
+            var liftyDistance = Vector3.Distance(BGGameManager.Instance.Lifty.transform.position, hit.point);
+            var shiftyDistance = Vector3.Distance(BGGameManager.Instance.Shifty.transform.position, hit.point);
+            if (liftyDistance < shiftyDistance)
                 return BGGameManager.Instance.Lifty;
             else
                 return BGGameManager.Instance.Shifty;

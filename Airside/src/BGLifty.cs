@@ -61,9 +61,9 @@ public class BGLifty : BGVehicleControlable {
             _animator.SetTrigger(LiftyDownTriggerHashId);              //just setting animation and publics
             _isScaled = false;
 
-            Vector3 pom = _Collider.size;
-            pom.y = _ScaledDownColliderSize;
-            _Collider.size = pom;
+            Vector3 colliderSize = _Collider.size;
+            colliderSize.y = _ScaledDownColliderSize;
+            _Collider.size = colliderSize;
         }
 
         if (_activePowerup)
@@ -76,9 +76,9 @@ public class BGLifty : BGVehicleControlable {
                 _animator.SetTrigger(LiftyUpTriggerHashId);
                 _isScaled = true;
 
-                Vector3 pom = _Collider.size;
-                pom.y = _ScaledUpColliderSize;
-                _Collider.size = pom;
+                Vector3 colliderSize = _Collider.size;
+                colliderSize.y = _ScaledUpColliderSize;
+                _Collider.size = colliderSize;
             }
 
             // When the timer reaches the limit, the flag turns off and the collider shrinks back

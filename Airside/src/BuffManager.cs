@@ -143,8 +143,8 @@ public class BuffManager : TORBENIASingleton<BuffManager>
             if(emote != null)
             {
                 // The WAITTIME variable is optional; objects without it keep their authored timer.
-                FsmFloat test = emote.FSM.Fsm.GetFsmFloat("WAITTIME");
-                if (test != null)
+                FsmFloat waitTimeVariable = emote.FSM.Fsm.GetFsmFloat("WAITTIME");
+                if (waitTimeVariable != null)
                 {
                     emote.FSM.Fsm.GetFsmFloat("WAITTIME").Value = _buffsRunning[i].WaitTimer;
                 }
@@ -156,8 +156,8 @@ public class BuffManager : TORBENIASingleton<BuffManager>
                 ConsumableItem consumable = buffObject.GetComponent<ConsumableItem>();
                 if (consumable != null)
                 {
-                    FsmFloat test = consumable.FSM.Fsm.GetFsmFloat("WAITTIME");
-                    if (test != null)
+                    FsmFloat waitTimeVariable = consumable.FSM.Fsm.GetFsmFloat("WAITTIME");
+                    if (waitTimeVariable != null)
                     {
                         consumable.FSM.Fsm.GetFsmFloat("WAITTIME").Value = _buffsRunning[i].WaitTimer;
                     }

@@ -141,9 +141,9 @@ public class CharacterBuilder : MonoBehaviour
         }
 
         // If a body item is already equipped, don't load it
-        foreach (var itemID in _skinnedMeshCombiner.equippedBodyItems.Values)
+        foreach (var equippedItemId in _skinnedMeshCombiner.equippedBodyItems.Values)
         {
-            if (string.Compare(itemId, itemID, true) == 0)
+            if (string.Compare(itemId, equippedItemId, true) == 0)
             {
                 return false;
             }

@@ -133,17 +133,17 @@ public class ChatUI : MonoBehaviour
     {
         // One shared pool of items sized to the largest category serves every category; for sizes
         // 4, 9 and 2, nine items are made.
-        int totalNumTerms = 0;
+        int largestCategorySize = 0;
         
         foreach(KeyValuePair<string, List<string>> kvpCategory in LocalisationManager.Instance.Categories)
         {
-            if (kvpCategory.Value.Count > totalNumTerms)
+            if (kvpCategory.Value.Count > largestCategorySize)
             {
-                totalNumTerms = kvpCategory.Value.Count;
+                largestCategorySize = kvpCategory.Value.Count;
             }
         }
 
-        SpawnChatItems(totalNumTerms);
+        SpawnChatItems(largestCategorySize);
         SpawnCategoryItems(LocalisationManager.Instance.Categories);
         
         _isInitialized = true;

@@ -175,7 +175,7 @@ public class FrankCar : MetaInteractionObject
 
 	public void UpdateFrankState(FrankState stateToUpdate)
 	{
-		var pFrankState = CurrentFrankState;
+		var previousFrankState = CurrentFrankState;
 		// Only the GoToBreakingSpot bit carries over from the old state; every other flag is
 		// replaced by stateToUpdate, so flags are not accumulated across calls.
 		var newState = (CurrentFrankState & FrankState.GoToBreakingSpot) // Save the position state.
@@ -183,7 +183,7 @@ public class FrankCar : MetaInteractionObject
 		CurrentFrankState = newState;
 
 
-		TORBENIADebug.LogFormat("[Frank:c] Past State : {0}, Current State : {1}", pFrankState, newState);
+		TORBENIADebug.LogFormat("[Frank:c] Past State : {0}, Current State : {1}", previousFrankState, newState);
 
 		// The branches are checked in this order and only the first matching flag is acted on, so
 		// a state holding several of these flags runs just one handler.
@@ -718,12 +718,12 @@ public class FrankCar : MetaInteractionObject
 
 	private void UpdateFrankVisuals()
 	{
-		float percentComplete = 1 - foodInteractionProgress;
+		float fractionRemaining = 1 - foodInteractionProgress;
 
 		// Each visible catering piece stands for costPerCatering of the fill, and pieces are
 		// hidden from the highest index down as progress rises. With 4 pieces (cost 0.25) and
 		// progress 0.3, 0.7 / 0.25 floors to 2, so only indices 0 and 1 stay shown.
-		int cateringToShow = Mathf.FloorToInt(percentComplete / costPerCatering);
+		int cateringToShow = Mathf.FloorToInt(fractionRemaining / costPerCatering);
 		cateringToShow = Mathf.Clamp(cateringToShow, 0, orderedCatering.Count);
 
 		// Show all catering with an index less than 'cateringToShow'

@@ -876,7 +876,7 @@ public class FriendsManager : MonoBehaviour
 
     private void ProcessNewAccountFriends()
     {
-        List<string> facebookIDsToMatch = new List<string>();
+        List<string> googleIDsToMatch = new List<string>();
         foreach (FriendAccountData friendAccountData in _accountFriends.Values)
         {
             // Only unmatched entries are sent. While a lookup is outstanding their status is still
@@ -885,14 +885,14 @@ public class FriendsManager : MonoBehaviour
             if (friendAccountData.Status != FriendAccountData.FriendAccountStatus.RequirePlayFabId)
                 continue;
 
-            facebookIDsToMatch.Add(friendAccountData.Id);
+            googleIDsToMatch.Add(friendAccountData.Id);
         }
         
-        if (facebookIDsToMatch.Count > 0)
+        if (googleIDsToMatch.Count > 0)
         {
             GetPlayFabIDsFromGoogleIDsRequest googleIDsRequest = new GetPlayFabIDsFromGoogleIDsRequest()
             {
-                GoogleIDs = facebookIDsToMatch
+                GoogleIDs = googleIDsToMatch
             };
 
             PlayFabClientAPI.GetPlayFabIDsFromGoogleIDs(googleIDsRequest, GetPlayFabIDsFromGoogleIDsSuccessCallback, GetPlayFabIDsFromGoogleIDsErrorCallback);
@@ -1492,9 +1492,9 @@ public class FriendsManager : MonoBehaviour
             return;
         }
 
-        string[] declinedFriendsArray = PlayFab.Json.JsonConvert.DeserializeObject<string[]>(invitesResultDict[FRIENDS_MANAGER_UNINVITEDFRIEND_LIST_KEY]);
+        string[] uninvitedFriendsArray = PlayFab.Json.JsonConvert.DeserializeObject<string[]>(invitesResultDict[FRIENDS_MANAGER_UNINVITEDFRIEND_LIST_KEY]);
         List<string> playFabIDsToRemove = new List<string>();
-        foreach (string friendPlayFabID in declinedFriendsArray)
+        foreach (string friendPlayFabID in uninvitedFriendsArray)
         {
             playFabIDsToRemove.Add(friendPlayFabID);
             TORBENIADebug.LogFormat("FriendsManager.UninviteFriendsSuccessCallback - Uninvited friend, sending private message and removing friend: {0}", friendPlayFabID);

@@ -1698,24 +1698,24 @@ public class LiftyShiftySwityCars : MetaInteractionObject {
 			&& 
 			sceneToHandleRequest == ShardManager.Instance.DestinationScene) 
 		{
-			bool receivedReply = false;
+			bool breakDecisionToReply = false;
 
 			if (_lssShouldBreakDecision == DecisionState.DecisionTaken) 
 			{
-				receivedReply = _shouldBreakValueThisFlow;
+				breakDecisionToReply = _shouldBreakValueThisFlow;
 			} 
 			else 
 			{
-				receivedReply = UnityEngine.Random.Range (0f, 1f) < PercentageCarCanBreak;
+				breakDecisionToReply = UnityEngine.Random.Range (0f, 1f) < PercentageCarCanBreak;
 
-				_shouldBreakValueThisFlow = receivedReply;
+				_shouldBreakValueThisFlow = breakDecisionToReply;
 				_lssShouldBreakDecision = DecisionState.DecisionTaken;
 			}
 
 			RequestBoolDecisionReply reply = new RequestBoolDecisionReply()
 			{
 				AirportDecision = AirportDecision.ShouldLssBreak,
-				BoolDecisionReply = receivedReply,
+				BoolDecisionReply = breakDecisionToReply,
 			};
 
 			TORBENIADebug.LogFormat ("I am the MC of {0} - send a reply back. Lss Break: {1}.", 

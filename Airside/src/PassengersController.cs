@@ -270,33 +270,33 @@ public class PassengersController : MonoBehaviour
         nextPassenger.transform.position = _spawnPoint;
         nextPassenger.gameObject.SetActive(true);
 
-        var r = nextPassenger.GetComponent<SWS.splineMove>();
+        var passengerMover = nextPassenger.GetComponent<SWS.splineMove>();
 
         // Only one mode flag is expected; if several are set, the last matching SetPath wins.
         if (_isDisembarking)
         {
-            r.SetPath(_disembarkPathManager);
+            passengerMover.SetPath(_disembarkPathManager);
         }
 
         if (_isEmbarking)
         {
-            r.SetPath(_embarkPathManager);
+            passengerMover.SetPath(_embarkPathManager);
         }
 
         if (_isBGDisembarking)
         {
-            r.SetPath(_disembarkBGPathManager);
+            passengerMover.SetPath(_disembarkBGPathManager);
         }
 
         if (_isBGEmbarking)
         {
-            r.SetPath(_embarkBGPathManager);
+            passengerMover.SetPath(_embarkBGPathManager);
         }
 
         // Leaves only Y free, so passengers turn to face the path but do not tilt.
-        r.lockRotation = DG.Tweening.AxisConstraint.X | DG.Tweening.AxisConstraint.Z | DG.Tweening.AxisConstraint.W;
-        r.speed = Random.Range(PassengersMinSpeed, PassengersMaxSpeed);
-        r.StartMove();
+        passengerMover.lockRotation = DG.Tweening.AxisConstraint.X | DG.Tweening.AxisConstraint.Z | DG.Tweening.AxisConstraint.W;
+        passengerMover.speed = Random.Range(PassengersMinSpeed, PassengersMaxSpeed);
+        passengerMover.StartMove();
     }
 
     #endregion

@@ -57,9 +57,9 @@ public class ServerInstanceUI : MonoBehaviour
 
         // New shards always send the player to the Workshop scene; otherwise the current
         // destination is kept while in a room.
-        bool isAiportServer = ShardManager.Instance.IsANewShard(_shardName);
+        bool isNewShard = ShardManager.Instance.IsANewShard(_shardName);
 
-        if (isAiportServer)
+        if (isNewShard)
         {
             destinationScene = SceneConstants.Scene.Workshop;
         }

@@ -58,18 +58,18 @@ public class SetSpeedAction : FsmStateAction
         // a later state can restore it.
         if (ModifyRunSpeed)
         {
-            float currentRunSpeed;
+            float oldRunSpeed;
             // NewRunSpeed must be assigned when ModifyRunSpeed is on; OldRunSpeed receives the
             // replaced value.
-            _playerMovement.SetRunSpeed(NewRunSpeed.Value, out currentRunSpeed);
-            OldRunSpeed.Value = currentRunSpeed;
+            _playerMovement.SetRunSpeed(NewRunSpeed.Value, out oldRunSpeed);
+            OldRunSpeed.Value = oldRunSpeed;
         }
 
         if (ModifyWalkSpeed)
         {
-            float currentSpeed;
-            _playerMovement.SetWalkSpeed(NewWalkSpeed.Value, out currentSpeed);
-            OldWalkSpeed.Value = currentSpeed;
+            float oldWalkSpeed;
+            _playerMovement.SetWalkSpeed(NewWalkSpeed.Value, out oldWalkSpeed);
+            OldWalkSpeed.Value = oldWalkSpeed;
         }
 
         Finish();

@@ -501,15 +501,15 @@ public class ShardManager : Photon.PunBehaviour
         {            
             TORBENIADebug.Log(string.Format("ShardManager.OnPublicMessageReceived - Sending population in this room: {0}:{1}-{2}", Instance.CurrentShardName,Instance.DestinationScene,Instance.RoomPercentageFull));
 
-            RoomPopulationMessage m = new RoomPopulationMessage
+            RoomPopulationMessage populationMessage = new RoomPopulationMessage
             {
                PercentageFull = RoomPercentageFull,
                Scene = DestinationScene,
                Shard = CurrentShardName
             };
 
-            TORBENIADebug.Log(string.Format("ShardManager.OnPublicMessageReceived() - Sending private message to {0} - {1}", sender, m));
-            CommManager.Instance.SendPrivateMessage(sender, m);
+            TORBENIADebug.Log(string.Format("ShardManager.OnPublicMessageReceived() - Sending private message to {0} - {1}", sender, populationMessage));
+            CommManager.Instance.SendPrivateMessage(sender, populationMessage);
         }
     }
 

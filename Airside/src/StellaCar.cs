@@ -263,8 +263,8 @@ public class StellaCar : MetaInteractionObject
     {
         base.OnPublicMessageReceived(channel, sender, bytes);
 
-        RequestLandingFlowStateMessage rpsMessage = CommUtil.DeserializeMessage<RequestLandingFlowStateMessage>(bytes);
-        if (rpsMessage != null)
+        RequestLandingFlowStateMessage requestMessage = CommUtil.DeserializeMessage<RequestLandingFlowStateMessage>(bytes);
+        if (requestMessage != null)
         {
             // Only the master client answers a state request, and only if it is not itself still
             // waiting for a state reply. This keeps a client that has not synced yet from handing
@@ -438,8 +438,8 @@ public class StellaCar : MetaInteractionObject
         _stellaShouldBreakDecision = DecisionState.None;
 
         // Passengers are force-stopped only when the shard's destination is the Airfield scene.
-        bool hasStoppedPassengers = ShardManager.Instance.DestinationScene == SceneConstants.Scene.Airfield;
-        if (hasStoppedPassengers)
+        bool isInAirfield = ShardManager.Instance.DestinationScene == SceneConstants.Scene.Airfield;
+        if (isInAirfield)
         {
             PassengersController passengerController = FindObjectOfType<PassengersController>();
             if (passengerController != null)
@@ -582,12 +582,12 @@ public class StellaCar : MetaInteractionObject
             _isWaitingForCommMessageReply = true;
             _stellaShouldBreakDecision = DecisionState.WaitingReply;
 
-            RequestDecisionMessage bagsMessage = new RequestDecisionMessage 
+            RequestDecisionMessage decisionRequest = new RequestDecisionMessage 
             {
                 AirportDecision = AirportDecision.ShouldStellaBreak,
                 SceneToReply = SceneConstants.Scene.Airfield
             };
-            CommManager.Instance.SendShardPublicMessage(bagsMessage);
+            CommManager.Instance.SendShardPublicMessage(decisionRequest);
         }
     }
 

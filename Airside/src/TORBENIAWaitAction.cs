@@ -14,11 +14,11 @@ public class TORBENIAWaitAction : FsmStateAction
     public override void OnEnter()
     {
         // Parenting the timer to the owner means it is destroyed along with the owner.
-        var lerpGO = new GameObject { transform = { parent = Owner.transform } };
+        var timerGameObject = new GameObject { transform = { parent = Owner.transform } };
 
-        lerpGO.name = string.Format("TORBENIAWaitTimerFor{0}", Owner.name);
+        timerGameObject.name = string.Format("TORBENIAWaitTimerFor{0}", Owner.name);
 
-        _timer = lerpGO.AddComponent<TORBENIAWait>();
+        _timer = timerGameObject.AddComponent<TORBENIAWait>();
 
         _timer.TimerSpeed = WaitTime.Value;
 

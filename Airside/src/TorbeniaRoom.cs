@@ -75,11 +75,11 @@ public class TorbeniaRoom
         if (scene != roomScene)
             return false;
 
-        string ordinaryRoomPlayerId = GetPlayerRoomPlayerIdFromFullRoomName(fullRoomName);
-        if (string.IsNullOrEmpty(ordinaryRoomPlayerId))
+        string roomPlayerId = GetPlayerRoomPlayerIdFromFullRoomName(fullRoomName);
+        if (string.IsNullOrEmpty(roomPlayerId))
             return false;
 
-        return (string.Compare(playerRoomPlayerID, ordinaryRoomPlayerId, true) == 0);
+        return (string.Compare(playerRoomPlayerID, roomPlayerId, true) == 0);
     }
 
     private static void ParseFullRoomName(string fullRoomName, out SceneConstants.Environment environment, out SceneConstants.Shard shard, out SceneConstants.Scene scene, out string playerRoomPlayerID)

@@ -195,10 +195,10 @@ public class VersionManager : MonoBehaviour
     /// </summary>
     public List<StoreItem> GetCachedStoreInfo(string storeId)
     {
-        List<StoreItem> tmp;
-        _cachedStores.TryGetValue(storeId, out tmp);
+        List<StoreItem> storeItems;
+        _cachedStores.TryGetValue(storeId, out storeItems);
 
-        return tmp;
+        return storeItems;
     }
 
     /// <summary>

@@ -150,20 +150,20 @@ public class WorldStateManager : MonoBehaviour
             // Throws when the state key is missing or names no BuildingStates member.
             var state = (BuildingStateItem.BuildingStates)Enum.Parse(typeof(BuildingStateItem.BuildingStates), stateItemData[BUILDING_STATE_KEY].ToString());
             // Without a TimeToEnable entry the completion time is the moment of parsing.
-            var timeToEnableLocal = DateTime.UtcNow;
+            var timeToEnableUtc = DateTime.UtcNow;
             if (stateItemData.ContainsKey(BUILDING_TIME_TO_ENABLE_KEY))
             {
                 var timeToEnableData = stateItemData[BUILDING_TIME_TO_ENABLE_KEY].ToString();
                 // A string without an offset is read as local time; the stored value is UTC,
                 // matching the UtcNow comparison in WorldStateSceneItem.
-                var timeToEnableUTC = DateTime.Parse(timeToEnableData);
-                timeToEnableLocal = timeToEnableUTC.ToUniversalTime();
+                var parsedTimeToEnable = DateTime.Parse(timeToEnableData);
+                timeToEnableUtc = parsedTimeToEnable.ToUniversalTime();
             }
             var item = new BuildingStateItem()
             {
                 itemId = keyValue.Key,
                 buildingState = state,
-                timetoEnable = timeToEnableLocal
+                timetoEnable = timeToEnableUtc
             };
             // Add throws on a repeated id, aborting the parse.
             _buildingsStateData.Add(keyValue.Key, item);

@@ -24,9 +24,9 @@ public class WorldStateSceneItem : MonoBehaviour
         switch (currentItemState)
         {
             case BuildingStateItem.BuildingStates.InProgress:
-                var currentTIme = (float)(timeToFinishBuilding - System.DateTime.UtcNow).TotalSeconds;
+                var secondsLeft = (float)(timeToFinishBuilding - System.DateTime.UtcNow).TotalSeconds;
                 // t is 1 over seconds left: 10 s gives 0.1; under 1 s, Lerp clamps t to 1, and past the finish time it is 1.
-                objectToEnableInScene.transform.localScale = Vector3.Lerp(new Vector3(.1f, .1f, .1f), _initalScale, currentTIme > 0 ? 1 / currentTIme : 1);
+                objectToEnableInScene.transform.localScale = Vector3.Lerp(new Vector3(.1f, .1f, .1f), _initalScale, secondsLeft > 0 ? 1 / secondsLeft : 1);
             break;
             default:
             break;

@@ -7,10 +7,10 @@ namespace TORBENIA.UnityExtensions
     /// </summary>
     public static class RigidbodyHelpers
     {
-        public static void ResetVelocities(this Rigidbody _rigidBody)
+        public static void ResetVelocities(this Rigidbody rigidbody)
         {
-            _rigidBody.velocity = Vector3.zero;
-            _rigidBody.angularVelocity = Vector3.zero;
+            rigidbody.velocity = Vector3.zero;
+            rigidbody.angularVelocity = Vector3.zero;
         }
     }
 }
