@@ -445,8 +445,7 @@ public static class Program
             {
                 continue;
             }
-            SceneConstants.Scene current = scene;
-            UnityRuntime.RegisterScene(SceneConstants.GetSceneName(scene), () => BuildRoomScene(current));
+            UnityRuntime.RegisterScene(SceneConstants.GetSceneName(scene), () => BuildRoomScene(scene));
         }
     }
 

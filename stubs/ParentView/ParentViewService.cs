@@ -1,4 +1,4 @@
-// Stand-in for the ParentView parental-consent web service that 002's ParentViewManager calls over
+// Stand-in for the ParentView parental-consent web service that AirsideUnityCommonCode's ParentViewManager calls over
 // HTTP: a plain HTTP service on this machine (HttpListener) answering generateinitialrequest,
 // reminderrequest, deleterequest and updateparent with the JSON ParentViewRequestResult and
 // GenerateInitialRequestResult read. Each request is signed as the client signs it (SHA-1 of the URL

@@ -299,7 +299,7 @@ public static class PhotonNetwork
             prefabIds[i] = prefabViews[i].viewID;
             prefabViews[i].viewID = AllocateViewId(owner);
         }
-        GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+        GameObject go = UnityEngine.Object.Instantiate(prefab, position, rotation);
         for (int i = 0; i < prefabViews.Length; i++)
         {
             prefabViews[i].viewID = prefabIds[i];

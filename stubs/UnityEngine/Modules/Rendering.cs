@@ -98,8 +98,7 @@ namespace UnityEngine
 
         internal Mesh Copy()
         {
-            var m = new Mesh { name = name + " Instance", vertexArray = (Vector3[])vertexArray.Clone(), uvArray = (Vector2[])uvArray.Clone(), subMeshCount = subMeshCount, bounds = bounds };
-            return m;
+            return new Mesh { name = name + " Instance", vertexArray = (Vector3[])vertexArray.Clone(), uvArray = (Vector2[])uvArray.Clone(), subMeshCount = subMeshCount, bounds = bounds };
         }
 
         public Vector3[] vertices => (Vector3[])vertexArray.Clone();

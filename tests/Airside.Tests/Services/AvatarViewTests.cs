@@ -21,7 +21,7 @@ namespace Airside.Tests.Services
             Program.Shutdown();
         }
 
-        private static int Layer(LayerName layer)
+        private static int Mask(LayerName layer)
         {
             return LayerMask.GetMask(layer.ToString());
         }
@@ -38,7 +38,7 @@ namespace Airside.Tests.Services
             LoggedInAvatarViewUI view = UIManager.Instance.LoggedInUIInstance.LoggedInAvatarView;
             Assert.Equal(Vector3.one * -1000f, preview.transform.position);
             Assert.Same(view.GetComponent<RawImage>().texture, previewCamera.targetTexture);
-            Assert.Equal(Layer(LayerName.TemporaryAvatarUI), previewCamera.cullingMask);
+            Assert.Equal(Mask(LayerName.TemporaryAvatarUI), previewCamera.cullingMask);
 
             // A drag turns the preview 0.3 degrees a pixel around the avatar, and its release is no tap.
             Vector3 offset = previewCamera.transform.position - preview.transform.position;
@@ -54,7 +54,7 @@ namespace Airside.Tests.Services
             // A tap on the preview takes the player in, like Play.
             Game.Do("click LoggedInUI/LoggedInAvatarView");
             Assert.True(World.WaitUntil(() => ApplicationManager.Instance.ConnectionState == GameConstants.ConnectionState.ConnectedToChannels, 15f));
-            Assert.Equal(0, Camera.main.cullingMask & Layer(LayerName.TemporaryAvatarUI));
+            Assert.Equal(0, Camera.main.cullingMask & Mask(LayerName.TemporaryAvatarUI));
 
             Camera face = PlayerAPI.Instance.FaceAvatarView.Camera;
             Camera lanyard = PlayerAPI.Instance.LanyardAvatarView.Camera;
@@ -62,7 +62,7 @@ namespace Airside.Tests.Services
             Assert.True(face.enabled);
             Assert.Equal(0f, face.backgroundColor.a);
             Assert.False(lanyard.enabled);
-            Assert.Equal(Layer(LayerName.Avatar), lanyard.cullingMask);
+            Assert.Equal(Mask(LayerName.Avatar), lanyard.cullingMask);
         }
 
         [Fact]
