@@ -78,18 +78,14 @@ namespace HutongGames.PlayMaker.Actions
 		public override void Awake()
 		{
 			base.Awake();
-			ShardManager.OnRoomActivated += OnRoomActivated;
 			SetDestinationStateInstance = SetDestinationState.None;
-			ShardManager.OnStartingRoomTransition += OnStartingRoomTransition;
 		}
 
 		public override void OnEnter()
 		{
 			ElapsedTime = 0f;
 			SetDestinationStateInstance = SetDestinationState.None;
-			ShardManager.OnRoomActivated -= OnRoomActivated;
 			ShardManager.OnRoomActivated += OnRoomActivated;
-			ShardManager.OnStartingRoomTransition -= OnStartingRoomTransition;
 			ShardManager.OnStartingRoomTransition += OnStartingRoomTransition;
 			// Init runs once per entry. OnExit clears _inited.
 			if ( !_inited )
