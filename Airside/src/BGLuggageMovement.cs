@@ -14,8 +14,10 @@ public class BGLuggageMovement : MonoBehaviour {
 	/// Base launch and bounce forces in world units, scaled per wave and flipped in left-to-right
 	/// mode.
 	/// </summary>
-	private Vector3 _initialForce = new Vector3(90, 75, 0);
-	private Vector3 _bounceForce = new Vector3(20, 20, 0);
+	private static readonly Vector3 BASE_INITIAL_FORCE = new Vector3(90, 75, 0);
+	private static readonly Vector3 BASE_BOUNCE_FORCE = new Vector3(20, 20, 0);
+	private Vector3 _initialForce;
+	private Vector3 _bounceForce;
 	private Rigidbody _rigidbody;
 	private int _bounceCount;
 	private BGBaggage _baggage;
@@ -38,14 +40,14 @@ public class BGLuggageMovement : MonoBehaviour {
 
 		// These fields are rebuilt from their base values in OnEnable, so a re-enabled pooled bag
 		// applies AdditiveForce, the bonus force and the wave multipliers only once.
-		_bounceForce = new Vector3(20, 20, 0) + AdditiveForce;
+		_bounceForce = BASE_BOUNCE_FORCE + AdditiveForce;
 		_bounceForce.x += TORBENIASingleton<BGGameManager>.Instance.BonusForce;
 		Vector2 wave = TORBENIASingleton<BGLuggageManager>.Instance.GetWaveVariance();
 
 		_bounceForce.x *= wave.x;
 		_bounceForce.y *= wave.y;
 
-		_initialForce = new Vector3(90, 75, 0) + AdditiveForce;
+		_initialForce = BASE_INITIAL_FORCE + AdditiveForce;
 		_initialForce.x *= wave.x;
 		_initialForce.y *= wave.y;
 		
