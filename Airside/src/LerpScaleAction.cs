@@ -70,11 +70,12 @@ public class LerpScaleAction : FsmStateAction
     /// <summary>
     /// On Tick, interpolate till we reach target.
     /// </summary>
-    /// <returns>True: continue, False: Dispose.</returns>
+    /// <returns>True: done, False: continue.</returns>
     private bool OnTickEvent()
     {
-        // The step is constant, so growth is linear rather than easing toward the target.
-        _scale += _scaleStep;
+        // The step is constant, so growth is linear rather than easing toward the target; the last
+        // step stops on the target instead of passing it.
+        _scale = Vector3.MoveTowards(_scale, DesiredSize.Value, _scaleStep.magnitude);
         GameObjectToScale.Value.transform.localScale = _scale;
 
         if (_scale == DesiredSize.Value)

@@ -23,7 +23,7 @@ namespace Airside.Tests.Services
             FsmVector3 original = fsm.AddVariable(new FsmVector3("OriginalSize"));
             fsm.AddState("Wait", new TORBENIAWaitAction { WaitTime = 1f });
             fsm.AddState("Grow", new LerpScaleAction { GameObjectToScale = balloon, DesiredSize = new Vector3(2f, 2f, 2f), LerpSpeed = 0.1f, OriginalSize = original });
-            fsm.AddState("Shrink", new LerpScaleAction { GameObjectToScale = balloon, DesiredSize = original, LerpSpeed = 0.25f });
+            fsm.AddState("Shrink", new LerpScaleAction { GameObjectToScale = balloon, DesiredSize = original, LerpSpeed = 0.3f });
             fsm.AddState("Done");
             fsm.AddTransition("Wait", "FINISHED", "Grow");
             fsm.AddTransition("Grow", "FINISHED", "Shrink");
@@ -42,6 +42,7 @@ namespace Airside.Tests.Services
             Assert.True(World.WaitUntil(() => balloon.transform.localScale == new Vector3(2f, 2f, 2f), 1.5f));
             Assert.True(World.WaitUntil(() => fsm.ActiveStateName == "Shrink", 0.2f));
             Assert.Equal(Vector3.one, original.Value);
+            // Steps of three tenths stop on the original size rather than passing it.
             Assert.True(World.WaitUntil(() => fsm.ActiveStateName == "Done", 1.5f));
             Assert.True(balloon.transform.localScale == Vector3.one);
             Assert.Null(balloon.GetComponent<TORBENIAWait>());
