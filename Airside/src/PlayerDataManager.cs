@@ -575,8 +575,12 @@ public class PlayerDataManager : MonoBehaviour
         {
             InventoryHelpers.InventoryItemClass unequippedItemInventoryClass = unequippedItemData.Value.Key;
 
-            // Unequip item
-            CharacterVisualDataInstance.CustomisationItemIds[unequippedItemInventoryClass] = string.Empty;
+            // Unequip item. One that is already unequipped leaves its slot, and whatever fills it
+            // now, alone.
+            if (EquippedCustomisationInventoryItems.Contains(unequippedItemData.Value.Value))
+            {
+                CharacterVisualDataInstance.CustomisationItemIds[unequippedItemInventoryClass] = string.Empty;
+            }
 
             if(rebuildAvatar)
             {
@@ -605,8 +609,12 @@ public class PlayerDataManager : MonoBehaviour
             {
                 InventoryHelpers.InventoryItemClass unequippedItemInventoryClass = keyValue.Key;
 
-                // Unequip item
-                CharacterVisualDataInstance.CustomisationItemIds[unequippedItemInventoryClass] = string.Empty;
+                // Unequip item. One that is already unequipped leaves its slot, and whatever fills it
+                // now, alone.
+                if (EquippedCustomisationInventoryItems.Contains(keyValue.Value))
+                {
+                    CharacterVisualDataInstance.CustomisationItemIds[unequippedItemInventoryClass] = string.Empty;
+                }
             }
 
             PlayerAPI.Instance.CharacterBuilder.LoadDataToRebuildCharacter(CharacterVisualDataInstance);

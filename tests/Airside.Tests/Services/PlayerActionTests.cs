@@ -109,6 +109,14 @@ namespace Airside.Tests.Services
             Assert.Equal("Avatar_HairColor_Black", looks.HairColorItemId);
             Assert.Equal(0f, PlayerAPI.Instance.GetComponent<SkinnedMeshRenderer>().sharedMaterial.GetFloat("_RimToggle"));
 
+            // Taking off the phone, already off, leaves the wrench now in that hand.
+            PlayFab.Server.PlayFabServer.GrantItem(data.PlayFabId, "Avatar_Props_Wrench");
+            data.GetUserInventory();
+            World.Wait(0.2f);
+            ChangeOutfit(data, "Avatar_Props_Wrench");
+            Assert.True(data.UnequipItem("Avatar_Props_Phone"));
+            Assert.Equal("Avatar_Props_Wrench", looks.CustomisationItemIds[ItemClass.RightHandProp]);
+
             // Costume actions on an object outside any avatar only log and finish.
             Fsm loose = FsmOn(null, "LooseCostume");
             loose.AddState("Try", new EquipItemAction { ItemId = "Avatar_Props_Phone" }, new UnequipItemAction { ItemClass = ItemClass.Crown },
