@@ -284,10 +284,11 @@ public class BGGameManager : TORBENIASingleton<BGGameManager> {
 	private void IncrementBonus() {
 		_bonusIndex ++;
 		
-		// Clamping keeps repeated Space presses from indexing past the arrays, and bonus gold is
-		// still paid at the cap.
+		// Clamping keeps repeated Space presses from indexing past the arrays, and a press at the
+		// cap pays no more bonus gold.
 		if(_bonusIndex >= BonusForcePerLevel.Length) {
 			_bonusIndex = BonusForcePerLevel.Length - 1;
+			return;
 		}
 
 		IncrementGamePoints(BonusGold);

@@ -115,6 +115,24 @@ namespace Airside.Tests.WorldJobs
         }
 
         [Fact]
+        public void SpaceStepsTheBonusUpAndPaysNothingPastTheTopLevel()
+        {
+            Game.Boot();
+            Game.NewGuestIntoRoom();
+            BaggageScene.Register("0|0|Medium|", 0, 100);
+            PlayMinigame(true);
+            Game.Until(() => BGGameManager.Instance.IsCurrentState(BGGameMode.RightToLeft));
+
+            // Levels 1 to 8 pay 5 to 40 gold, 180 in all; the four presses past level 8 pay nothing.
+            for (int press = 0; press < 12; press++)
+            {
+                Game.Do("key Space");
+            }
+            Game.Until(() => Over);
+            Assert.Equal(180, BGGameManager.Instance.GamePoints);
+        }
+
+        [Fact]
         public void TwoFingersSteerLiftyAndShiftyWithinTheApron()
         {
             Game.Boot();
