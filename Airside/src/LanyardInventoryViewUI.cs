@@ -20,7 +20,8 @@ public class LanyardInventoryViewUI : MonoBehaviour
 
     /// <summary>
     /// False until the first tab selection. Before that, Hide does nothing, and that first
-    /// selection loads the configuration instead of saving the current one into it.
+    /// selection saves the items worn into the configuration instead of loading it onto the
+    /// character.
     /// </summary>
     private bool									_initialized;
     private GridLayoutGroup _gridLayoutGroup;
